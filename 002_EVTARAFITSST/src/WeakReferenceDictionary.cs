@@ -1,0 +1,279 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace EVTARA.FIT.SST
+{
+    /// <summary>
+    /// A class for creating a dictionary with weak references to keys.
+    /// </summary>
+    internal class WeakReferenceDictionary<K, V> : IDictionary<K, V>
+        where K : class
+        where V : class
+    {
+        #region Members & constructors
+
+        /// <summary>
+        /// Entries are keyed by the comparer's hash code alone, so two distinct keys with equal
+        /// hash codes share one slot and a second Add of such a key throws.
+        /// </summary>
+        private Dictionary<int, WeakKeyValuePair<K, V>> _innerDict;
+        private IEqualityComparer<K> _keyComparer;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="WeakReferenceDictionary&lt;K,V&gt;"/> class.
+        /// </summary>
+        public WeakReferenceDictionary()
+            : this(EqualityComparer<K>.Default)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="WeakReferenceDictionary&lt;K,V&gt;"/> class.
+        /// </summary>
+        /// <param name="keyComparer">The key comparer.</param>
+        public WeakReferenceDictionary(IEqualityComparer<K> keyComparer)
+        {
+            this._keyComparer = keyComparer;
+            this._innerDict = new Dictionary<int, WeakKeyValuePair<K, V>>();
+        }
+
+        #endregion
+
+        #region Private helper methods
+
+        /// <summary>
+        /// Drops entries whose key or value has been collected and returns the survivors; iterates
+        /// a snapshot so removal during the loop does not invalidate the enumerator.
+        /// </summary>
+        private List<WeakKeyValuePair<K, V>> PruneAndRetrieveAll()
+        {
+            List<WeakKeyValuePair<K, V>> list = new List<WeakKeyValuePair<K, V>>();
+            foreach (KeyValuePair<int, WeakKeyValuePair<K, V>> kvp in _innerDict.ToList())
+            {
+                if (!kvp.Value.IsAlive)
+                {
+                    _innerDict.Remove(kvp.Key);
+                }
+                else
+                {
+                    list.Add(kvp.Value);
+                }
+            }
+
+            return list;
+        }
+
+        #endregion
+
+        #region IDictionary<K,V>
+
+        public void Add(K key, V value)
+        {
+            // Adding a key whose hash is already present throws from the inner dictionary, even if
+            // that older entry is no longer alive.
+            int hashCode = _keyComparer.GetHashCode(key);
+            this._innerDict.Add(hashCode, new WeakKeyValuePair<K, V>(key, value));
+        }
+
+        public bool ContainsKey(K key)
+        {
+            V dummy;
+            return this.TryGetValue(key, out dummy);
+        }
+
+        public ICollection<K> Keys
+        {
+            get 
+            {
+                return PruneAndRetrieveAll().Select(kvp => kvp.Key).ToArray();
+            }
+        }
+
+        public bool Remove(K key)
+        {
+            int hashCode = _keyComparer.GetHashCode(key);
+            return this._innerDict.Remove(hashCode);
+        }
+
+        /// <summary>
+        /// A dead entry found here is removed as a side effect, so a read can shrink the
+        /// dictionary.
+        /// </summary>
+        public bool TryGetValue(K key, out V value)
+        {
+            int hashCode = _keyComparer.GetHashCode(key);
+            WeakKeyValuePair<K, V> wkvp;
+            if (this._innerDict.TryGetValue(hashCode, out wkvp))
+            {
+                if (wkvp.IsAlive)
+                {
+                    value = wkvp.Value;
+                    return true;
+                }
+                else
+                {
+                    this._innerDict.Remove(hashCode);
+                }
+            }
+
+            // Reports a miss both when the hash is absent and when the key or value has been
+            // collected.
+            value = null;
+            return false;
+        }
+
+        public ICollection<V> Values
+        {
+            get 
+            {
+                return PruneAndRetrieveAll().Select(kvp => kvp.Value).ToArray();
+            }
+        }
+
+        public V this[K key]
+        {
+            get
+            {
+                // A dead entry is removed before the read, so a collected key throws
+                // KeyNotFoundException just like an absent one instead of returning a stale value.
+                int hashCode = _keyComparer.GetHashCode(key);
+                // call this._innerDict.Remove if the object has been garbage collected
+                if (this._innerDict.ContainsKey(hashCode) && !this._innerDict[hashCode].IsAlive)
+                {
+                    this._innerDict.Remove(hashCode);
+                }
+                return (this._innerDict[hashCode].Value);
+            }
+            set 
+            {
+                int hashCode = _keyComparer.GetHashCode(key);
+                // Assigning to an existing slot keeps the old key reference and replaces only the
+                // value's weak reference.
+                if (this._innerDict.ContainsKey(hashCode))
+                {
+                    this._innerDict[hashCode].Value = value;
+                }
+                else
+                {
+                    this._innerDict.Add(hashCode, new WeakKeyValuePair<K, V>(key, value));
+                }
+            }
+        }
+
+        #endregion
+
+        #region ICollection<KeyValuePair<K,V>>
+
+        public void Add(KeyValuePair<K, V> item)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Clear()
+        {
+            this._innerDict.Clear();
+        }
+
+        public bool Contains(KeyValuePair<K, V> item)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void CopyTo(KeyValuePair<K, V>[] array, int arrayIndex)
+        {
+            // Unlike Keys, Values and Count, this does not prune, so collected entries come
+            // through with null Key or Value.
+            KeyValuePair<K, V>[] tempArray = this._innerDict.Select(kvp => new KeyValuePair<K, V>(kvp.Value.Key, kvp.Value.Value)).ToArray();
+            Array.Copy(tempArray, 0, array, arrayIndex, tempArray.Length);
+        }
+
+        public int Count
+        {
+            get
+            {
+                // Count prunes first, so it can fall between calls with no explicit removal.
+                return PruneAndRetrieveAll().Count;
+            }
+        }
+
+        public bool IsReadOnly
+        {
+            get { return false; }
+        }
+
+        public bool Remove(KeyValuePair<K, V> item)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+
+        #region IEnumerable<KeyValuePair<K,V>>, IEnumerable
+        
+        public IEnumerator<KeyValuePair<K, V>> GetEnumerator()
+        {
+            // Enumerates without pruning; dead entries yield null keys or values.
+            return this._innerDict.Select(kvp => new KeyValuePair<K, V>(kvp.Value.Key, kvp.Value.Value)).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return this.GetEnumerator();
+        }
+        #endregion
+
+        #region WeakKeyValuePair
+
+        /// <summary>
+        /// Holds both key and value weakly, so an entry lives only while something else keeps both
+        /// objects reachable.
+        /// </summary>
+        private class WeakKeyValuePair<T2, T3>
+            where T2 : class
+            where T3 : class
+        {
+            private WeakReference _keyRef;
+            private WeakReference _valueRef;
+            /// <summary>
+            /// A null value is recorded by flag rather than by a WeakReference, so a stored null
+            /// still counts as alive.
+            /// </summary>
+            private bool _valueNull;
+
+            public WeakKeyValuePair(T2 key, T3 value)
+            {
+                this._keyRef = new WeakReference(key);
+                this.Value = value;
+            }
+
+            public T2 Key
+            {
+                get { return (T2)this._keyRef.Target; }
+            }
+
+            public T3 Value
+            {
+                get
+                {
+                    return this._valueNull ? default(T3) : (T3)this._valueRef.Target;
+                }
+                set
+                {
+                    this._valueRef = value != null ? new WeakReference(value) : null;
+                    this._valueNull = (value == null);
+                }
+            }
+
+            public bool IsAlive
+            {
+                // Alive needs the key target plus either a stored null or a live value target.
+                get { return this._keyRef.IsAlive && (this._valueNull || this._valueRef.IsAlive); }
+            }
+        }
+
+        #endregion
+    }
+
+}

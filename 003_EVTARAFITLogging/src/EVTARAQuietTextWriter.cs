@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using log4net.Core;
+using log4net.Util;
+
+namespace EVTARA.FIT.Logging
+{
+	/// <summary>
+	/// See log4net.Util.QuietTextWriter, CountingQuietTextWriter.
+	/// Writes each character as its bitwise complement, but preserves
+	/// the line termination characters, which are important when
+	/// displaying the output.
+	/// </summary>
+	class EVTARAQuietTextWriter : CountingQuietTextWriter
+	{
+		static char InvertChar(char value)
+		{
+			// Don't convert newline characters
+			switch (value)
+			{
+				case '\n':
+				case '\r':
+					return value;
+				default:
+					// Every other UTF-16 code unit is inverted; applying this again restores it.
+					return (char)~value;
+			}
+		}
+
+		// QuietTextWriter constructor
+		public EVTARAQuietTextWriter(TextWriter writer, IErrorHandler errorHandler)
+			: base(writer, errorHandler)
+		{ }
+
+		public override void Write(char value)
+		{
+			try
+			{
+				base.Write(EVTARAQuietTextWriter.InvertChar(value));
+			}
+			catch (Exception e)
+			{
+				base.ErrorHandler.Error("Failed to write [" + value + "].", e, ErrorCode.WriteFailure);
+			}
+		}
+
+		public override void Write(char[] buffer, int index, int count)
+		{
+			if (count > 0)
+			{
+				try
+				{
+					// The whole caller array is inverted in place, not only the range from index
+					// through count.
+					for (int i = 0; i < buffer.Length; i++)
+					{
+						buffer[i] = EVTARAQuietTextWriter.InvertChar(buffer[i]);
+					}
+
+					base.Write(buffer, index, count);
+				}
+				catch (Exception e)
+				{
+					base.ErrorHandler.Error("Failed to write buffer.", e, ErrorCode.WriteFailure);
+				}
+			}
+		}
+
+		public override void Write(string str)
+		{
+			if (str != null && str.Length > 0)
+			{
+				try
+				{
+					// Passes a fresh copy of the string, because the array overload changes the
+					// array it is given.
+					this.Write(str.ToCharArray(), 0, str.Length);
+				}
+				catch (Exception e)
+				{
+					base.ErrorHandler.Error("Failed to write [" + str + "].", e, ErrorCode.WriteFailure);
+				}
+			}
+		}
+	}
+}

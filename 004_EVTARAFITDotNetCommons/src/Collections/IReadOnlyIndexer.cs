@@ -1,0 +1,17 @@
+using System.Linq;
+
+namespace EVTARA.FIT.DotNetCommons.Collections
+{
+    /// <summary>
+    /// Provides an interface for retrieving items from a collection by index
+    /// </summary>
+    public interface IReadOnlyIndexer<K, V>
+    {
+        /// <summary>
+        /// Retrieves a value by index
+        /// </summary>
+        /// <param name="index"></param>
+        /// <returns></returns>
+        V this[K index] { get; }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Windows.Markup;
+using System.Windows.Data;
+using System.Globalization;
+
+namespace EVTARA.FIT.DotNetCommons.WPFUtils
+{
+    [MarkupExtensionReturnType(typeof(IValueConverter))]
+	[ValueConversion(typeof(double), typeof(double))]
+	public class RangeLimiterExtension : MarkupExtension, IValueConverter
+	{
+		public double Min { get; set; }
+		public double Max { get; set; }
+
+        public RangeLimiterExtension() {
+			Min = double.NegativeInfinity;
+			Max = double.PositiveInfinity;
+		}
+
+		public RangeLimiterExtension(string range) : this() {
+			this.Range = range;
+		}
+		
+		public string Range {
+			get;
+			set;
+		} 
+		
+		public override object ProvideValue (IServiceProvider serviceProvider) {
+			return this;
+		}
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
+			// When Range is set, it overwrites Min and Max on every call. It is written as
+			// "min-max", such as "0-100", and needs two parts after splitting on '-'.
+			if (Range!=null) {
+				var minmax = Range.Split(new [] {'-'}, System.StringSplitOptions.RemoveEmptyEntries);
+				Min = double.Parse(minmax[0].Trim());
+				Max = double.Parse(minmax[1].Trim());
+			}
+			// value must be a boxed double. Example: 150 with Range "0-100" becomes 100, and -4
+			// becomes 0.
+			value = Math.Max((double) value, Min);
+			value = Math.Min((double) value, Max);
+			return value;
+		}
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
+			throw new NotSupportedException();
+		} 
+	}    
+}

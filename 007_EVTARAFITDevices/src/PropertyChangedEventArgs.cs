@@ -1,0 +1,42 @@
+using System.ComponentModel;
+
+namespace EVTARA.FIT.Devices
+{
+	[System.Obsolete("Duplicate of class PropertyChangedEventArgs<T> in DotNetCommons.")]
+	public class PropertyChangedEventArgs<T> : PropertyChangedEventArgs
+	{
+		private T _oldValue;
+		private T _newValue;
+
+		public PropertyChangedEventArgs(string propertyName, T oldValue, T newValue)
+			: base(propertyName)
+		{
+			_oldValue = oldValue;
+			_newValue = newValue;
+		}
+
+		/// <summary>
+		/// Without an old value, OldValue is default(T): null for reference types, 0 for numbers.
+		/// </summary>
+		public PropertyChangedEventArgs(string propertyName, T newValue)
+			: this(propertyName, default(T), newValue)
+		{
+		}
+
+		public T OldValue
+		{
+			get
+			{
+				return _oldValue;
+			}
+		}
+
+		public T NewValue
+		{
+			get
+			{
+				return _newValue;
+			}
+		}
+	}
+}
