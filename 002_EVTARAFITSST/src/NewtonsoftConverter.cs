@@ -162,7 +162,7 @@ namespace EVTARA.FIT.SST
         {
             JToken token = value as JToken;
             // We we don't have a JToken or we have an the null JValue return false
-            if (token == null)
+            if (token == null || (token is JValue && ((JValue)token).Value == null))
             {
                 return false;
             }

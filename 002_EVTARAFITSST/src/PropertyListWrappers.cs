@@ -227,6 +227,210 @@ namespace EVTARA.FIT.SST
 	}
 
 	/// <summary>
+	/// Int view with the same pass-through rules as BoolPropertyList: only index-based members
+	/// are backed.
+	/// </summary>
+	public class IntPropertyList : IList<int>
+	{
+		private IPropertyList _list;
+
+		public IntPropertyList(IPropertyList innerList)
+		{
+			this._list = innerList;
+		}
+
+		#region IList<int> Members
+
+		public int IndexOf(int item)
+		{
+			throw new NotImplementedException();
+		}
+
+		public void Insert(int index, int item)
+		{
+			_list.InsertInt(index, item);
+		}
+
+		public void RemoveAt(int index)
+		{
+			_list.RemoveAt(index);
+		}
+
+		public int this[int index]
+		{
+			get
+			{
+				return _list.GetInt(index);
+			}
+			set
+			{
+				_list.SetInt(index, value);
+			}
+		}
+
+		#endregion
+
+		#region ICollection<int> Members
+
+		public void Add(int item)
+		{
+			_list.AddInt(item);
+		}
+
+		public void Clear()
+		{
+			_list.Clear();
+		}
+
+		public bool Contains(int item)
+		{
+			throw new NotImplementedException();
+		}
+
+		public void CopyTo(int[] array, int arrayIndex)
+		{
+			throw new NotImplementedException();
+		}
+
+		public int Count
+		{
+			get { return this._list.Count; }
+		}
+
+		public bool IsReadOnly
+		{
+			get { throw new NotImplementedException(); }
+		}
+
+		public bool Remove(int item)
+		{
+			throw new NotSupportedException();
+		}
+
+		#endregion
+
+		#region IEnumerable<int> Members
+
+		public IEnumerator<int> GetEnumerator()
+		{
+			return new PropertyListEnumerator<int>(this._list);
+		}
+
+		#endregion
+
+		#region IEnumerable Members
+
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+		{
+			return new PropertyListEnumerator<int>(this._list);
+		}
+
+		#endregion
+	}
+
+	/// <summary>
+	/// String view with the same pass-through rules as BoolPropertyList: only index-based
+	/// members are backed.
+	/// </summary>
+	public class StringPropertyList : IList<string>
+	{
+		private IPropertyList _list;
+
+		public StringPropertyList(IPropertyList innerList)
+		{
+			this._list = innerList;
+		}
+
+		#region IList<string> Members
+
+		public int IndexOf(string item)
+		{
+			throw new NotImplementedException();
+		}
+
+		public void Insert(int index, string item)
+		{
+			_list.InsertString(index, item);
+		}
+
+		public void RemoveAt(int index)
+		{
+			_list.RemoveAt(index);
+		}
+
+		public string this[int index]
+		{
+			get
+			{
+				return _list.GetString(index);
+			}
+			set
+			{
+				_list.SetString(index, value);
+			}
+		}
+
+		#endregion
+
+		#region ICollection<string> Members
+
+		public void Add(string item)
+		{
+			_list.AddString(item);
+		}
+
+		public void Clear()
+		{
+			_list.Clear();
+		}
+
+		public bool Contains(string item)
+		{
+			throw new NotImplementedException();
+		}
+
+		public void CopyTo(string[] array, int arrayIndex)
+		{
+			throw new NotImplementedException();
+		}
+
+		public int Count
+		{
+			get { return this._list.Count; }
+		}
+
+		public bool IsReadOnly
+		{
+			get { throw new NotImplementedException(); }
+		}
+
+		public bool Remove(string item)
+		{
+			throw new NotSupportedException();
+		}
+
+		#endregion
+
+		#region IEnumerable<string> Members
+
+		public IEnumerator<string> GetEnumerator()
+		{
+			return new PropertyListEnumerator<string>(this._list);
+		}
+
+		#endregion
+
+		#region IEnumerable Members
+
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+		{
+			return new PropertyListEnumerator<string>(this._list);
+		}
+
+		#endregion
+	}
+
+	/// <summary>
 	/// Long view with the same pass-through rules as BoolPropertyList: only index-based members are
 	/// backed.
 	/// </summary>

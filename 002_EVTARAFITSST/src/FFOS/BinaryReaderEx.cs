@@ -1,0 +1,19 @@
+using System.IO;
+using System.Text;
+
+namespace EVTARA.FIT.SST.FFOS
+{
+    /// <summary>
+    /// Reader of the binary format written by <see cref="BinaryWriterEx"/>.
+    /// </summary>
+    public class BinaryReaderEx : BinaryReader
+    {
+        public BinaryReaderEx(Stream input) : base(input)
+        {
+        }
+
+        public BinaryReaderEx(Stream input, Encoding encoding) : base(input, encoding)
+        {
+        }
+    }
+}

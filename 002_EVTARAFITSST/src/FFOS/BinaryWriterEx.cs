@@ -1,0 +1,19 @@
+using System.IO;
+using System.Text;
+
+namespace EVTARA.FIT.SST.FFOS
+{
+    /// <summary>
+    /// Writer of the binary format read by <see cref="BinaryReaderEx"/>.
+    /// </summary>
+    public class BinaryWriterEx : BinaryWriter
+    {
+        public BinaryWriterEx(Stream output) : base(output)
+        {
+        }
+
+        public BinaryWriterEx(Stream output, Encoding encoding) : base(output, encoding)
+        {
+        }
+    }
+}
