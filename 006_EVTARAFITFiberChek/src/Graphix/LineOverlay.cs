@@ -238,7 +238,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
 			writer.Write(X2);
 			writer.Write(Y2);
 			writer.Write(PenWidthPx);
-			writer.Write(PenColor);
+			writer.Write(PenColor.ToArgb());
 			writer.Write(Description);
 		}
 
