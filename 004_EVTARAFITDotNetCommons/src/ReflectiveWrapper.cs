@@ -169,7 +169,7 @@ namespace EVTARA.FIT.DotNetCommons
             }
             else
             {
-                mInfo = _targetType.GetMethod(methodName);
+                mInfo = paramTypes != null ? _targetType.GetMethod(methodName, paramTypes) : _targetType.GetMethod(methodName);
                 _methodInfos.Add(hash, mInfo);
             }
 

@@ -37,7 +37,8 @@ namespace EVTARA.FIT.DotNetCommons
                 serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Full;
 
                 IChannel channel = new TcpServerChannel(propertyBag, serverSinkProvider);
-                ChannelServices.RegisterChannel(channel, true); //register it!
+                // secured wherever the channel supports it; Mono's tcp channels are not securable
+                ChannelServices.RegisterChannel(channel, channel is ISecurableChannel); //register it!
 
                 _ServerChannels.Add(port, channel);
             }
@@ -85,7 +86,7 @@ namespace EVTARA.FIT.DotNetCommons
             if (_ClientChannel == null)
             {
                 _ClientChannel = new TcpChannel();
-                ChannelServices.RegisterChannel(_ClientChannel, true);
+                ChannelServices.RegisterChannel(_ClientChannel, (object)_ClientChannel is ISecurableChannel);
             }
 
             return (T)Activator.GetObject(typeof(T),

@@ -14,12 +14,6 @@ using EVTARA.FIT.DotNetCommons.WPFUtils;
 
 namespace EVTARA.FIT.DotNetCommons
 {
-    public enum KeyNotFoundBehavior
-    {
-        ThrowException,
-        ReturnInputString
-    }
-
     /// <summary>
     /// Provides support for creating a runtime data driven
     /// translation engine

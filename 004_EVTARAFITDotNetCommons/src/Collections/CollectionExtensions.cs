@@ -278,7 +278,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                 else
                 {
                     // Each element is moved to its index in target. Every element has a map entry,
-                    // because the steps above removed whatever target lacks.
+                    // because the steps above removed whatever target lacks. After a move the
+                    // element now at i is checked again before going on.
                     for (int i = 0; i < list.Count; i++)
                     {
                         T item = list[i];
@@ -287,6 +288,7 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                         {
                             list.RemoveAt(i);
                             list.Insert(index, item);
+                            i--;
                         }
                     }
                 }

@@ -27,7 +27,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         public void Reset(IEnumerable<T> newItems)
         {
             CheckReentrancy();
-            ClearItems();
+            // Items.Clear rather than ClearItems, which would raise a Reset of its own.
+            Items.Clear();
             // Writing to Items directly bypasses InsertItem, so no per-item events fire.
             var items = Items;
             if (newItems != null && items != null)

@@ -2,12 +2,6 @@ using System;
 
 namespace InterProcCom
 {
-  enum MessageType
-  {
-    ComNodeInfo,
-    UserData
-  }
-
   [Serializable]
   struct Datagram
   {

@@ -294,25 +294,6 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
     }
 
     /// <summary>
-    /// Simple interface for where a user can listen for events before normal SelectionChange event fires
-    /// and possibly cancel the event.
-    /// </summary>
-    public interface IPreviewSelectionChangedHelper
-    {
-        /// <summary>
-        /// Preview a selection change event.
-        /// </summary>
-        event EventHandler<PreviewSelectionChangedEventArgs> PreviewSelectionChanged;
-
-        /// <summary>
-        /// Raise the event.
-        /// </summary>
-        /// <param name="sender">The Control</param>
-        /// <param name="args">The event args</param>
-        void RaisePreviewSelectionChangedEvent(object sender, PreviewSelectionChangedEventArgs args);
-    }
-
-    /// <summary>
     /// Cancel comes from CancelEventArgs and starts false, so a pick goes ahead unless a listener
     /// sets it.
     /// </summary>

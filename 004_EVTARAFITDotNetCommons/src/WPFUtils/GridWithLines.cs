@@ -381,13 +381,12 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             {
                 parent.RenderLinesAndFills();
             }
-            // This branch dereferences parent, not parent2. If only parent2 is set, this throws.
             if (parent2 != null)
             {
                 // Removing then re-adding the item raises CollectionChanged twice on that grid's
                 // list.
-                parent.GridLines.Remove(this);
-                parent.GridLines.Add(this);
+                parent2.GridLines.Remove(this);
+                parent2.GridLines.Add(this);
             }
         }
 
@@ -422,8 +421,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             }
             if (parent2 != null)
             {
-                parent.GridLines.Remove(this);
-                parent.GridLines.Add(this);
+                parent2.GridLines.Remove(this);
+                parent2.GridLines.Add(this);
             }
         }
 
@@ -533,8 +532,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             }
             if (parent2 != null)
             {
-                parent.GridLines.Remove(this);
-                parent.GridLines.Add(this);
+                parent2.GridLines.Remove(this);
+                parent2.GridLines.Add(this);
             }
         }
 
@@ -567,8 +566,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             }
             if (parent2 != null)
             {
-                parent.GridLines.Remove(this);
-                parent.GridLines.Add(this);
+                parent2.GridLines.Remove(this);
+                parent2.GridLines.Add(this);
             }
         }
 
@@ -601,8 +600,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             }
             if (parent2 != null)
             {
-                parent.GridLines.Remove(this);
-                parent.GridLines.Add(this);
+                parent2.GridLines.Remove(this);
+                parent2.GridLines.Add(this);
             }
         }
     }
@@ -647,8 +646,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             }
             if (parent2 != null)
             {
-                parent.GridLines.Remove(this);
-                parent.GridLines.Add(this);
+                parent2.GridLines.Remove(this);
+                parent2.GridLines.Add(this);
             }
         }
 
@@ -681,8 +680,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             }
             if (parent2 != null)
             {
-                parent.GridLines.Remove(this);
-                parent.GridLines.Add(this);
+                parent2.GridLines.Remove(this);
+                parent2.GridLines.Add(this);
             }
         }
 
@@ -715,8 +714,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             }
             if (parent2 != null)
             {
-                parent.GridLines.Remove(this);
-                parent.GridLines.Add(this);
+                parent2.GridLines.Remove(this);
+                parent2.GridLines.Add(this);
             }
         }
     }

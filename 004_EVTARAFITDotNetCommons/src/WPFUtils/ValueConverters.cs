@@ -327,4 +327,364 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             throw new NotSupportedException();
         }
     }
+
+    [ValueConversion(typeof(double), typeof(double))]
+    public class MaximumValueConverter : IValueConverter
+    {
+        /// <summary>
+        /// Returns the larger of the value and the parameter. With value 10 and parameter "15",
+        /// the result is 15. A missing or other-typed parameter leaves the value as is.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (parameter is double)
+            {
+                return Math.Max((double)value, (double)parameter);
+            }
+            else if (parameter is string)
+            {
+                return Math.Max((double)value, double.Parse((string)parameter));
+            }
+
+            return (double)value;
+        }
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    [ValueConversion(typeof(object), typeof(string))]
+    public class AppendStringValueConverter : IValueConverter
+    {
+        /// <summary>
+        /// Appends the parameter to the value's text. With value "10" and parameter " mm", the
+        /// result is "10 mm".
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return ((value == null) ? "" : value.ToString()) + ((parameter == null) ? "" : parameter.ToString());
+        }
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Reverses Convert by removing the same text from the end.
+            string text = (value == null) ? "" : value.ToString();
+            string suffix = (parameter == null) ? "" : parameter.ToString();
+
+            if (suffix.Length > 0 && text.EndsWith(suffix))
+            {
+                return text.Substring(0, text.Length - suffix.Length);
+            }
+            return text;
+        }
+    }
+
+    [ValueConversion(typeof(object), typeof(string))]
+    public class PrependStringValueConverter : IValueConverter
+    {
+        /// <summary>
+        /// Puts the parameter in front of the value's text. With value "10" and parameter "# ",
+        /// the result is "# 10".
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return ((parameter == null) ? "" : parameter.ToString()) + ((value == null) ? "" : value.ToString());
+        }
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Reverses Convert by removing the same text from the start.
+            string text = (value == null) ? "" : value.ToString();
+            string prefix = (parameter == null) ? "" : parameter.ToString();
+
+            if (prefix.Length > 0 && text.StartsWith(prefix))
+            {
+                return text.Substring(prefix.Length);
+            }
+            return text;
+        }
+    }
+
+    [ValueConversion(typeof(bool), typeof(bool))]
+    public class BoolInverterConverter : IValueConverter
+    {
+        /// <summary>
+        /// Negates the value in both directions. The value must be a bool or the cast throws.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(bool)value;
+        }
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(bool)value;
+        }
+    }
+
+    [ValueConversion(typeof(object), typeof(bool))]
+    public class ObjectEqualityConverter : IValueConverter
+    {
+        /// <summary>
+        /// True when the value equals the parameter, compared with ValueConverters.ItemsAreEqual.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return ValueConverters.ItemsAreEqual(value, parameter);
+        }
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    [ValueConversion(typeof(object), typeof(bool))]
+    public class ObjectInequalityConverter : IValueConverter
+    {
+        /// <summary>
+        /// True when the value differs from the parameter; the negation of ObjectEqualityConverter.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !ValueConverters.ItemsAreEqual(value, parameter);
+        }
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class BoolAndMultiConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// True when every value is a true bool. Unset or non-bool values count as false.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            foreach (object value in values)
+            {
+                if (!(value is bool) || !(bool)value)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class BoolNandMultiConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// The negation of BoolAndMultiConverter: false only when every value is a true bool.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(bool)ValueConverters.BoolAndMulti.Convert(values, targetType, parameter, culture);
+        }
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class BoolOrMultiConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// True when at least one value is a true bool. Unset or non-bool values count as false.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            foreach (object value in values)
+            {
+                if ((value is bool) && (bool)value)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class BoolAndOrMultiConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// The first value AND-ed with the OR of the rest: true when the first value is a true
+        /// bool and at least one of the others is too. With a single value, that value decides.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (values.Length == 0 || !(values[0] is bool) || !(bool)values[0])
+            {
+                return false;
+            }
+            if (values.Length == 1)
+            {
+                return true;
+            }
+
+            object[] rest = new object[values.Length - 1];
+            Array.Copy(values, 1, rest, 0, rest.Length);
+            return ValueConverters.BoolOrMulti.Convert(rest, targetType, parameter, culture);
+        }
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class StringConcatMultiConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// Joins the values' text, with the parameter, if given, as the separator. Null and unset
+        /// values add empty text.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            string[] texts = new string[values.Length];
+            for (int i = 0; i < values.Length; i++)
+            {
+                texts[i] = (values[i] == null || values[i] == DependencyProperty.UnsetValue) ? "" : values[i].ToString();
+            }
+            return string.Join((parameter == null) ? "" : parameter.ToString(), texts);
+        }
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class EqualsMultiConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// True when all values equal the first, compared with ValueConverters.ItemsAreEqual.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            for (int i = 1; i < values.Length; i++)
+            {
+                if (!ValueConverters.ItemsAreEqual(values[0], values[i]))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class NotEqualsMultiConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// The negation of EqualsMultiConverter: true when any value differs from the first.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(bool)ValueConverters.EqualsMulti.Convert(values, targetType, parameter, culture);
+        }
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class LargestValueMultiConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// Returns the largest of the double values; values of other types are skipped. With no
+        /// double value at all, the result is 0.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            double largest = double.NegativeInfinity;
+            foreach (object value in values)
+            {
+                if (value is double)
+                {
+                    largest = Math.Max(largest, (double)value);
+                }
+            }
+            return double.IsNegativeInfinity(largest) ? 0.0 : largest;
+        }
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class AdditionMultiConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// Adds up the double values and the parameter, read as in AdditionValueConverter. Values
+        /// of other types are skipped.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            double sum = 0;
+
+            if (parameter is double)
+            {
+                sum = (double)parameter;
+            }
+            else if (parameter is string)
+            {
+                sum = double.Parse((string)parameter);
+            }
+
+            foreach (object value in values)
+            {
+                if (value is double)
+                {
+                    sum += (double)value;
+                }
+            }
+            return sum;
+        }
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class MultiplyMultiConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// Multiplies the double values together and by the parameter, if given as a double or as
+        /// text. Values of other types are skipped.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            double product = 1;
+
+            if (parameter is double)
+            {
+                product = (double)parameter;
+            }
+            else if (parameter is string)
+            {
+                product = double.Parse((string)parameter);
+            }
+
+            foreach (object value in values)
+            {
+                if (value is double)
+                {
+                    product *= (double)value;
+                }
+            }
+            return product;
+        }
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
 }
