@@ -1,3 +1,4 @@
+using System;
 using log4net.Appender;
 using log4net.Core;
 

@@ -374,7 +374,7 @@ namespace EVTARA.FIT.Logging
             }
             catch (Exception ex)
             {
-                LogLog.Error(ex.Message, ex);
+                LogLog.Error(typeof(EVTARARollingFileAppender), ex.Message, ex);
             }
         }
 
@@ -387,7 +387,7 @@ namespace EVTARA.FIT.Logging
             catch (Exception ex)
             {
                 //Just log as warning. No behavior change once logging since file still exists. 
-                LogLog.Warn(ex.Message);
+                LogLog.Warn(typeof(EVTARARollingFileAppender), ex.Message);
             }
         }
 
@@ -435,7 +435,7 @@ namespace EVTARA.FIT.Logging
             }
             catch (Exception ex)
             {
-                LogLog.Warn(ex.Message); //Log as warning. File just wont be compressed
+                LogLog.Warn(typeof(EVTARARollingFileAppender), ex.Message); //Log as warning. File just wont be compressed
             }
             return true;
         }
@@ -668,6 +668,7 @@ namespace EVTARA.FIT.Logging
                 {
                     foreach (LoggingEvent logEvent in logEvents)
                     {
+                        logEvent.Fix = _effectiveFix;
                         serializer.Serialize(bitComplStream, logEvent);
                     }
                     return;

@@ -20,6 +20,11 @@ namespace EVTARA.FIT.Logging
         {
             get { return _log4NetLevel.Name; }
         }
+
+        internal Level Log4NetLevel
+        {
+            get { return _log4NetLevel; }
+        }
     }
 
     public static class Levels

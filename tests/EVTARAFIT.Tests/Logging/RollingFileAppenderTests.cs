@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using EVTARA.FIT.Logging;
+using log4net;
+using log4net.Core;
+using log4net.Layout;
+using Xunit;
+
+namespace EVTARAFIT.Tests.Logging
+{
+    public class RollingFileAppenderTests
+    {
+        private static EVTARARollingFileAppender NewAppender(string folder, StreamFormat format)
+        {
+            EVTARARollingFileAppender appender = new EVTARARollingFileAppender
+            {
+                FileFolder = folder,
+                FileName = "app.log",
+                FileHeader = "HEADER",
+                Format = format,
+                Encoding = Encoding.UTF8,
+                Layout = new PatternLayout("%level %logger %message%newline"),
+            };
+            appender.ActivateOptions();
+            return appender;
+        }
+
+        [Fact]
+        public void RollingFileAppender_EachFormat_WritesFile_BinaryFormatsReadBackWithOpenLogFile()
+        {
+            foreach (StreamFormat format in Enum.GetValues(typeof(StreamFormat)))
+            {
+                string folder = LogTestUtil.NewTempFolder();
+                EVTARARollingFileAppender appender = NewAppender(folder, format);
+                ILog log = LogTestUtil.NewLogger("Rolling." + format, appender);
+                log.Info("first");
+                log.Warn("second", new IOException("disk"));
+                log.Logger.Repository.Shutdown();
+
+                string path = Path.Combine(folder, "app.log");
+                Assert.True(File.Exists(path), format.ToString());
+                IList<LoggingEvent> events;
+                if (format == StreamFormat.PlainText || format == StreamFormat.JDSUQTW)
+                {
+                    string text = File.ReadAllText(path, Encoding.UTF8);
+                    if (format == StreamFormat.JDSUQTW)
+                    {
+                        Assert.DoesNotContain("first", text);
+                        text = new string(text.Select(c => c == '\r' || c == '\n' ? c : (char)~c).ToArray());
+                    }
+                    string[] lines = text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                    Assert.Equal("HEADER", lines[0]);
+                    Assert.Equal("INFO Rolling." + format + " first", lines[1]);
+                    Assert.Equal("WARN Rolling." + format + " second", lines[2]);
+                    Assert.False(EVTARARollingFileAppender.OpenLogFile(path, out events), format.ToString());
+                }
+                else
+                {
+                    Assert.DoesNotContain("first", File.ReadAllText(path, Encoding.Unicode));
+                    Assert.True(EVTARARollingFileAppender.OpenLogFile(path, out events), format.ToString());
+                    Assert.Equal(new[] { "first", "second" }, events.Select(e => e.RenderedMessage));
+                    Assert.Equal(new[] { Level.Info, Level.Warn }, events.Select(e => e.Level));
+                    Assert.Equal("Rolling." + format, events[0].LoggerName);
+                    Assert.Contains("disk", events[1].GetExceptionString());
+                }
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void RollingFileAppender_SaveLogFileThenOpenLogFile_RoundTripsEventsAndMetadata()
+        {
+            string folder = LogTestUtil.NewTempFolder();
+            string path = Path.Combine(folder, "saved.log");
+            LoggingEvent[] saved =
+            {
+                new LoggingEvent(typeof(RollingFileAppenderTests), null, "Saved.A", Level.Debug, "one", null),
+                new LoggingEvent(typeof(RollingFileAppenderTests), null, "Saved.B", Level.Error, "two", new ArgumentException("bad")),
+            };
+
+            EVTARARollingFileAppender.SaveLogFile(saved, path, new Dictionary<string, object> { { "Device", "OTDR-1" } });
+
+            IList<LoggingEvent> events;
+            IDictionary<string, object> metadata;
+            Assert.True(EVTARARollingFileAppender.OpenLogFile(path, out events, out metadata));
+            Assert.Equal(new[] { "one", "two" }, events.Select(e => e.RenderedMessage));
+            Assert.Equal(new[] { "Saved.A", "Saved.B" }, events.Select(e => e.LoggerName));
+            Assert.Equal(new[] { Level.Debug, Level.Error }, events.Select(e => e.Level));
+            Assert.Contains("bad", events[1].GetExceptionString());
+            Assert.Equal("OTDR-1", metadata["Device"]);
+            Assert.Equal("Bitwise Complement", metadata["BinaryFormat"]);
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void RollingFileAppender_RollingWithMaxBackupCount_CompressesAndPrunesBackups()
+        {
+            string folder = LogTestUtil.NewTempFolder();
+            Environment.SetEnvironmentVariable("EVTARA_TEST_LOG_FOLDER", folder);
+            EVTARARollingFileAppender appender = new EVTARARollingFileAppender
+            {
+                FileFolder = "%EVTARA_TEST_LOG_FOLDER%",
+                FileName = "roll.log",
+                Format = StreamFormat.PlainText,
+                Layout = new PatternLayout("%message%newline"),
+                RollingStyle = log4net.Appender.RollingFileAppender.RollingMode.Size,
+                MaximumFileSize = "1KB",
+                MaxSizeRollBackups = 10,
+                MaxBackupCount = 2,
+            };
+            appender.ActivateOptions();
+            ILog log = LogTestUtil.NewLogger("Roll", appender);
+            Func<string[]> backups = () => Directory.GetFiles(folder).Where(f => Path.GetFileName(f).StartsWith("roll.log.")).ToArray();
+            Func<string, string> head = f =>
+            {
+                try
+                {
+                    using (FileStream s = File.OpenRead(f))
+                    {
+                        byte[] b = new byte[4];
+                        return Encoding.ASCII.GetString(b, 0, s.Read(b, 0, 4));
+                    }
+                }
+                catch (IOException)
+                {
+                    return null;
+                }
+            };
+            for (int i = 0; i < 8; i++)
+            {
+                log.Info(i + new string('x', 600));
+                // Each roll starts a backup pass; let it finish before the next roll.
+                Assert.True(LogTestUtil.WaitFor(() => backups().Length <= 2 && backups().All(f => head(f) == "GZIP")),
+                    string.Join(", ", backups().Select(f => Path.GetFileName(f) + ":" + head(f))));
+            }
+            log.Logger.Repository.Shutdown();
+
+            Assert.Equal(2, backups().Length);
+            using (FileStream newest = File.OpenRead(Path.Combine(folder, "roll.log.1")))
+            {
+                newest.Position = 4;
+                Assert.Contains("xxxx", new StreamReader(new GZipStream(newest, CompressionMode.Decompress)).ReadToEnd());
+            }
+            Assert.True(File.Exists(Path.Combine(folder, "roll.log")));
+            Directory.Delete(folder, true);
+        }
+    }
+}
