@@ -10,7 +10,7 @@ namespace EVTARA.FIT.Communication
     /// Counts bytes received on a stream. About every 100 ms it records the elapsed milliseconds
     /// and the bytes received since the previous sample. SaveData writes the samples as CSV.
     /// </summary>
-    public class DataRateMeasurer
+    public class DataRateMeasurer : IDisposable
     {
         private IMessageStream<byte[]> _byteStream;
         private System.Timers.Timer _samplingTimer;

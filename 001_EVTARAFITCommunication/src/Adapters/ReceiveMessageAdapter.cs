@@ -19,7 +19,7 @@ namespace EVTARA.FIT.Communication.Adapters
     /// the ISendMessage/IReceiveMessage interfaces.
     /// </para>
     /// </remarks>
-    public abstract class ReceiveMessageAdapter<TOuter, TInner> : IReceiveMessage<TOuter>
+    public abstract class ReceiveMessageAdapter<TOuter, TInner> : IReceiveMessage<TOuter>, IDetachable, IDisposable
     {
         /// <summary>
         /// Only the receive side is held; this class has no send path.

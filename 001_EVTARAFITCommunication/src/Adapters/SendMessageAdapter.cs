@@ -19,7 +19,7 @@ namespace EVTARA.FIT.Communication.Adapters
     /// the ISendMessage/IReceiveMessage interfaces.
     /// </para>
     /// </remarks>
-    public abstract class SendMessageAdapter<TOuter, TInner> : ISendMessage<TOuter>
+    public abstract class SendMessageAdapter<TOuter, TInner> : ISendMessage<TOuter>, IDetachable, IDisposable
     {
         /// <summary>
         /// Send-only view; there is no event subscription to undo, so detaching only drops the

@@ -19,7 +19,7 @@ namespace EVTARA.FIT.Communication.Adapters
     /// type (e.g. string).
     /// </para>
     /// </remarks>
-    public abstract class StreamAdapter<TOuter, TInner> : IMessageStream<TOuter>
+    public abstract class StreamAdapter<TOuter, TInner> : IMessageStream<TOuter>, IDetachable
     {
         /// <summary>
         /// Set by AdaptProtected and cleared by Detach; most members treat null as "closed/none".

@@ -8,7 +8,7 @@ namespace EVTARA.FIT.Communication.Adapters
 {
     /// <summary>Allows for the definition of names for multiple streams so that selection of one or more can be used for
     /// input or output for the stream router.</summary>
-    public class StreamRouter<TMessage> : IMessageStream<TMessage>
+    public class StreamRouter<TMessage> : IMessageStream<TMessage>, IDetachable
     {
         /// <summary>
         /// Name-to-stream map; inputs and outputs hold names only, looked up here when used.

@@ -15,7 +15,7 @@ namespace EVTARA.FIT.Communication.Discovery
     /// it. 
     /// </summary>
     /// <typeparam name="T">Item to be found by 'this' instance.</typeparam>
-    public class DiscoveryFilter<T> : IDiscovery<T>
+    public class DiscoveryFilter<T> : IDiscovery<T>, IDetachable, IDisposable
     {
         /// <summary>
         /// Wrapped source; set to null by Detach, after which GetAvailableItems returns an empty

@@ -11,7 +11,7 @@ namespace EVTARA.FIT.Communication.Streams
     /// Wraps a Stream as a byte message stream. Reading starts on Open, and each chunk read is
     /// raised as its own MessageReceived, with no framing into messages.
     /// </summary>
-    public class SystemIOStreamWrapper : IMessageStream<byte[]>
+    public class SystemIOStreamWrapper : IMessageStream<byte[]>, IDetachable
     {
         protected Stream _stream;
         private bool _useByteArrayPool;

@@ -58,7 +58,7 @@ namespace EVTARA.FIT.Logging
             }
             catch (Exception ex)
             {
-                LogLog.Error("Error connecting to tcp server", ex);
+                LogLog.Error(typeof(TcpBinaryAppender), "Error connecting to tcp server", ex);
             }
         }
 
