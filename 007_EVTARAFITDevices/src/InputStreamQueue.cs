@@ -159,7 +159,7 @@ namespace EVTARA.FIT.Devices
 			// which might be needed by consumers of it.
 			ThreadPool.QueueUserWorkItem(o =>
 				{
-					if (_queue.State != PauseableThreadState.Unstarted)
+					if (_queue.State != PauseableThreadState.NotStarted)
 					{
 						if (!_queue.Terminate(1000))
 						{

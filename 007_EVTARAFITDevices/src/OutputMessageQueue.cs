@@ -1,7 +1,5 @@
 using System;
 using System.Threading;
-using EVTARA.FIT.Communication.Data;
-using EVTARA.FIT.Communication.OutputStreamAdapters;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
 
@@ -144,7 +142,7 @@ namespace EVTARA.FIT.Devices
 		/// </summary>
 		public virtual void Dispose()
 		{
-			if ( _queue.State != PauseableThreadState.Dead )
+			if ( _queue.State != PauseableThreadState.Terminated )
 			{
 				// With so many threads running in so many places in the FIT software,
 				// we have to make sure that this thread doesn't keep the main FIT.exe

@@ -28,6 +28,7 @@ namespace EVTARA.FIT.Devices.Firmware
             // PopulateFrom throws when Family is missing or names no FirmwareFamily member, so
             // construction fails for such packages.
             PopulateFrom(_packageInfoJson);
+            PackageInfo = _packageInfoJson;
         }
 
         public IPropertyMap PackageInfo { get; protected set; }

@@ -54,8 +54,12 @@ namespace EVTARA.FIT.Devices.WPD
 
 			stream.Close();
 
-			Marshal.ReleaseComObject( sourceStream );
-			Marshal.ReleaseComObject( wpdStream );
+			// Only a COM stream has a reference to release; a managed stand-in has none.
+			if ( Marshal.IsComObject( sourceStream ) )
+			{
+				Marshal.ReleaseComObject( sourceStream );
+				Marshal.ReleaseComObject( wpdStream );
+			}
 		}
 
 		#endregion

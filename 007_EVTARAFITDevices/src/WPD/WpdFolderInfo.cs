@@ -228,7 +228,10 @@ namespace EVTARA.FIT.Devices.WPD
 			}
 			finally
 			{
-				Marshal.ReleaseComObject( tempStream );
+				if ( Marshal.IsComObject( tempStream ) )
+				{
+					Marshal.ReleaseComObject( tempStream );
+				}
 			}
 		}
 
