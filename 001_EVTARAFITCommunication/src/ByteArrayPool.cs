@@ -98,9 +98,8 @@ namespace EVTARA.FIT.Communication
             // Zeroed so the next caller never sees the previous contents.
             Array.Clear(array, 0, array.Length);
 
-            // The check runs before enqueuing, so a queue can hold up to 17 arrays. Further arrays
-            // are left to the garbage collector.
-            if (_queue.Count <= MaxQueueSize)
+            // A queue holds up to MaxQueueSize arrays. Further arrays are left to the garbage collector.
+            if (_queue.Count < MaxQueueSize)
                 _queue.Enqueue(array);
         }
 

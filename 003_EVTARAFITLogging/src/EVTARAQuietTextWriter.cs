@@ -50,9 +50,8 @@ namespace EVTARA.FIT.Logging
 			{
 				try
 				{
-					// The whole caller array is inverted in place, not only the range from index
-					// through count.
-					for (int i = 0; i < buffer.Length; i++)
+					// The range from index through count is inverted in place.
+					for (int i = index; i < index + count; i++)
 					{
 						buffer[i] = EVTARAQuietTextWriter.InvertChar(buffer[i]);
 					}

@@ -121,7 +121,7 @@ namespace EVTARA.FIT.Logging
 
             //First check for special folder variables (%Environment.SpecialFolder...%)
 
-            Regex specialFolderRegex = new Regex(@"%Environment\.SpecialFolder\..+%");
+            Regex specialFolderRegex = new Regex(@"%Environment\.SpecialFolder\..+?%");
             MatchCollection specialFoldermatches = specialFolderRegex.Matches(folder);
 
             // We only expect one match and if we don't get one the string was not in the pattern
@@ -143,7 +143,7 @@ namespace EVTARA.FIT.Logging
                 }
             }
 
-            Regex regex = new Regex(@"%.+%");
+            Regex regex = new Regex(@"%.+?%");
             MatchCollection matches = regex.Matches(folder);
 
             foreach (Match match in matches)

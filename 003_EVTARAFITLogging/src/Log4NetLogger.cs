@@ -8,7 +8,7 @@ namespace EVTARA.FIT.Logging
     /// ILogger over a log4net logger, with the levels as Levels maps them. Each IsXxxEnabled flag
     /// follows the configured log4net level until it is set; a set flag stays as set.
     /// </summary>
-    public class Log4NetLogger : ILogger
+    internal class Log4NetLogger : ILogger
     {
         private readonly log4net.Core.ILogger _logger;
         private bool?[] _enabled;

@@ -6,7 +6,7 @@ namespace EVTARA.FIT.Logging
     /// <summary>
     /// Creates loggers over the log4net loggers of the same type or name.
     /// </summary>
-    public class Log4NetLoggerFactory : ILoggerFactory
+    internal class Log4NetLoggerFactory : ILoggerFactory
     {
         public ILogger CreateLogger(Type type)
         {

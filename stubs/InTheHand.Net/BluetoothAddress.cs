@@ -1,5 +1,5 @@
 // Stand-in for the 32feet.NET (InTheHand.Net.Personal) types BluetoothAddress and BluetoothEndPoint:
-// a 48-bit device address and an address/service/channel triple, as used by the callers.
+// a 48-bit device address and an address with an RFCOMM channel, as used by the callers.
 using System;
 using System.Globalization;
 
@@ -10,13 +10,13 @@ namespace InTheHand.Net
     {
         private readonly long _value;
 
-        public BluetoothAddress(long value)
+        private BluetoothAddress(long value)
         {
             _value = value & 0xFFFFFFFFFFFFL;
         }
 
         /// <summary>Parses 12 hex digits, with or without ':' or '-' separators.</summary>
-        public static BluetoothAddress Parse(string text)
+        internal static BluetoothAddress Parse(string text)
         {
             if (text == null) { throw new ArgumentNullException("text"); }
             string digits = text.Replace(":", "").Replace("-", "").Trim();
@@ -41,18 +41,16 @@ namespace InTheHand.Net
         }
     }
 
-    /// <summary>A device address with a service class and an RFCOMM channel.</summary>
+    /// <summary>A device address with an RFCOMM channel (the service class is not used).</summary>
     public class BluetoothEndPoint
     {
         public BluetoothEndPoint(BluetoothAddress address, Guid service, int port)
         {
             Address = address;
-            Service = service;
             Port = port;
         }
 
-        public BluetoothAddress Address { get; private set; }
-        public Guid Service { get; private set; }
-        public int Port { get; private set; }
+        internal BluetoothAddress Address { get; private set; }
+        internal int Port { get; private set; }
     }
 }

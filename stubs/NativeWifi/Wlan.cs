@@ -9,8 +9,6 @@ namespace NativeWifi
         [Flags]
         public enum WlanGetAvailableNetworkFlags
         {
-            IncludeAllAdhocProfiles = 0x1,
-            IncludeAllManualHiddenProfiles = 0x2
         }
 
         public enum WlanNotificationCode

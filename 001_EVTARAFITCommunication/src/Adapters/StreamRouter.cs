@@ -96,10 +96,10 @@ namespace EVTARA.FIT.Communication.Adapters
 
             lock (_syncLock)
             {
-                // Adding a name already present still subscribes again, so that stream's messages
-                // would be raised twice.
-                _inputs.Add(name);
-                OnInputAdded(name);
+                if (_inputs.Add(name))
+                {
+                    OnInputAdded(name);
+                }
             }
         }
 

@@ -79,6 +79,7 @@ namespace EVTARAFIT.Tests.Communication
 
             router.AddInput("a");
             router.AddInput("b");
+            router.AddInput("b");
             router.AddOutput("b");
             router.AddOutput("c");
             loops[0].Right.Send("1");

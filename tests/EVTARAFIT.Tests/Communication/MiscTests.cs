@@ -67,7 +67,7 @@ namespace EVTARAFIT.Tests.Communication
         }
 
         [Fact]
-        public void ByteArrayPool_ReusesReleasedLargeArraysZeroed_SmallArraysNotPooled()
+        public void ByteArrayPool_ReusesReleasedLargeArraysZeroed_AtMost16PerSize_SmallArraysNotPooled()
         {
             var big = ByteArrayPool.Next(4099);
             big[0] = 7;
@@ -76,6 +76,11 @@ namespace EVTARAFIT.Tests.Communication
             Assert.Same(big, again);
             Assert.Equal(0, again[0]);
             Assert.NotSame(again, ByteArrayPool.Next(4099));
+
+            // A size's queue keeps at most 16 released arrays.
+            var released = Enumerable.Range(0, 17).Select(i => ByteArrayPool.Next(5003)).ToArray();
+            foreach (var a in released) { ByteArrayPool.Release(a); }
+            Assert.Equal(16, Enumerable.Range(0, 17).Count(i => released.Contains(ByteArrayPool.Next(5003))));
 
             var small = ByteArrayPool.Next(16);
             ByteArrayPool.Release(small);

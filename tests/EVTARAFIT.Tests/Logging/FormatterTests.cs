@@ -102,6 +102,10 @@ namespace EVTARAFIT.Tests.Logging
             CountingQuietTextWriter writer = newWriter(once);
             writer.Write("Hello\r\n");
             writer.Write('Z');
+            // Only the given range of a character array is written, and complemented once.
+            char[] parts = "ab".ToCharArray();
+            writer.Write(parts, 0, 1);
+            writer.Write(parts, 1, 1);
             writer.WriteLine("ü€");
             string text = once.ToString();
             Assert.Equal('\r', text[5]);
@@ -110,7 +114,7 @@ namespace EVTARAFIT.Tests.Logging
 
             StringWriter twice = new StringWriter();
             newWriter(twice).Write(text);
-            Assert.Equal("Hello\r\nZü€" + Environment.NewLine, twice.ToString());
+            Assert.Equal("Hello\r\nZabü€" + Environment.NewLine, twice.ToString());
         }
     }
 }

@@ -16,9 +16,12 @@ namespace EVTARAFIT.Tests.Logging
     {
         private static EVTARARollingFileAppender NewAppender(string folder, StreamFormat format)
         {
+            // The folder is given as two environment variables; each is expanded.
+            Environment.SetEnvironmentVariable("EVTARA_TEST_PARENT", Path.GetDirectoryName(folder));
+            Environment.SetEnvironmentVariable("EVTARA_TEST_NAME", Path.GetFileName(folder));
             EVTARARollingFileAppender appender = new EVTARARollingFileAppender
             {
-                FileFolder = folder,
+                FileFolder = "%EVTARA_TEST_PARENT%" + Path.DirectorySeparatorChar + "%EVTARA_TEST_NAME%",
                 FileName = "app.log",
                 FileHeader = "HEADER",
                 Format = format,
@@ -100,10 +103,13 @@ namespace EVTARAFIT.Tests.Logging
         public void RollingFileAppender_RollingWithMaxBackupCount_CompressesAndPrunesBackups()
         {
             string folder = LogTestUtil.NewTempFolder();
-            Environment.SetEnvironmentVariable("EVTARA_TEST_LOG_FOLDER", folder);
+            // The folder is given as a special folder followed by a variable holding the way from there to the temp folder.
+            string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            string up = string.Concat(home.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(s => "/.."));
+            Environment.SetEnvironmentVariable("EVTARA_TEST_LOG_FOLDER", up + folder);
             EVTARARollingFileAppender appender = new EVTARARollingFileAppender
             {
-                FileFolder = "%EVTARA_TEST_LOG_FOLDER%",
+                FileFolder = "%Environment.SpecialFolder.UserProfile%%EVTARA_TEST_LOG_FOLDER%",
                 FileName = "roll.log",
                 Format = StreamFormat.PlainText,
                 Layout = new PatternLayout("%message%newline"),
@@ -113,6 +119,7 @@ namespace EVTARAFIT.Tests.Logging
                 MaxBackupCount = 2,
             };
             appender.ActivateOptions();
+            Assert.True(((log4net.Util.OnlyOnceErrorHandler)appender.ErrorHandler).IsEnabled, "an error was reported");
             ILog log = LogTestUtil.NewLogger("Roll", appender);
             Func<string[]> backups = () => Directory.GetFiles(folder).Where(f => Path.GetFileName(f).StartsWith("roll.log.")).ToArray();
             Func<string, string> head = f =>
