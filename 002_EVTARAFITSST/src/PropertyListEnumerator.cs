@@ -36,8 +36,6 @@ namespace EVTARA.FIT.SST
 						return (T)(object)_list.GetDouble(_index);
 					case SSTType.String:
 						return (T)(object)_list.GetString(_index);
-					case SSTType.Date:
-						return (T)(object)_list.GetDate(_index);
 					case SSTType.Binary:
 						return (T)(object)_list.GetBinary(_index);
 					default:

@@ -319,9 +319,6 @@ namespace EVTARA.FIT.SST
                     case JTokenType.Float:
                         map.SetDouble(name, (double)token);
                         break;
-                    case JTokenType.Date:
-                        map.SetDate(name, (DateTimeOffset)token);
-                        break;
                     case JTokenType.Null:
                     case JTokenType.Undefined:
                         map.SetNull(name);
@@ -353,9 +350,6 @@ namespace EVTARA.FIT.SST
                         break;
                     case JTokenType.Float:
                         list.AddDouble((double)token);
-                        break;
-                    case JTokenType.Date:
-                        list.AddDate((DateTimeOffset)token);
                         break;
                     case JTokenType.Null:
                     case JTokenType.Undefined:

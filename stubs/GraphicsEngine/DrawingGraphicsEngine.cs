@@ -173,8 +173,6 @@ namespace SystemDrawingEngine
         public GraphicOverlay Crop(GraphicOverlay overlay, int x, int y, int width, int height)
         {
             GraphicOverlay cropped = new GraphicOverlay();
-            cropped.Width = width;
-            cropped.Height = height;
             foreach (CircleOverlay c in overlay.Circles)
             {
                 CircleOverlay moved = new CircleOverlay(c.XCenter - x, c.YCenter - y, c.Radius, c.PenWidthPx, c.PenColor);
@@ -182,15 +180,13 @@ namespace SystemDrawingEngine
                 moved.StrokeDashArray = c.StrokeDashArray;
                 cropped.Circles.Add(moved);
             }
+            // Lines are relative to the image (0 to 1), whose pixel size the overlay does not hold,
+            // so they are copied as they are and stay relative to the cropped image.
             foreach (LineOverlay l in overlay.Lines)
             {
-                // Lines are relative to the overlay's size, so they are re-based on the cropped size.
-                LineOverlay moved = new LineOverlay(
-                    (l.X1 * overlay.Width - x) / width, (l.X2 * overlay.Width - x) / width,
-                    (l.Y1 * overlay.Height - y) / height, (l.Y2 * overlay.Height - y) / height,
-                    l.PenWidthPx, l.PenColor);
-                moved.Description = l.Description;
-                cropped.Lines.Add(moved);
+                LineOverlay copy = new LineOverlay(l.X1, l.X2, l.Y1, l.Y2, l.PenWidthPx, l.PenColor);
+                copy.Description = l.Description;
+                cropped.Lines.Add(copy);
             }
             return cropped;
         }

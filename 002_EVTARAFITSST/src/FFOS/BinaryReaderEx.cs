@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text;
 
 namespace EVTARA.FIT.SST.FFOS
 {
@@ -9,10 +8,6 @@ namespace EVTARA.FIT.SST.FFOS
     public class BinaryReaderEx : BinaryReader
     {
         public BinaryReaderEx(Stream input) : base(input)
-        {
-        }
-
-        public BinaryReaderEx(Stream input, Encoding encoding) : base(input, encoding)
         {
         }
     }

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text;
 
 namespace EVTARA.FIT.SST.FFOS
 {
@@ -9,10 +8,6 @@ namespace EVTARA.FIT.SST.FFOS
     public class BinaryWriterEx : BinaryWriter
     {
         public BinaryWriterEx(Stream output) : base(output)
-        {
-        }
-
-        public BinaryWriterEx(Stream output, Encoding encoding) : base(output, encoding)
         {
         }
     }

@@ -26,16 +26,5 @@ namespace EVTARA.FIT.FiberChek.Graphix
         /// Gets the lines of the overlay.
         /// </summary>
         public List<LineOverlay> Lines { get; private set; }
-
-        /// <summary>
-        /// Gets or sets the width in pixels of the unscaled image the overlay lies on; cropping
-        /// needs it to re-base the lines' relative coordinates.
-        /// </summary>
-        public int Width { get; set; }
-
-        /// <summary>
-        /// Gets or sets the height in pixels of the unscaled image the overlay lies on.
-        /// </summary>
-        public int Height { get; set; }
     }
 }

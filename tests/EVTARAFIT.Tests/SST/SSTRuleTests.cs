@@ -42,13 +42,12 @@ namespace EVTARAFIT.Tests.SST
             Assert.True(list.CanGetBinary(0));
             Assert.False(list.CanGetInt(0) || list.CanGetInt(1) || list.CanGetInt(-1));
 
-            // IndexedPureDotNetConverter: a Base64 string set through the indexer reads as binary.
+            // IndexedPureDotNetConverter decides scalars by a trial ChangeType.
             var indexed = new IndexedPropertyMap();
-            indexed["b64"] = "AQID";
+            indexed["num"] = "12";
             indexed["word"] = "abc";
-            Assert.True(indexed.CanGetBinary("b64"));
-            Assert.Equal(new byte[] { 1, 2, 3 }, indexed.GetBinary("b64"));
-            Assert.False(indexed.CanGetBinary("word"));
+            Assert.True(indexed.CanGetInt("num"));
+            Assert.False(indexed.CanGetInt("word") || indexed.CanGetBinary("word"));
             Assert.True(indexed.SetNewPropertyMap("m") != null && indexed.CanGetPropertyMap("m"));
 
             // NewtonsoftConverter answers from the token's shape; a JSON null cannot be got.
