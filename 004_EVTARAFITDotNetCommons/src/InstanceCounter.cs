@@ -16,8 +16,6 @@ namespace EVTARA.FIT.DotNetCommons
         /// </summary>
         public static void AddInstance(object instance)
         {
-            if (instance == null) throw new ArgumentNullException("instance");
-
             lock (_instances)
             {
                 List<WeakReference> list;

@@ -18,8 +18,6 @@ namespace EVTARA.FIT.DotNetCommons
 
         public SimpleStorage(string name)
         {
-            if (name == null) throw new ArgumentNullException("name");
-
             _name = name;
             _values = new Dictionary<string, object>();
 

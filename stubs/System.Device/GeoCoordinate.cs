@@ -16,8 +16,6 @@ namespace System.Device.Location
 
         public GeoCoordinate(double latitude, double longitude)
         {
-            if (latitude < -90 || latitude > 90) throw new ArgumentOutOfRangeException("latitude");
-            if (longitude < -180 || longitude > 180) throw new ArgumentOutOfRangeException("longitude");
             Latitude = latitude;
             Longitude = longitude;
         }
@@ -51,13 +49,10 @@ namespace System.Device.Location
 
     public class GeoPosition<T>
     {
-        public GeoPosition(DateTimeOffset timestamp, T position)
+        public GeoPosition(T position)
         {
-            Timestamp = timestamp;
             Location = position;
         }
-
-        public DateTimeOffset Timestamp { get; private set; }
 
         public T Location { get; private set; }
     }

@@ -11,7 +11,7 @@ using System.Threading;
 
 namespace System.Device.Location
 {
-    public class GeoCoordinateWatcher : IDisposable
+    public class GeoCoordinateWatcher
     {
         private const int PollIntervalMs = 1000;
 
@@ -34,36 +34,19 @@ namespace System.Device.Location
             }
         }
 
-        public void Stop()
-        {
-            lock (_lock)
-            {
-                if (_timer != null)
-                {
-                    _timer.Dispose();
-                    _timer = null;
-                }
-            }
-        }
-
-        public void Dispose()
-        {
-            Stop();
-        }
-
         private void Poll(object state)
         {
             GeoCoordinate current = ReadSetting();
             lock (_lock)
             {
-                if (_timer == null || (_last != null && _last.Equals(current)))
+                if (_last != null && _last.Equals(current))
                     return;
                 _last = current;
             }
 
             EventHandler<GeoPositionChangedEventArgs<GeoCoordinate>> handler = PositionChanged;
             if (handler != null)
-                handler(this, new GeoPositionChangedEventArgs<GeoCoordinate>(new GeoPosition<GeoCoordinate>(DateTimeOffset.Now, current)));
+                handler(this, new GeoPositionChangedEventArgs<GeoCoordinate>(new GeoPosition<GeoCoordinate>(current)));
         }
 
         private static GeoCoordinate ReadSetting()

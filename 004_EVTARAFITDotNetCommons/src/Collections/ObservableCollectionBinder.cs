@@ -133,7 +133,7 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                             {
                                 T  item = (T)tmp;
 
-                                _target.RemoveAt(tgtIndex++);
+                                _target.RemoveAt(tgtIndex);
                             }
                         }
 

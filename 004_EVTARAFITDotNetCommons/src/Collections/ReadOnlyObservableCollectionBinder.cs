@@ -124,7 +124,7 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                             var index = e.OldStartingIndex;
                             foreach (T item in e.OldItems)
                             {
-                                _target.RemoveAt(index++);
+                                _target.RemoveAt(index);
                             }
                         }
                         if (e.NewItems != null)

@@ -176,7 +176,7 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                                 Detatch(_target[tgtIndex]);
                                 // Every old item is removed at the same starting index, because
                                 // each removal shifts later wrappers down by one.
-                                _target.RemoveAt(tgtIndex++);
+                                _target.RemoveAt(tgtIndex);
                             }
                         }
 

@@ -8,6 +8,5 @@ namespace EVTARA.FIT.DotNetCommons.Native
         CLOSE = 0x0010,
         SHOWWINDOW = 0x0018,
         WINDOWPOSCHANGING = 0x0046,
-        WINDOWPOSCHANGED = 0x0047,
     }
 }

@@ -69,12 +69,11 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
       if (DesignerProperties.GetIsInDesignMode(d) &&
         d is FrameworkElement)
       {
-        // The dictionary is built and given its source here but never attached to the element, so
-        // it has no effect on lookups.
         ResourceDictionary dict = new ResourceDictionary();
         // A null or empty new value makes the Uri constructor throw, so clearing this property in
         // design mode raises an exception.
         dict.Source = new Uri(e.NewValue as string, UriKind.Relative);
+        ((FrameworkElement)d).Resources.MergedDictionaries.Add(dict);
       }
     }
 

@@ -267,5 +267,34 @@ namespace EVTARAFIT.Tests.DotNetCommons
             wrappers.Target[1].Item = "D";
             Assert.Equal("D", items[1]);
         }
+
+        /// <summary>
+        /// Raises one Remove event for several items, as range-capable collections do.
+        /// </summary>
+        private class RangeCollection<T> : ObservableCollection<T>
+        {
+            public RangeCollection(IEnumerable<T> items) : base(items) { }
+
+            public void RemoveRange(int index, int count)
+            {
+                var removed = this.Skip(index).Take(count).ToList();
+                for (int i = 0; i < count; i++)
+                    Items.RemoveAt(index);
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removed, index));
+            }
+        }
+
+        [Fact]
+        public void Binders_MultiItemRemoveFromSource_RemovesEveryItemAtTheStartingIndex()
+        {
+            var source = new RangeCollection<string>(new[] { "a", "b", "c", "d" });
+            var binder = new ObservableCollectionBinder<string, string>(source, s => s.ToUpper(), s => s.ToLower());
+            var roBinder = new ReadOnlyObservableCollectionBinder<string, string>(new ReadOnlyObservableCollection<string>(source), s => s.ToUpper());
+            var wrappers = new WrapperCollection<string>(source, s => new Wrapper { Item = s });
+            source.RemoveRange(1, 2);
+            Assert.Equal(new[] { "A", "D" }, binder.Target);
+            Assert.Equal(new[] { "A", "D" }, roBinder.Target);
+            Assert.Equal(new[] { "a", "d" }, wrappers.Target.Select(w => w.Item));
+        }
     }
 }

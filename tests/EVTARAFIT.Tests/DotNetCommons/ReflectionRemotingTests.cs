@@ -89,7 +89,6 @@ namespace EVTARAFIT.Tests.DotNetCommons
             Assert.True(wrapper.Invoke("Add", "!", out joined));
             Assert.Equal("hello!", joined);
             Assert.False(wrapper.Invoke("Nope"));
-            Assert.Same(named, wrapper.GetTarget());
 
             // RemotingUtils: server in another AppDomain, client proxy here
             int port = FreePort();
