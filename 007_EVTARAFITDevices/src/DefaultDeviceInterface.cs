@@ -331,6 +331,11 @@ namespace EVTARA.FIT.Devices
 				_inputThreadFunnel.DeviceMessageReceived -= inAdapter_DeviceMessageReceived;
 				_inputThreadFunnel.Dispose();
 			}
+
+			if (_outMsgQueue != null)
+			{
+				_outMsgQueue.Dispose();
+			}
 			
 			if (_ioStream != null)
 			{

@@ -27,8 +27,6 @@ namespace PortableDeviceApiLib
         void GetStringValue(ref _tagpropertykey key, out string pValue);
         void SetStringValue(ref _tagpropertykey key, string Value);
         void GetGuidValue(ref _tagpropertykey key, out Guid pValue);
-        void SetGuidValue(ref _tagpropertykey key, ref Guid Value);
-        void GetUnsignedLargeIntegerValue(ref _tagpropertykey key, out ulong pValue);
         void SetUnsignedLargeIntegerValue(ref _tagpropertykey key, ulong Value);
         void GetValue(ref _tagpropertykey key, out tag_inner_PROPVARIANT pValue);
     }

@@ -220,8 +220,7 @@ namespace PortableDeviceApiLib
                 throw new COMException("No such resource", DeviceSource.E_FILE_NOT_FOUND);
             }
 
-            // STGM_READ is 0; any write mode replaces the content on commit.
-            ppStream = dwMode == 0 ? new TransferStream(null, File.OpenRead(path)) : new TransferStream(path, null);
+            ppStream = new TransferStream(null, File.OpenRead(path));
             pdwOptimalBufferSize = TransferBufferSize;
         }
 

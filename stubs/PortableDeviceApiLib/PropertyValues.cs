@@ -59,16 +59,6 @@ namespace PortableDeviceApiLib
             pValue = Get<Guid>(key);
         }
 
-        public void SetGuidValue(ref _tagpropertykey key, ref Guid Value)
-        {
-            Set(key, Value);
-        }
-
-        public void GetUnsignedLargeIntegerValue(ref _tagpropertykey key, out ulong pValue)
-        {
-            pValue = Get<ulong>(key);
-        }
-
         public void SetUnsignedLargeIntegerValue(ref _tagpropertykey key, ulong Value)
         {
             Set(key, Value);

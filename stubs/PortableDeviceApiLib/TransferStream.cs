@@ -62,16 +62,12 @@ namespace PortableDeviceApiLib
 
         public void Seek(long dlibMove, int dwOrigin, IntPtr plibNewPosition)
         {
-            long position = _stream.Seek(dlibMove, (SeekOrigin)dwOrigin);
-            if (plibNewPosition != IntPtr.Zero)
-            {
-                Marshal.WriteInt64(plibNewPosition, position);
-            }
+            throw new NotSupportedException();
         }
 
         public void Stat(out ComTypes.STATSTG pstatstg, int grfStatFlag)
         {
-            pstatstg = new ComTypes.STATSTG { cbSize = _stream == null ? 0 : _stream.Length, type = 2 };
+            throw new NotSupportedException();
         }
 
         public void Revert()

@@ -25,16 +25,6 @@ namespace PortableDeviceTypesLib
             _values.GetGuidValue(ref key, out pValue);
         }
 
-        public void SetGuidValue(ref _tagpropertykey key, ref Guid Value)
-        {
-            _values.SetGuidValue(ref key, ref Value);
-        }
-
-        public void GetUnsignedLargeIntegerValue(ref _tagpropertykey key, out ulong pValue)
-        {
-            _values.GetUnsignedLargeIntegerValue(ref key, out pValue);
-        }
-
         public void SetUnsignedLargeIntegerValue(ref _tagpropertykey key, ulong Value)
         {
             _values.SetUnsignedLargeIntegerValue(ref key, Value);

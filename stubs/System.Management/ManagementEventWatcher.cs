@@ -31,24 +31,20 @@ namespace System.Management
         public ManagementBaseObject NewEvent { get; private set; }
     }
 
-    public class ManagementEventWatcher : IDisposable
+    public class ManagementEventWatcher
     {
         private const string CreationEvent = "__InstanceCreationEvent";
         private const string DeletionEvent = "__InstanceDeletionEvent";
 
         private readonly object _lock = new object();
         private Timer _timer;
+        private readonly WqlEventQuery _query;
         private Dictionary<string, ManagementObject> _known;
 
         public ManagementEventWatcher(ManagementScope scope, WqlEventQuery query)
         {
-            Scope = scope;
-            Query = query;
+            _query = query;
         }
-
-        public ManagementScope Scope { get; private set; }
-
-        public WqlEventQuery Query { get; private set; }
 
         public event EventArrivedEventHandler EventArrived;
 
@@ -64,7 +60,7 @@ namespace System.Management
                     return;
                 }
                 _known = ReadInstances() ?? new Dictionary<string, ManagementObject>();
-                TimeSpan interval = Query.WithinInterval > TimeSpan.Zero ? Query.WithinInterval : TimeSpan.FromSeconds(1);
+                TimeSpan interval = _query.WithinInterval > TimeSpan.Zero ? _query.WithinInterval : TimeSpan.FromSeconds(1);
                 _timer = new Timer(Poll, null, interval, interval);
             }
         }
@@ -81,17 +77,12 @@ namespace System.Management
             }
         }
 
-        public void Dispose()
-        {
-            Stop();
-        }
-
         private Dictionary<string, ManagementObject> ReadInstances()
         {
             try
             {
                 var result = new Dictionary<string, ManagementObject>(StringComparer.OrdinalIgnoreCase);
-                foreach (ManagementObject obj in PnPDeviceSource.Read(PnPDeviceSource.ClassFromQuery(Query.Condition, true)))
+                foreach (ManagementObject obj in PnPDeviceSource.Read(PnPDeviceSource.ClassFromQuery(_query.Condition, true)))
                 {
                     result[(string)obj["DeviceID"]] = obj;
                 }
@@ -124,11 +115,11 @@ namespace System.Management
                     return;
                 }
 
-                if (string.Equals(Query.EventClassName, CreationEvent, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(_query.EventClassName, CreationEvent, StringComparison.OrdinalIgnoreCase))
                 {
                     changed = current.Where(p => !_known.ContainsKey(p.Key)).Select(p => p.Value).ToList();
                 }
-                else if (string.Equals(Query.EventClassName, DeletionEvent, StringComparison.OrdinalIgnoreCase))
+                else if (string.Equals(_query.EventClassName, DeletionEvent, StringComparison.OrdinalIgnoreCase))
                 {
                     changed = _known.Where(p => !current.ContainsKey(p.Key)).Select(p => p.Value).ToList();
                 }
@@ -154,7 +145,7 @@ namespace System.Management
                 EventArrivedEventHandler handler = EventArrived;
                 if (handler != null)
                 {
-                    handler(this, new EventArrivedEventArgs(new ManagementBaseObject(Query.EventClassName, properties)));
+                    handler(this, new EventArrivedEventArgs(new ManagementBaseObject(properties)));
                 }
             }
         }

@@ -14,13 +14,10 @@ namespace System.Management
     {
         public ManagementScope(string path)
         {
-            Path = path;
             Options = new ConnectionOptions();
         }
 
-        public string Path { get; private set; }
-
-        public ConnectionOptions Options { get; set; }
+        public ConnectionOptions Options { get; private set; }
     }
 
     public class ManagementObjectSearcher : IDisposable
@@ -29,11 +26,8 @@ namespace System.Management
 
         public ManagementObjectSearcher(string scope, string queryString)
         {
-            Scope = new ManagementScope(scope);
             _queryString = queryString;
         }
-
-        public ManagementScope Scope { get; private set; }
 
         /// <summary>
         /// Runs the query now and returns the instances found.
@@ -49,7 +43,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable, IDisposable
+    public class ManagementObjectCollection : IEnumerable
     {
         private readonly List<ManagementObject> _items;
 
@@ -58,18 +52,9 @@ namespace System.Management
             _items = items;
         }
 
-        public int Count
-        {
-            get { return _items.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return _items.GetEnumerator();
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

@@ -10,13 +10,10 @@ namespace System.Management
     {
         private readonly PropertyDataCollection _properties;
 
-        internal ManagementBaseObject(string className, IEnumerable<PropertyData> properties)
+        internal ManagementBaseObject(IEnumerable<PropertyData> properties)
         {
-            ClassName = className;
             _properties = new PropertyDataCollection(properties);
         }
-
-        internal string ClassName { get; private set; }
 
         public PropertyDataCollection Properties
         {
@@ -39,8 +36,8 @@ namespace System.Management
 
     public class ManagementObject : ManagementBaseObject
     {
-        internal ManagementObject(string className, IEnumerable<PropertyData> properties)
-            : base(className, properties)
+        internal ManagementObject(IEnumerable<PropertyData> properties)
+            : base(properties)
         {
         }
     }
@@ -53,7 +50,7 @@ namespace System.Management
             Value = value;
         }
 
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         public object Value { get; private set; }
     }
@@ -70,11 +67,6 @@ namespace System.Management
         internal PropertyData Find(string name)
         {
             return _items.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
-        }
-
-        public int Count
-        {
-            get { return _items.Count; }
         }
 
         public IEnumerator GetEnumerator()

@@ -55,8 +55,7 @@ namespace System.Management
                 var properties = new List<PropertyData>();
                 properties.Add(new PropertyData("DeviceID", fields[0].Trim()));
                 properties.Add(new PropertyData("Name", fields.Length > 1 ? fields[1].Trim() : null));
-                properties.Add(new PropertyData("CreationClassName", PnPEntityClass));
-                result.Add(new ManagementObject(PnPEntityClass, properties));
+                result.Add(new ManagementObject(properties));
             }
             return result;
         }

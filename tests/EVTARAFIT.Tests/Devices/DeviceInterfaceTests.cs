@@ -167,7 +167,7 @@ namespace EVTARAFIT.Tests.Devices
         }
 
         [Fact]
-        public void DeviceInterface_NoReplyTimesOut_SameValueNotReported_DisconnectRefusesAndReleases()
+        public void DeviceInterface_NoReplyTimesOut_SameValueNotReported_ErrorFlagged_DisconnectClosesAndRefuses()
         {
             var loop = new StreamLoopback<byte[]>();
             var device = new FakeDevice(loop);
@@ -206,6 +206,20 @@ namespace EVTARAFIT.Tests.Devices
             {
                 di.Dispose();
             }
+        }
+
+        [Fact]
+        public void DeviceInterface_Dispose_TerminatesTheOutputQueueWorker()
+        {
+            var loop = new StreamLoopback<byte[]>();
+            var di = new DefaultDeviceInterface(new MessageStreamAdapter(loop.Left), new InputAdapter(), new OutputAdapter(), new TextConverter());
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            object outQueue = typeof(DefaultDeviceInterface).GetField("_outMsgQueue", flags).GetValue(di);
+            var worker = (EVTARA.FIT.DotNetCommons.Threading.ThreadProcQueue<DeviceMessage>)typeof(OutputMessageQueue).GetField("_queue", flags).GetValue(outQueue);
+
+            di.Dispose();
+
+            Assert.Equal(EVTARA.FIT.DotNetCommons.Threading.PauseableThreadState.Terminated, worker.State);
         }
     }
 }

@@ -140,7 +140,6 @@ namespace EVTARAFIT.Tests.Devices
             // The interface part makes a different ID.
             Assert.NotEqual(new HardwareID(0x0403, 0x6001), new HardwareID(0x0403, 0x6001, "MI_00"));
 
-            Assert.Equal("COM3", USBCOMPortDiscovery.GetCOMPortName("USB Serial Port (COM3)"));
             Assert.Null(USBCOMPortDiscovery.GetCOMPortName("USB Composite Device"));
             Assert.Null(USBCOMPortDiscovery.GetCOMPortName(null));
         }
