@@ -52,6 +52,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             // A single DrawingVisual holds every line. It is exposed as the last visual child, so
             // it paints above the cell children and their backgrounds.
             myRenderer = new DrawingVisual();
+            AddVisualChild(myRenderer);
             // LayoutUpdated fires after any layout pass anywhere in the tree, not only this
             // grid's. So offsets are re-read and lines redrawn often. Keep the handler cheap.
             LayoutUpdated += new EventHandler(this_LayoutUpdated);
@@ -162,8 +163,6 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         {
             get
             {
-                // myRenderer is never added through AddVisualChild here, so WPF does not know it
-                // as a logical or visual parent of the renderer.
                 return base.VisualChildrenCount + 1;
             }
         }
