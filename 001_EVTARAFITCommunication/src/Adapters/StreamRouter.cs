@@ -195,6 +195,7 @@ namespace EVTARA.FIT.Communication.Adapters
             {
                 _inputs.Remove(name);
                 _outputs.Remove(name);
+                _outputsArray = _outputs.ToArray();
             }
             // False when the name was never mapped; the input and output removals before it are
             // then no-ops.

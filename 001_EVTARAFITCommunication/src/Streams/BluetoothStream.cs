@@ -356,9 +356,10 @@ namespace EVTARA.FIT.Communication.Streams
             {
                 if (_baseStream != null && !_disposing)
                 {
-                    // EndRead returns 0 when the remote side closes, and that case still starts
-                    // another read below.
+                    // EndRead returns 0 when the remote side closes: the stream is then disposed,
+                    // and no empty message is raised.
                     var bytesRead = _baseStream.EndRead(iResult);
+                    if (bytesRead == 0) { Dispose(); return; }
                     try
                     {
                         try

@@ -228,6 +228,8 @@ namespace EVTARA.FIT.Communication.Streams
                     // Any failure, including a bad port name or a port already in use, is logged
                     // and reported as false instead of thrown.
                     _isOpen = false;
+                    // A failed open leaves no DataReceived handler behind.
+                    _comPort.DataReceived -= comPort_DataReceived;
 
                     Logger.Warn(string.Format(
                             "Error opening SerialPort for port name {0}", _portName), err);

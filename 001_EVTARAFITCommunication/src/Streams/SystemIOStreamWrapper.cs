@@ -81,8 +81,8 @@ namespace EVTARA.FIT.Communication.Streams
 
                 if (readSize > 0) { Array.Copy(buffer, newBuffer, readSize); }
 
-                // Zero-length chunks also reach this hook, which is how subclasses see a closed
-                // peer. Returning null drops the chunk.
+                // Zero-length chunks also reach this hook, which is how a closed peer ends the
+                // stream. Returning null drops the chunk.
                 newBuffer = PreprocessBytesRead(newBuffer);
 
                 if (newBuffer != null && IsReading)
@@ -117,7 +117,15 @@ namespace EVTARA.FIT.Communication.Streams
             }
         }
 
-        protected virtual byte[] PreprocessBytesRead(byte[] data) { return data; }
+        /// <summary>
+        /// A zero-length read is the end of the stream: the stream is disposed and the chunk is
+        /// dropped.
+        /// </summary>
+        protected virtual byte[] PreprocessBytesRead(byte[] data)
+        {
+            if (data.Length == 0) { Dispose(); return null; }
+            return data;
+        }
         protected virtual void OnReadException(Exception ex)
         {
             Dispose();
@@ -228,11 +236,11 @@ namespace EVTARA.FIT.Communication.Streams
         }
         public virtual void Dispose()
         {
-            // Later calls return at once.
+            // Later calls return at once, including the one made when closing fails a pending read.
             if (IsDisposed) { return; }
+            IsDisposed = true;
             StopReading();
             if (_stream != null) { try { _stream.Close(); } catch { } }
-            IsDisposed = true;
             IsOpen = false;
             // Raised after IsDisposed and IsOpen are updated, so handlers see the closed state.
             if (Disposed != null) { Disposed(this, EventArgs.Empty); }

@@ -70,8 +70,10 @@ namespace EVTARA.FIT.Communication.Streams
             try
             {
                 // Blocks on a thread-pool thread until a client connects. Only one client is ever
-                // accepted.
-                _tcpClient = _tcpListener.AcceptTcpClient();
+                // accepted. A server disposed before this runs has no listener left.
+                TcpListener listener = _tcpListener;
+                if (listener == null) { return; }
+                _tcpClient = listener.AcceptTcpClient();
                 _tcpClient.ReceiveBufferSize = ReceiveBufferSize;
                 _tcpClient.SendBufferSize = SendBufferSize;
 
@@ -97,6 +99,11 @@ namespace EVTARA.FIT.Communication.Streams
                 {
                     throw;
                 }
+            }
+            catch (InvalidOperationException)
+            {
+                //Listener stopped or disposed before the accept began
+                return;
             }
         }
 

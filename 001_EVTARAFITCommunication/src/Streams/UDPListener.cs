@@ -69,8 +69,10 @@ namespace EVTARA.FIT.Communication.Streams
 
         public void Dispose()
         {
-            // The abort lands in ListenLoop, which catches it and returns.
+            // The abort lands in ListenLoop, which catches it and returns. Closing the client
+            // frees the port.
             if (_listenLoopThread != null) { _listenLoopThread.Abort(); }
+            _udpClient.Close();
         }
     }
 

@@ -111,6 +111,12 @@ namespace EVTARAFIT.Tests.Communication
             Assert.Equal(2, router.StreamCount);
             Assert.Throws<ArgumentException>(() => router.AddOutput("c"));
             Assert.Throws<ArgumentException>(() => router.AddStream("a", loops[2].Left));
+
+            // A removed output name is not sent to again when the name is mapped anew.
+            Assert.True(router.RemoveStream("b"));
+            router.AddStream("b", loops[2].Left);
+            router.Send("out3");
+            Assert.Single(far[2].Items);
         }
 
         [Fact]

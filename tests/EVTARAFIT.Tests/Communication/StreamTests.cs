@@ -122,18 +122,88 @@ namespace EVTARAFIT.Tests.Communication
                 Assert.True(unhandled.IsDisposed);
                 Assert.Throws<SocketException>(() => new TCPClientStream("127.0.0.1", Wait.FreeTcpPort()).Start());
                 handled.Dispose();
-
-                // Disposing a server that no client reached ends its pending accept quietly.
-                var idle = new TCPServerStream("127.0.0.1", Wait.FreeTcpPort());
-                Assert.True(idle.Start());
-                idle.Dispose();
-                Assert.True(idle.IsDisposed);
-                System.Threading.Thread.Sleep(200);
             }
             finally
             {
                 busy.Stop();
             }
+        }
+
+        /// <summary>Runs the accept that Start queues on the thread pool, at a time the test chooses.</summary>
+        private class LateAcceptServer : TCPServerStream
+        {
+            public LateAcceptServer(int port) : base("127.0.0.1", port) { }
+            public void AcceptNow() { Connect(); }
+        }
+
+        [Fact]
+        public void TcpServerStream_DisposedBeforeItsAcceptRuns_AcceptEndsQuietly()
+        {
+            // On the thread pool, an exception thrown here would end the process.
+            var server = new LateAcceptServer(Wait.FreeTcpPort());
+            Assert.True(server.Start());
+            server.Dispose();
+            server.AcceptNow();
+            Assert.False(server.IsConnected);
+        }
+
+        [Fact]
+        public void SystemIOStreamWrapper_EndOfStreamOrDispose_EndsReadingOnce_RaisesNoEmptyMessage()
+        {
+            foreach (bool dedicatedThread in new[] { false, true })
+            {
+                foreach (bool peerCloses in new[] { true, false })
+                {
+                    using (var pair = new SocketPair())
+                    {
+                        var wrapper = new SystemIOStreamWrapper(pair.Server.GetStream(), "socket") { UseDedicatedReadThread = dedicatedThread };
+                        var got = new Inbox<byte[]>();
+                        int disposedCount = 0;
+                        wrapper.MessageReceived += got.Add;
+                        wrapper.Disposed += (s, e) => System.Threading.Interlocked.Increment(ref disposedCount);
+                        Assert.True(wrapper.Open());
+
+                        if (peerCloses) { pair.Client.Close(); } else { wrapper.Dispose(); }
+                        Assert.True(Wait.Until(() => wrapper.IsDisposed, 2000), "not disposed, dedicated thread: " + dedicatedThread);
+                        System.Threading.Thread.Sleep(300);
+                        Assert.False(wrapper.IsOpen);
+                        Assert.Empty(got.Items);
+                        Assert.Equal(1, disposedCount);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void UdpListener_Dispose_ReleasesItsPort()
+        {
+            var endpoint = new IPEndPoint(IPAddress.Loopback, Wait.FreeUdpPort());
+            var listener = new UDPListener(endpoint);
+            listener.Start();
+            listener.Dispose();
+            Assert.DoesNotContain(System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners(), e => e.Port == endpoint.Port);
+        }
+
+        [Fact]
+        public void ComPortStream_FailedOpens_LeaveNoDataReceivedHandler()
+        {
+            var port = new System.IO.Ports.SerialPort("/dev/evtara-no-such-port");
+            var stream = new COMPortStream("/dev/evtara-no-such-port", port);
+            Func<int> handlers = () =>
+            {
+                // Mono's SerialPort keeps the DataReceived handlers in its Component event list, under its data_received key.
+                var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                var events = (System.ComponentModel.EventHandlerList)typeof(System.ComponentModel.Component).GetProperty("Events", flags).GetValue(port);
+                object key = typeof(System.IO.Ports.SerialPort).GetField("data_received", flags).GetValue(port);
+                Delegate handler = events[key];
+                return handler == null ? 0 : handler.GetInvocationList().Length;
+            };
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.False(stream.Open());
+            }
+            Assert.Equal(0, handlers());
+            stream.Dispose();
         }
     }
 
@@ -162,7 +232,9 @@ namespace EVTARAFIT.Tests.Communication
                 Assert.False(device.Authenticated);
                 var stream = new BluetoothStream(device, 256);
                 var got = new ByteInbox();
+                var chunks = new Inbox<byte[]>();
                 stream.MessageReceived += got.Add;
+                stream.MessageReceived += chunks.Add;
                 try
                 {
                     Assert.True(stream.Connect());
@@ -180,6 +252,11 @@ namespace EVTARAFIT.Tests.Communication
                     device.Refresh();
                     Assert.True(device.Authenticated);
                     Assert.True(device.Connected);
+
+                    // The device closing its side ends the stream, with no empty message.
+                    far.Close();
+                    Assert.True(Wait.Until(() => stream.IsDisposed));
+                    Assert.DoesNotContain(chunks.Items, c => c.Length == 0);
                 }
                 finally
                 {
