@@ -236,6 +236,7 @@ namespace EVTARA.FIT.Logging
 
                     loggingEvent.Fix = _effectiveFix;
                     _fitBinaryFormatter.Serialize(loggingEvent, _bitComplStream);
+                    ((CountingQuietTextWriter)QuietWriter).Count = Math.Max(0, _bitComplStream.Position - 1);
 
                     if (ImmediateFlush)
                     {

@@ -224,9 +224,11 @@ namespace EVTARA.FIT.DotNetCommons
                 hc = name.GetHashCode();
             if( types != null)
             {
+                // Combined so that the types and their order both count: XOR would cancel a
+                // type that appears twice.
                 foreach (Type t in types)
                 {
-                    hc ^= t.GetHashCode();
+                    hc = hc * 31 + t.GetHashCode();
                 }
             }
             return hc;

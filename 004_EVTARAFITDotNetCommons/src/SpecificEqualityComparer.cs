@@ -69,7 +69,7 @@ namespace EVTARA.FIT.DotNetCommons
             {
                 return ((Enum)x).Equals(y);
             }
-            return x == y;
+            return x.Equals(y);
         }
 
         public int GetHashCode(object obj)

@@ -74,7 +74,7 @@ namespace PortableDeviceApiLib
 
         public static ObjectIdMap GetIdMap(string contentFolder)
         {
-            string root = Path.GetFullPath(contentFolder);
+            string root = Path.GetFullPath(contentFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             lock (_idMaps)
             {
                 ObjectIdMap map;

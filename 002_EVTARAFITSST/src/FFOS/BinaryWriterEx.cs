@@ -10,5 +10,13 @@ namespace EVTARA.FIT.SST.FFOS
         public BinaryWriterEx(Stream output) : base(output)
         {
         }
+
+        /// <summary>
+        /// Writes a null string as an empty one, which <see cref="BinaryReaderEx"/> reads back.
+        /// </summary>
+        public override void Write(string value)
+        {
+            base.Write(value ?? string.Empty);
+        }
     }
 }

@@ -279,12 +279,13 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                 {
                     // Each element is moved to its index in target. Every element has a map entry,
                     // because the steps above removed whatever target lacks. After a move the
-                    // element now at i is checked again before going on.
+                    // element now at i is checked again before going on. A value held twice is
+                    // left where it is once an equal value stands at its index.
                     for (int i = 0; i < list.Count; i++)
                     {
                         T item = list[i];
                         int index = map[item];
-                        if (index != i)
+                        if (!EqualityComparer<T>.Default.Equals(list[index], item))
                         {
                             list.RemoveAt(i);
                             list.Insert(index, item);

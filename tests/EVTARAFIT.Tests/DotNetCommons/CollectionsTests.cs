@@ -148,6 +148,10 @@ namespace EVTARAFIT.Tests.DotNetCommons
             coll = new List<string> { "z", "X", "y" };
             coll.TransformCollection(new[] { "a", "b", "X", "c" }, true, "X");
             Assert.Equal(new[] { "a", "b", "X", "c" }, coll);
+            // a value held twice can't stand at one index: the call still returns
+            coll = new List<string> { "a", "b", "a" };
+            Assert.True(System.Threading.Tasks.Task.Run(() => coll.TransformCollection(new[] { "a", "b" }, true)).Wait(5000));
+            Assert.True(coll.SetEquals(new[] { "a", "b" }));
 
             var ints = new List<int> { 1, 2, 1, 3 };
             ints.ClearExcept(1);
@@ -177,6 +181,7 @@ namespace EVTARAFIT.Tests.DotNetCommons
             Assert.True(SpecificEqualityComparer.Instance.Equals((byte)2, 2L));
             Assert.False(SpecificEqualityComparer.Instance.Equals("1", 1));
             Assert.False(SpecificEqualityComparer.Instance.Equals(null, 0));
+            Assert.True(SpecificEqualityComparer.Instance.Equals(new DateTime(2026, 12, 13), new DateTime(2026, 12, 13)));
         }
 
         private class Wrapper : IWrapper<string>

@@ -21,6 +21,8 @@ namespace EVTARAFIT.Tests.DotNetCommons
         public string Describe() { return "named " + Name; }
         public int Add(int value) { return Size + value; }
         public string Add(string value) { return Name + value; }
+        public int Add(int a, int b) { return a + b; }
+        public string Add(string a, string b) { return a + b; }
     }
 
     public class ReadOnlyNamed
@@ -88,6 +90,12 @@ namespace EVTARAFIT.Tests.DotNetCommons
             string joined;
             Assert.True(wrapper.Invoke("Add", "!", out joined));
             Assert.Equal("hello!", joined);
+            // overloads whose parameter types differ only as a set each get their own method
+            object result;
+            Assert.True(wrapper.Invoke("Add", new[] { typeof(int), typeof(int) }, new object[] { 2, 3 }, out result));
+            Assert.Equal(5, result);
+            Assert.True(wrapper.Invoke("Add", new[] { typeof(string), typeof(string) }, new object[] { "a", "b" }, out result));
+            Assert.Equal("ab", result);
             Assert.False(wrapper.Invoke("Nope"));
 
             // RemotingUtils: server in another AppDomain, client proxy here

@@ -50,6 +50,17 @@ namespace EVTARAFIT.Tests.FiberChek
             AssertLine(line, new LineOverlay(reader));
             Assert.Equal(ms.Length, ms.Position);
 
+            // FAST without a Description: written as an empty string
+            ms = new MemoryStream();
+            writer = new BinaryWriterEx(ms);
+            new LineOverlay(0.1, 0.9, 0.2, 0.8, 2, Teal).FASTSerialize(writer);
+            new CircleOverlay { XCenter = 3, YCenter = 4, Radius = 5 }.FASTSerialize(writer);
+            writer.Flush();
+            ms.Position = 0;
+            reader = new BinaryReaderEx(ms);
+            Assert.Equal("", new LineOverlay(reader).Description);
+            Assert.Equal(5, new CircleOverlay(reader).Radius);
+
             // newer stored version than CurVersion
             ObjectMap map = new ObjectMap(new PropertyMap(), FrameworkTypeMappers.Mappers);
             line.MapTo(map);

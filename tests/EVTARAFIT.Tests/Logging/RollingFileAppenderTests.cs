@@ -155,5 +155,25 @@ namespace EVTARAFIT.Tests.Logging
             Assert.True(File.Exists(Path.Combine(folder, "roll.log")));
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void RollingFileAppender_FITBinaryFormat_RollsBySize()
+        {
+            string folder = LogTestUtil.NewTempFolder();
+            EVTARARollingFileAppender appender = NewAppender(folder, StreamFormat.FITBinary);
+            appender.RollingStyle = log4net.Appender.RollingFileAppender.RollingMode.Size;
+            appender.MaximumFileSize = "1KB";
+            appender.MaxSizeRollBackups = 2;
+            appender.ActivateOptions();
+            ILog log = LogTestUtil.NewLogger("RollFIT", appender);
+            for (int i = 0; i < 8; i++)
+            {
+                log.Info(i + new string('x', 1100));
+            }
+            log.Logger.Repository.Shutdown();
+
+            Assert.True(File.Exists(Path.Combine(folder, "app.log.1")), string.Join(", ", Directory.GetFiles(folder).Select(Path.GetFileName)));
+            Directory.Delete(folder, true);
+        }
     }
 }
