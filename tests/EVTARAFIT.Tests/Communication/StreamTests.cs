@@ -189,20 +189,15 @@ namespace EVTARAFIT.Tests.Communication
         {
             var port = new System.IO.Ports.SerialPort("/dev/evtara-no-such-port");
             var stream = new COMPortStream("/dev/evtara-no-such-port", port);
-            Func<int> handlers = () =>
-            {
-                // Mono's SerialPort keeps the DataReceived handlers in its Component event list, under its data_received key.
-                var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-                var events = (System.ComponentModel.EventHandlerList)typeof(System.ComponentModel.Component).GetProperty("Events", flags).GetValue(port);
-                object key = typeof(System.IO.Ports.SerialPort).GetField("data_received", flags).GetValue(port);
-                Delegate handler = events[key];
-                return handler == null ? 0 : handler.GetInvocationList().Length;
-            };
             for (int i = 0; i < 3; i++)
             {
                 Assert.False(stream.Open());
             }
-            Assert.Equal(0, handlers());
+            // Mono's SerialPort keeps the DataReceived handlers in its Component event list, under its data_received key.
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var events = (System.ComponentModel.EventHandlerList)typeof(System.ComponentModel.Component).GetProperty("Events", flags).GetValue(port);
+            Delegate handler = events[typeof(System.IO.Ports.SerialPort).GetField("data_received", flags).GetValue(port)];
+            Assert.Equal(0, handler == null ? 0 : handler.GetInvocationList().Length);
             stream.Dispose();
         }
     }
