@@ -338,9 +338,9 @@ namespace EVTARA.FIT.FiberChek.Graphix
             // Clears the previous image and metadata first. Tags set through SetTextTag are kept
             // and will override the new file's tags on the next Save.
             Dispose();
-            // The file is opened without sharing, so no other handle can change it between the two
-            // reads.
-            using (var fs = System.IO.File.Open(filePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            // The file is opened for reading and shared with readers only, so no other handle can
+            // change it between the two reads.
+            using (var fs = System.IO.File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 this.Image = GraphicsEngine.Current.FromStream(fs);
 

@@ -119,7 +119,9 @@ namespace EVTARAFIT.Tests.FiberChek
             png.Save(path);
 
             PngImageBase loaded = new PngImageBase();
-            loaded.Load(path);
+            // a viewer still reading the file doesn't stop the load
+            using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                loaded.Load(path);
             Assert.Equal("Fiber end face", loaded.GetTextTag("Title"));
             Assert.Equal("pass", loaded.GetTextTag("Comment"));
             Assert.Equal(17, loaded.Image.Width);
