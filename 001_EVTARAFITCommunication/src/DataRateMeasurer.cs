@@ -125,14 +125,15 @@ namespace EVTARA.FIT.Communication
             int t, c;
             lock (_lock)
             {
+                // A tick that runs after StopSampling adds nothing, so SaveData can write the list.
+                if (!_isSampling) { return; }
                 // The count is read and reset under the same lock so bytes that arrive in between
                 // are neither lost nor counted twice.
                 t = Environment.TickCount - _samplingStartTime;
                 c = _curByteCount;
                 _curByteCount = 0;
+                _sampleData.Add(new [] { t, c });
             }
-
-            _sampleData.Add(new [] { t, c });
         }
         #endregion
     }

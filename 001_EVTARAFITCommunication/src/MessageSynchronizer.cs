@@ -115,7 +115,11 @@ namespace EVTARA.FIT.Communication
       // finds its reader.
       LinkedListNode<WaitEntry> node = Enqueue(waitEntry);
       if (send)
-        _sender.Send(msg);
+      {
+        // A failed send leaves no entry behind to take later messages.
+        try { _sender.Send(msg); }
+        catch { Remove(node); throw; }
+      }
 
       bool received = Wait(waitHandle, timeout);
       // The removal runs later on the thread pool, so a message can still be assigned to this

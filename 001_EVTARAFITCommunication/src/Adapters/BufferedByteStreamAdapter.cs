@@ -48,7 +48,7 @@ namespace EVTARA.FIT.Communication.Adapters
             // allocate buffers
             if (_sendBufferSize > 0)
             {
-                // One fixed buffer reused for every full packet sent.
+                // Replaced after each full packet is sent, since the inner stream may keep it.
                 _sendBuffer = new byte[_sendBufferSize];
             }
             if (_receiveBufferSize > 0)
@@ -125,6 +125,7 @@ namespace EVTARA.FIT.Communication.Adapters
                 if (_sendPos == _sendBufferSize)
                 {
                     InnerStream.Send(_sendBuffer);
+                    _sendBuffer = new byte[_sendBufferSize];
                     _sendPos = 0;
                 }
             }
@@ -181,9 +182,9 @@ namespace EVTARA.FIT.Communication.Adapters
                 _receivePos += copyLen;
                 if (_receivePos == _receiveBufferSize)
                 {
-                    // Handlers receive the adapter's own buffer, which is overwritten by the next
-                    // message's bytes.
+                    // Handlers may keep the raised buffer, so a new one takes the next bytes.
                     RaiseOuterMessageReceived(_receiveBuffer);
+                    _receiveBuffer = new byte[_receiveBufferSize];
                     _receivePos = 0;
                 }
             }

@@ -146,9 +146,9 @@ namespace EVTARA.FIT.Communication.Adapters
             }
             else
             {
-                // Without a configured prefix the inner stream's ConnectionString is used, which
-                // requires InnerStream to be non-null at this point.
-                prefix = string.Format("{0}: ", InnerStream.ConnectionString);
+                // Without a configured prefix the inner stream's ConnectionString is used; with no
+                // inner stream it is empty.
+                prefix = string.Format("{0}: ", ConnectionString);
             }
 
             // Both tags pad to the same width ("Read:  " and "Write: "), so payloads line up in

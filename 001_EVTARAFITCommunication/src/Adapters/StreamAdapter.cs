@@ -76,9 +76,9 @@ namespace EVTARA.FIT.Communication.Adapters
         {
             if (_innerStream != innerStream)
             {
-                // Unlike the receive- and send-only adapters, this detaches the previous stream
-                // recursively when a new one is assigned.
-                Detach(true);
+                // Like the receive- and send-only adapters, this only removes our handler from the
+                // previous stream, which others may still use.
+                Detach(false);
                 _innerStream = innerStream;
 
                 if (_innerStream != null)

@@ -88,9 +88,11 @@ namespace EVTARA.FIT.Communication.ObjectProxies
 
         protected override void FirstChanceHandler(ref InterfaceMessage msg)
         {
-            // Marks the value initialized as soon as a message for this header arrives.
+            // Marks the value initialized as soon as a message for this header arrives, with its
+            // payload already stored so that Value never reads the previous one.
             if (_messageType != msg.Header) { return; }
 
+            _returnedValue = msg.Payload;
             ValueInitialized = true;
         }
 

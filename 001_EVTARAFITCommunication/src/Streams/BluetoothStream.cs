@@ -225,8 +225,7 @@ namespace EVTARA.FIT.Communication.Streams
             // Iterate through each service record to find PowerCheck.
             string serviceAlias = "unknown";
             int channel = -1;
-            // Only the channel and name of the last record survive this loop; earlier records are
-            // overwritten.
+            // Stops at the named service; if none has that name, the last record's channel is used.
             foreach (ServiceRecord rec in recs)
             {
                 channel = ServiceRecordHelper.GetRfcommChannelNumber(rec);
@@ -239,14 +238,15 @@ namespace EVTARA.FIT.Communication.Streams
                 catch(KeyNotFoundException e)
                 { Logger.Warn("The key couldn't be found for record: " + rec.AttributeIds.Aggregate("", (string a, ServiceAttributeId b) => { return a + " " + b.ToString(); }), e); };
 
+                if (serviceName.Equals(serviceAlias, StringComparison.InvariantCulture)) { break; }
             }
             if (serviceAlias == null)
                 Logger.Warn("No service name for device {0}", bdiDevice.DeviceName);
 
 
 
-            // Bails out only when the last record is the named service and has no channel.
-            // Otherwise a channel of -1 goes on to the cast below.
+            // Bails out only when the named service has no channel. Otherwise a channel of -1 goes
+            // on to the cast below.
             if (serviceName.Equals(serviceAlias, StringComparison.InvariantCulture) && channel == -1)
             {
                 Logger.Warn("No service port for device {0}", bdiDevice.DeviceName);
@@ -286,10 +286,12 @@ namespace EVTARA.FIT.Communication.Streams
                     Logger.Warn("Get stream socket exception: {0}", err);
                 }
             }
-            // The client is closed on failure, so IsConnected reports false afterwards.
+            // The client is closed on failure, so IsConnected reports false afterwards; a new one
+            // lets a later Connect retry.
             if (netStream == null)
             {
                 _blueToothClient.Close();
+                _blueToothClient = new BluetoothClient();
             }
             _connectedBDIInfo = bdiDevice;
             return netStream;

@@ -270,10 +270,10 @@ namespace EVTARA.FIT.Communication.Streams
                     // Reads only what is buffered at this moment, so one device message may arrive
                     // split over several events.
                     var count = _comPort.BytesToRead;
-                    // A pooled array may be longer than count. Only the first count bytes are
-                    // filled, but the whole array goes to the listeners.
+                    // Read may return fewer than count bytes; listeners get only the bytes read.
                     var buffer = _useByteArrayPool ? ByteArrayPool.Next(count) : new byte[count];
-                    _comPort.Read(buffer, 0, count);
+                    int read = _comPort.Read(buffer, 0, count);
+                    if (read < count) { Array.Resize(ref buffer, read); }
                     if (MessageReceived != null)
                     {
                         foreach (EventHandler45<byte[]> handler in MessageReceived.GetInvocationList())

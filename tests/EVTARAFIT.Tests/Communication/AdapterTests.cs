@@ -167,10 +167,11 @@ namespace EVTARAFIT.Tests.Communication
         {
             var loop = new StreamLoopback<byte[]>();
             var wire = new List<byte[]>();
-            loop.Right.MessageReceived += (s, m) => wire.Add((byte[])m.Clone());
+            // Both ends keep the arrays they are given, uncopied.
+            loop.Right.MessageReceived += (s, m) => wire.Add(m);
             var buffered = new BufferedByteStreamAdapter(loop.Left, 4, 3);
             var rx = new List<byte[]>();
-            buffered.MessageReceived += (s, m) => rx.Add((byte[])m.Clone());
+            buffered.MessageReceived += (s, m) => rx.Add(m);
 
             buffered.Send(new byte[] { 1 });
             Assert.Empty(wire);
@@ -237,14 +238,24 @@ namespace EVTARAFIT.Tests.Communication
             logging.FilterNonASCIIArrays = true;
             loop.Right.Send(new byte[] { 0xFF });
             logging.Send(new byte[] { 0x41 });
+            // With no inner stream and no prefix, Send still logs and drops the message.
+            logging.LoggedMessagePrefix = null;
+            logging.Detach(false);
+            logging.Send(new byte[] { 0x42 });
 
             var events = memory.GetEvents();
-            Assert.Equal(new[] { "COM9: Write: hi", "COM9: Read:  0A FF", "> Write: 41" }, events.Select(e => e.RenderedMessage));
+            Assert.Equal(new[] { "COM9: Write: hi", "COM9: Read:  0A FF", "> Write: 41", ": Write: 42" }, events.Select(e => e.RenderedMessage));
             Assert.All(events, e => Assert.Equal(Level.Trace, e.Level));
             Assert.Equal(Encoding.UTF8.GetBytes("hi\r\n"), wire.Items[0]);
             Assert.Equal(new byte[] { 0x0A, 0xFF }, rx.Items[0]);
             Assert.Equal(2, rx.Items.Length);
             logger.RemoveAppender(memory);
+        }
+
+        private class ReadaptingAdapter : BufferedByteStreamAdapter
+        {
+            public ReadaptingAdapter(IMessageStream<byte[]> inner) : base(inner, 0, 0) { }
+            public void Adapt(IMessageStream<byte[]> inner) { AdaptProtected(inner); }
         }
 
         [Fact]
@@ -272,6 +283,12 @@ namespace EVTARAFIT.Tests.Communication
             Assert.Equal(1, disposedEvents);
             Assert.True(loop2.Left.IsDisposed);
             Assert.False(top.Open());
+
+            // A new inner stream only unhooks the adapter from the old one, which others still use.
+            var loop3 = new StreamLoopback<byte[]>();
+            var shared = new BufferedByteStreamAdapter(loop3.Left, 0, 0);
+            new ReadaptingAdapter(shared).Adapt(new StreamLoopback<byte[]>().Left);
+            Assert.Same(loop3.Left, shared.InnerStream);
         }
     }
 }

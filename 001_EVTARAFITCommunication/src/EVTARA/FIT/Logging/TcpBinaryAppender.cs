@@ -77,9 +77,10 @@ namespace EVTARA.FIT.Logging
             if (_tcpClient != null)
             {
                 // The handler is removed before disposing so the old client's Disposed event does
-                // not clear the flag for the new one.
+                // not clear the flag for the new one; it is cleared here until the new one connects.
                 _tcpClient.Disposed -= new EventHandler(tcpClient_Disposed);
                 _tcpClient.Dispose();
+                _isConnected = false;
             }
 
             // Throws if RemotePort is null or not numeric, so activation fails before any
