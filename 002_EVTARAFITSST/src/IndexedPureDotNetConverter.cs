@@ -125,6 +125,12 @@ namespace EVTARA.FIT.SST
                 return true;
             }
 
+            // The Base64 case of FromUnderlyingType: a valid Base64 string can be read as binary.
+            if (value is string && targetType == typeof(byte[]))
+            {
+                return SSTUtils.ConvertSimpleType(value, SSTType.Binary) != null;
+            }
+
             if (targetType == typeof(IPropertyMap))
             {
                 return (value is IDictionary<string, object>) || (value is IPropertyMap);

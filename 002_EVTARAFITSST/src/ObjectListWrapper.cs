@@ -40,8 +40,7 @@ namespace EVTARA.FIT.SST
         #region IList<T> Members
 
         /// <summary>
-        /// Compares with Equals on the left operand, so a stored 5L does not match an int 5 and
-        /// lookups can miss items the indexer would convert.
+        /// Compares with Equals on the left operand.
         /// </summary>
         private static bool AreEqual(object obj0, object obj1)
         {
@@ -51,9 +50,10 @@ namespace EVTARA.FIT.SST
 
         private int _IndexOf(object item)
         {
+            // Items are compared as the indexer reads them, so a stored 5L matches an int 5.
             for (int i = 0; i < this._list.Count; i++)
             {
-                if (AreEqual(item, this._list[i]))
+                if (AreEqual(item, this[i]))
                 {
                     return i;
                 }

@@ -143,13 +143,17 @@ namespace EVTARA.FIT.SST
 					var value = item;
 					if (value is IDictionary<string, object>)
 					{
-						// Nested collections are copied one level deep; containers further down
-						// stay shared with the source.
-						value = new Dictionary<string, object>((IDictionary<string, object>)value);
+						// Nested collections are copied at every depth, so no container stays
+						// shared with the source.
+						PropertyMap mapCopy = new PropertyMap();
+						mapCopy.CopyFrom(new PropertyMap((IDictionary<string, object>)value));
+						value = mapCopy.InternalMap;
 					}
 					else if (value is IList<object>)
 					{
-						value = new List<object>((IList<object>)value);
+						PropertyList listCopy = new PropertyList();
+						listCopy.CopyFrom(new PropertyList((IList<object>)value));
+						value = listCopy._list;
 					}
 
 					_list.Add(value);

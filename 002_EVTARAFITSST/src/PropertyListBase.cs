@@ -183,13 +183,9 @@ namespace EVTARA.FIT.SST
 		{
 			AddProperty(value);
 		}
-		/// <summary>
-		/// This check asks for string rather than DateTimeOffset, unlike the map's CanGetDate which
-		/// asks for DateTimeOffset.
-		/// </summary>
 		public virtual bool CanGetDate(int index)
 		{
-			return CanGetProperty<string>(index);
+			return CanGetProperty<DateTimeOffset>(index);
 		}
 
 		public virtual byte[] GetBinary(int index)

@@ -204,11 +204,15 @@ namespace EVTARA.FIT.SST
                     object val = entry.Value;
                     if (val is IDictionary<string, object>)
                     {
-                        val = new Dictionary<string, object>( (IDictionary<string, object>) val);
+                        PropertyMap mapCopy = new PropertyMap();
+                        mapCopy.CopyFrom(new PropertyMap((IDictionary<string, object>)val));
+                        val = mapCopy._map;
                     }
                     else if (val is IList<object>) 
                     {
-                        val = new List<object>((IList<object>)val);
+                        PropertyList listCopy = new PropertyList();
+                        listCopy.CopyFrom(new PropertyList((IList<object>)val));
+                        val = listCopy.InternalList;
                     }
                     _map.Add(entry.Key, val);
                 }

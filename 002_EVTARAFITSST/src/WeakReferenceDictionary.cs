@@ -15,10 +15,10 @@ namespace EVTARA.FIT.SST
         #region Members & constructors
 
         /// <summary>
-        /// Entries are keyed by the comparer's hash code alone, so two distinct keys with equal
-        /// hash codes share one slot and a second Add of such a key throws.
+        /// Entries are keyed by a <see cref="WeakKey"/>, so distinct keys with equal hash codes keep
+        /// their own entries.
         /// </summary>
-        private Dictionary<int, WeakKeyValuePair<K, V>> _innerDict;
+        private Dictionary<WeakKey, WeakKeyValuePair<K, V>> _innerDict;
         private IEqualityComparer<K> _keyComparer;
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace EVTARA.FIT.SST
         public WeakReferenceDictionary(IEqualityComparer<K> keyComparer)
         {
             this._keyComparer = keyComparer;
-            this._innerDict = new Dictionary<int, WeakKeyValuePair<K, V>>();
+            this._innerDict = new Dictionary<WeakKey, WeakKeyValuePair<K, V>>();
         }
 
         #endregion
@@ -50,7 +50,7 @@ namespace EVTARA.FIT.SST
         private List<WeakKeyValuePair<K, V>> PruneAndRetrieveAll()
         {
             List<WeakKeyValuePair<K, V>> list = new List<WeakKeyValuePair<K, V>>();
-            foreach (KeyValuePair<int, WeakKeyValuePair<K, V>> kvp in _innerDict.ToList())
+            foreach (KeyValuePair<WeakKey, WeakKeyValuePair<K, V>> kvp in _innerDict.ToList())
             {
                 if (!kvp.Value.IsAlive)
                 {
@@ -71,10 +71,11 @@ namespace EVTARA.FIT.SST
 
         public void Add(K key, V value)
         {
-            // Adding a key whose hash is already present throws from the inner dictionary, even if
-            // that older entry is no longer alive.
-            int hashCode = _keyComparer.GetHashCode(key);
-            this._innerDict.Add(hashCode, new WeakKeyValuePair<K, V>(key, value));
+            // Only a live entry of an equal key makes the inner dictionary throw; TryGetValue drops
+            // a dead one first.
+            V dummy;
+            this.TryGetValue(key, out dummy);
+            this._innerDict.Add(new WeakKey(key, _keyComparer), new WeakKeyValuePair<K, V>(key, value));
         }
 
         public bool ContainsKey(K key)
@@ -93,8 +94,7 @@ namespace EVTARA.FIT.SST
 
         public bool Remove(K key)
         {
-            int hashCode = _keyComparer.GetHashCode(key);
-            return this._innerDict.Remove(hashCode);
+            return this._innerDict.Remove(new WeakKey(key, _keyComparer));
         }
 
         /// <summary>
@@ -103,9 +103,9 @@ namespace EVTARA.FIT.SST
         /// </summary>
         public bool TryGetValue(K key, out V value)
         {
-            int hashCode = _keyComparer.GetHashCode(key);
+            WeakKey weakKey = new WeakKey(key, _keyComparer);
             WeakKeyValuePair<K, V> wkvp;
-            if (this._innerDict.TryGetValue(hashCode, out wkvp))
+            if (this._innerDict.TryGetValue(weakKey, out wkvp))
             {
                 if (wkvp.IsAlive)
                 {
@@ -114,7 +114,7 @@ namespace EVTARA.FIT.SST
                 }
                 else
                 {
-                    this._innerDict.Remove(hashCode);
+                    this._innerDict.Remove(weakKey);
                 }
             }
 
@@ -138,26 +138,26 @@ namespace EVTARA.FIT.SST
             {
                 // A dead entry is removed before the read, so a collected key throws
                 // KeyNotFoundException just like an absent one instead of returning a stale value.
-                int hashCode = _keyComparer.GetHashCode(key);
+                WeakKey weakKey = new WeakKey(key, _keyComparer);
                 // call this._innerDict.Remove if the object has been garbage collected
-                if (this._innerDict.ContainsKey(hashCode) && !this._innerDict[hashCode].IsAlive)
+                if (this._innerDict.ContainsKey(weakKey) && !this._innerDict[weakKey].IsAlive)
                 {
-                    this._innerDict.Remove(hashCode);
+                    this._innerDict.Remove(weakKey);
                 }
-                return (this._innerDict[hashCode].Value);
+                return (this._innerDict[weakKey].Value);
             }
             set 
             {
-                int hashCode = _keyComparer.GetHashCode(key);
-                // Assigning to an existing slot keeps the old key reference and replaces only the
-                // value's weak reference.
-                if (this._innerDict.ContainsKey(hashCode))
+                WeakKey weakKey = new WeakKey(key, _keyComparer);
+                // Assigning to an existing entry of an equal key keeps the old key reference and
+                // replaces only the value's weak reference.
+                if (this._innerDict.ContainsKey(weakKey))
                 {
-                    this._innerDict[hashCode].Value = value;
+                    this._innerDict[weakKey].Value = value;
                 }
                 else
                 {
-                    this._innerDict.Add(hashCode, new WeakKeyValuePair<K, V>(key, value));
+                    this._innerDict.Add(weakKey, new WeakKeyValuePair<K, V>(key, value));
                 }
             }
         }
@@ -222,6 +222,50 @@ namespace EVTARA.FIT.SST
         {
             return this.GetEnumerator();
         }
+        #endregion
+
+        #region WeakKey
+
+        /// <summary>
+        /// Holds a key weakly with the comparer's hash code of it. Two are equal when they are the
+        /// same instance or the comparer finds both live keys equal, so a collected key matches
+        /// nothing but its own entry.
+        /// </summary>
+        private class WeakKey
+        {
+            private WeakReference _keyRef;
+            private int _hashCode;
+            private IEqualityComparer<K> _keyComparer;
+
+            public WeakKey(K key, IEqualityComparer<K> keyComparer)
+            {
+                this._keyRef = new WeakReference(key);
+                this._hashCode = keyComparer.GetHashCode(key);
+                this._keyComparer = keyComparer;
+            }
+
+            public override int GetHashCode()
+            {
+                return this._hashCode;
+            }
+
+            public override bool Equals(object obj)
+            {
+                WeakKey other = obj as WeakKey;
+                if (other == null)
+                {
+                    return false;
+                }
+                if (ReferenceEquals(this, other))
+                {
+                    return true;
+                }
+                K key = (K)this._keyRef.Target;
+                K otherKey = (K)other._keyRef.Target;
+                return key != null && otherKey != null && this._keyComparer.Equals(key, otherKey);
+            }
+        }
+
         #endregion
 
         #region WeakKeyValuePair

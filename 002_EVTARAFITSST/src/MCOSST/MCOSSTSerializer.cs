@@ -94,9 +94,12 @@ namespace EVTARA.FIT.SST.MCOSST
         /// </summary>
         public void SetRawJSON(string json)
         {                  
-            _data = new PropertyMap();
+            // Read into a new map first, so malformed JSON leaves the current data and flags as
+            // they were.
+            IPropertyMap data = new PropertyMap();
 
-            SSTUtils.ReadJSONString(json, _data);           
+            SSTUtils.ReadJSONString(json, data);           
+            _data = data;
 
             _deserializationReady = true;
             _serializationReady = false;

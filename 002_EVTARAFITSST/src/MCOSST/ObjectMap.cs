@@ -118,8 +118,8 @@ namespace EVTARA.FIT.SST.MCOSST
         public T GetObject<T>(string name)
         {
             // Both the nested and the top-level path must reach the decrement. On an exception the
-            // counter is reset to 0 so the next top-level call starts clean. Nested calls do not
-            // reset it, and leave that to the outermost frame.
+            // top-level call resets the counter to 0 so the next top-level call starts clean; a
+            // nested call takes back its own step, since its caller may catch and carry on.
             StackLevel++;
             T res;
 
@@ -142,7 +142,15 @@ namespace EVTARA.FIT.SST.MCOSST
             }
             else
             {
-                res = DoGetObject<T>(name);
+                try
+                {
+                    res = DoGetObject<T>(name);
+                }
+                catch
+                {
+                    StackLevel--;
+                    throw;
+                }
             }
 
             StackLevel--;
@@ -169,7 +177,15 @@ namespace EVTARA.FIT.SST.MCOSST
             }
             else 
             {
-                DoSetObject(name, obj);
+                try
+                {
+                    DoSetObject(name, obj);
+                }
+                catch
+                {
+                    StackLevel--;
+                    throw;
+                }
             }
             StackLevel--;
         }
@@ -200,7 +216,15 @@ namespace EVTARA.FIT.SST.MCOSST
             }
             else 
             {
-                res = DoGetCollection<T>(name);
+                try
+                {
+                    res = DoGetCollection<T>(name);
+                }
+                catch
+                {
+                    StackLevel--;
+                    throw;
+                }
             }
 
             StackLevel--;
@@ -227,7 +251,15 @@ namespace EVTARA.FIT.SST.MCOSST
             }
             else 
             {
-                DoSetCollection<T>(name, collection);
+                try
+                {
+                    DoSetCollection<T>(name, collection);
+                }
+                catch
+                {
+                    StackLevel--;
+                    throw;
+                }
             }
             StackLevel--;
         }
@@ -255,7 +287,15 @@ namespace EVTARA.FIT.SST.MCOSST
             }
             else 
             {
-                res = GetObject<T>(this);
+                try
+                {
+                    res = GetObject<T>(this);
+                }
+                catch
+                {
+                    StackLevel--;
+                    throw;
+                }
             }
             StackLevel--;
             return res;
@@ -286,7 +326,15 @@ namespace EVTARA.FIT.SST.MCOSST
             }
             else 
             {
-                SetObject(obj, this);
+                try
+                {
+                    SetObject(obj, this);
+                }
+                catch
+                {
+                    StackLevel--;
+                    throw;
+                }
             }
             StackLevel--;
         }       
@@ -377,11 +425,14 @@ namespace EVTARA.FIT.SST.MCOSST
                 ObjectMap dest = new ObjectMap(null, _mappers, false, _root);
                 foreach (T o in collection)
                 {
+                    // A null element is kept as a null slot, which DoGetCollection reads back as null.
+                    if (o == null)
+                    {
+                        list.AddString(null);
+                        continue;
+                    }
                     IPropertyMap propMap = list.AddNewPropertyMap();
                     dest._data = propMap;
-                    // SetObject returns early for null, so a null element becomes an empty map,
-                    // not a null entry. When read back it goes through GetObject and is not
-                    // returned as null.
                     SetObject(o, dest);
                 }
             }

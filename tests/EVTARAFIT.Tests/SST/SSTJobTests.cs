@@ -84,7 +84,7 @@ namespace EVTARAFIT.Tests.SST
             Assert.Equal(SSTType.PropertyMap, listEntries[2].Type);
             Assert.IsAssignableFrom<IPropertyMap>(listEntries[2].Value);
 
-            // CopyFrom replaces the content; nested containers are copies one level deep.
+            // CopyFrom replaces the content; nested containers are copied at every depth.
             var copy = new PropertyMap();
             copy.SetString("old", "gone");
             copy.CopyFrom(map);
@@ -92,11 +92,16 @@ namespace EVTARAFIT.Tests.SST
             Assert.Equal(map.PropertyCount, copy.PropertyCount);
             copy.GetPropertyMap("child").SetString("name", "changed");
             Assert.Equal("inner", map.GetPropertyMap("child").GetString("name"));
+            copy.GetPropertyList("list").GetPropertyMap(2).SetInt("deep", 10);
+            Assert.Equal(9, l.GetPropertyMap(2).GetInt("deep"));
 
+            l.GetPropertyMap(2).SetNewPropertyList("inner");
             var listCopy = new PropertyList();
             listCopy.CopyFrom(l);
             Assert.Equal(l.Count, listCopy.Count);
             Assert.Equal("seven", listCopy.GetString(1));
+            listCopy.GetPropertyMap(2).GetPropertyList("inner").AddInt(1);
+            Assert.Equal(0, l.GetPropertyMap(2).GetPropertyList("inner").Count);
 
             // A source of another implementation goes through SSTUtils.Copy.
             var fromJson = new PropertyMap();
@@ -236,9 +241,7 @@ namespace EVTARAFIT.Tests.SST
             var lines = actual.Lines.ToArray();
             Assert.Equal(3, lines.Length);
             Assert.Equal("A", lines[0].Sku);
-            // A null element is written as an empty map, so it comes back as an empty object.
-            Assert.NotNull(lines[1]);
-            Assert.Null(lines[1].Sku);
+            Assert.Null(lines[1]);
             Assert.Equal(3, lines[2].Qty);
         }
 
@@ -266,6 +269,10 @@ namespace EVTARAFIT.Tests.SST
             var copy = new int[4];
             ints.CopyTo(copy, 1);
             Assert.Equal(new[] { 0, 1, 5, 7 }, copy);
+            // The stored long is found as the int the indexer reads.
+            Assert.True(ints.Contains(7));
+            Assert.True(ints.Remove(7));
+            Assert.Equal(2, list.Count);
 
             var strings = new PropertyList().AsStringList();
             strings.Add("a");

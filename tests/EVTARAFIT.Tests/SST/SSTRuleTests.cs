@@ -41,12 +41,17 @@ namespace EVTARAFIT.Tests.SST
             list.AddString("AQID");
             Assert.True(list.CanGetBinary(0));
             Assert.False(list.CanGetInt(0) || list.CanGetInt(1) || list.CanGetInt(-1));
+            Assert.False(list.CanGetDate(0));
 
-            // IndexedPureDotNetConverter decides scalars by a trial ChangeType.
+            // IndexedPureDotNetConverter decides scalars by a trial ChangeType; a Base64 string
+            // reads as binary.
             var indexed = new IndexedPropertyMap();
             indexed["num"] = "12";
             indexed["word"] = "abc";
+            indexed["b64"] = "AQID";
             Assert.True(indexed.CanGetInt("num"));
+            Assert.True(indexed.CanGetBinary("b64"));
+            Assert.Equal(new byte[] { 1, 2, 3 }, indexed.GetBinary("b64"));
             Assert.False(indexed.CanGetInt("word") || indexed.CanGetBinary("word"));
             Assert.True(indexed.SetNewPropertyMap("m") != null && indexed.CanGetPropertyMap("m"));
 
@@ -198,10 +203,55 @@ namespace EVTARAFIT.Tests.SST
             Assert.Throws<MCOSSTException>(() => map.GetObject<NoMapConstructor>("line"));
             Assert.Throws<MCOSSTException>(() => map.GetCollection<Line>("line"));
 
+            // A nested miss that the reader catches leaves the counter where it was.
+            data.SetNewPropertyMap("opt");
+            data.SetNewPropertyMap("bad").SetBool("fail", true);
+            Assert.Null(map.GetObject<OptionalPart>("opt").Part);
+            Assert.Throws<MCOSSTException>(() => map.GetObject<OptionalPart>("bad"));
+
             // A mapper keyed at a base type writes derived objects.
             var baseKeyed = new ObjectMap(new PropertyMap(), new Dictionary<Type, IObjectMapper> { { typeof(object), new AnyMapper() } });
             baseKeyed.SetObject("v", new Version(4, 5));
             Assert.Equal("4.5", baseKeyed.GetPropertyMap("v").GetString("Text"));
+        }
+
+        [Fact]
+        public void ConverterWrapperCache_WeakReferenceDictionary_KeysSharingAHashCodeKeepOwnEntries()
+        {
+            var type = typeof(PropertyMap).Assembly.GetType("EVTARA.FIT.SST.WeakReferenceDictionary`2");
+            var dict = (IDictionary<object, object>)Activator.CreateInstance(type.MakeGenericType(typeof(object), typeof(object)));
+            object one = 1, oneLong = 1L, oneUnsigned = 1u;
+            dict.Add(one, "int");
+            object value;
+            Assert.False(dict.TryGetValue(oneLong, out value) || dict.ContainsKey(oneLong));
+            Assert.False(dict.Remove(oneLong));
+            dict[oneLong] = "long";
+            dict.Add(oneUnsigned, "uint");
+            Assert.Equal("int", dict[one]);
+            Assert.Equal("long", dict[oneLong]);
+            Assert.Equal(3, dict.Count);
+        }
+
+        public class OptionalPart : IObjectMappable
+        {
+            public Line Part;
+
+            public OptionalPart(IObjectMap data)
+            {
+                try
+                {
+                    Part = data.GetObject<Line>("part");
+                }
+                catch (MCOSSTException)
+                {
+                }
+                if (data.HasProperty("fail"))
+                    throw new InvalidOperationException();
+            }
+
+            public void MapTo(IObjectMap data)
+            {
+            }
         }
 
         public class NoMapConstructor : IObjectMappable
