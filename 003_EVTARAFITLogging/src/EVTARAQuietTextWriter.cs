@@ -50,13 +50,15 @@ namespace EVTARA.FIT.Logging
 			{
 				try
 				{
-					// The range from index through count is inverted in place.
-					for (int i = index; i < index + count; i++)
+					// The range from index through count is inverted into a copy; the caller's array
+					// stays as it was.
+					char[] inverted = new char[count];
+					for (int i = 0; i < count; i++)
 					{
-						buffer[i] = EVTARAQuietTextWriter.InvertChar(buffer[i]);
+						inverted[i] = EVTARAQuietTextWriter.InvertChar(buffer[index + i]);
 					}
 
-					base.Write(buffer, index, count);
+					base.Write(inverted, 0, count);
 				}
 				catch (Exception e)
 				{
@@ -71,8 +73,6 @@ namespace EVTARA.FIT.Logging
 			{
 				try
 				{
-					// Passes a fresh copy of the string, because the array overload changes the
-					// array it is given.
 					this.Write(str.ToCharArray(), 0, str.Length);
 				}
 				catch (Exception e)

@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -215,6 +216,7 @@ namespace EVTARA.FIT.Logging
 
                     _serializer.Serialize(_bitComplStream, loggingEvent);
                     ((CountingQuietTextWriter)QuietWriter).Count = Math.Max(0, _bitComplStream.Position - 1);
+                    LockingModel.ReleaseLock();
                 }
             }
             else if (Format == StreamFormat.FITBinary)
@@ -242,6 +244,7 @@ namespace EVTARA.FIT.Logging
                     {
                         stream.Flush();
                     }
+                    LockingModel.ReleaseLock();
                 }
             }
             else
@@ -284,6 +287,7 @@ namespace EVTARA.FIT.Logging
                     {
                         Stream stream = LockingModel.AcquireLock();
                         _serializer.Serialize(stream, _serialFormatProperties);
+                        LockingModel.ReleaseLock();
                     }
 
                     //Start up a thread to handle managing the backup logs (deleting old and compressing stale)
@@ -299,6 +303,7 @@ namespace EVTARA.FIT.Logging
                     lock (this)
                     {
                         FITBinaryFormatter.WriteFileHeader(this.LockingModel.AcquireLock());
+                        this.LockingModel.ReleaseLock();
                     }
 
                     //Start up a thread to handle managing the backup logs (deleting old and compressing stale)
@@ -475,7 +480,7 @@ namespace EVTARA.FIT.Logging
 
                         if (!isFitBinaryFile)
                         {
-                            BinaryFormatter serializer = new BinaryFormatter();
+                            BinaryFormatter serializer = new BinaryFormatter { Binder = new LogFileBinder() };
                             List<object> logEventsList = new List<object>();
                             IDictionary<string, object> headerObject = serializer.Deserialize(stream) as IDictionary<string, object>;
                             metadata = headerObject;
@@ -496,7 +501,9 @@ namespace EVTARA.FIT.Logging
                             if (readStream != null)
                             {
                                 long lastEventStart = stream.Position;
-                                while (stream.Position < stream.Length)
+                                // The decompressor reads ahead of the events it gives, so a compressed
+                                // stream is read until an event fails at its end.
+                                while (readStream is GZipStream || stream.Position < stream.Length)
                                 {
                                     try
                                     {
@@ -623,10 +630,10 @@ namespace EVTARA.FIT.Logging
             fields.Add(data.ExceptionString);
             fields.Add(data.Identity);
             fields.Add(data.Level.Value.ToString("X"));
-            fields.Add(data.LocationInfo.ClassName);
-            fields.Add(data.LocationInfo.FileName);
-            fields.Add(data.LocationInfo.LineNumber);
-            fields.Add(data.LocationInfo.MethodName);
+            fields.Add(data.LocationInfo?.ClassName);
+            fields.Add(data.LocationInfo?.FileName);
+            fields.Add(data.LocationInfo?.LineNumber);
+            fields.Add(data.LocationInfo?.MethodName);
             fields.Add(data.LoggerName);
             fields.Add(data.Message);
             fields.Add(data.ThreadName);
@@ -636,7 +643,7 @@ namespace EVTARA.FIT.Logging
             //Serialize properties
             BinaryFormatter serializer = new BinaryFormatter();
             MemoryStream stream = new MemoryStream();
-            serializer.Serialize(stream, data.Properties);
+            serializer.Serialize(stream, data.Properties ?? new PropertiesDictionary());
             string serializedProperties = Encoding.Unicode.GetString(stream.ToArray());
 
             fields.Add(serializedProperties);
@@ -675,6 +682,25 @@ namespace EVTARA.FIT.Logging
                     return;
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Lets a log file bring in only the types that log files hold: log4net's and this assembly's,
+    /// and the header's dictionary and version.
+    /// </summary>
+    class LogFileBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type != null && (type == typeof(Dictionary<string, object>) || type == typeof(KeyValuePair<string, object>) ||
+                type == EqualityComparer<string>.Default.GetType() || type == typeof(Version) ||
+                (!type.IsGenericType && (type.Assembly == typeof(LoggingEvent).Assembly || type.Assembly == typeof(LogFileBinder).Assembly))))
+            {
+                return type;
+            }
+            throw new SerializationException("A log file holds no " + typeName);
         }
     }
 

@@ -130,7 +130,16 @@ namespace EVTARA.FIT.Logging
 			if (stream.Position + 1 > stream.Length)
 				return null;
 
-			int record_length = Read7BitEncodedInt(stream);
+			int record_length;
+			try
+			{
+				record_length = Read7BitEncodedInt(stream);
+			}
+			catch (FormatException)
+			{
+				// A damaged length, or one cut short by the end of the stream
+				return null;
+			}
 			if (record_length < 0)
 				return null;
 

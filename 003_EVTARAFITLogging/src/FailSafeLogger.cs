@@ -189,9 +189,10 @@ namespace EVTARA.FIT.Logging
 					// unlocked.
 					stream = File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
 				}
-				catch (IOException)
+				catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
 				{
 					//the file is unavailable because it is:
+					//read-only, or access to it is denied
 					//still being written to
 					//or being processed by another thread
 					//or does not exist (has already been processed)

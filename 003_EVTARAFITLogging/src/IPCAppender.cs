@@ -33,6 +33,12 @@ namespace EVTARA.FIT.Logging
 				_comNode.Dispose();
 				_comNode = null;
 			}
+			// End the message loop thread and its hidden form
+			if (_appContext != null)
+			{
+				_appContext.ExitThread();
+				_appContext = null;
+			}
 			_needsActivateOptions = true;
 		}
 
@@ -88,6 +94,7 @@ namespace EVTARA.FIT.Logging
 			{
 				_comNode.Disconnect();
 				_comNode.Dispose();
+				_comNode = null;
 
 				// Close a message loop thread
 				if (_appContext != null)

@@ -67,6 +67,15 @@ namespace EVTARAFIT.Tests.Logging
             Assert.True(new FITBinaryFormatter().ReadLogFile(new MemoryStream(bytes), out read));
             Assert.Equal(new[] { "one", "three" }, read.Select(e => e.RenderedMessage));
 
+            // A file cut short inside the length of its last record keeps the records before it.
+            file = new MemoryStream();
+            new FITBinaryFormatter().WriteLogFile(file, new[] { NewEvent("one", Level.Info), NewEvent(new string('x', 200), Level.Info) });
+            bytes = file.ToArray();
+            byte[] header = FITBinaryFormatter.LoggingEventHeaderBytes.Select(b => (byte)~b).ToArray();
+            int last = Enumerable.Range(0, bytes.Length - 3).Last(i => bytes.Skip(i).Take(4).SequenceEqual(header));
+            Assert.True(new FITBinaryFormatter().ReadLogFile(new MemoryStream(bytes, 0, last + 5), out read));
+            Assert.Equal(new[] { "one" }, read.Select(e => e.RenderedMessage));
+
             // Not a log file, and a reserved block larger than what follows.
             Assert.False(new FITBinaryFormatter().ReadLogFile(new MemoryStream(new byte[] { 1, 2, 3, 4, 0 }), out read));
             MemoryStream tooLong = new MemoryStream();
@@ -106,6 +115,8 @@ namespace EVTARAFIT.Tests.Logging
             char[] parts = "ab".ToCharArray();
             writer.Write(parts, 0, 1);
             writer.Write(parts, 1, 1);
+            // The caller's array is left as it was, so writing it again gives the same text.
+            writer.Write(parts);
             writer.WriteLine("ü€");
             string text = once.ToString();
             Assert.Equal('\r', text[5]);
@@ -114,7 +125,7 @@ namespace EVTARAFIT.Tests.Logging
 
             StringWriter twice = new StringWriter();
             newWriter(twice).Write(text);
-            Assert.Equal("Hello\r\nZabü€" + Environment.NewLine, twice.ToString());
+            Assert.Equal("Hello\r\nZababü€" + Environment.NewLine, twice.ToString());
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using EVTARA.FIT.Logging;
 using log4net;
@@ -14,7 +15,7 @@ namespace EVTARAFIT.Tests.Logging
 {
     public class RollingFileAppenderTests
     {
-        private static EVTARARollingFileAppender NewAppender(string folder, StreamFormat format)
+        private static EVTARARollingFileAppender NewAppender(string folder, StreamFormat format, log4net.Appender.FileAppender.LockingModelBase lockingModel = null)
         {
             // The folder is given as two environment variables; each is expanded.
             Environment.SetEnvironmentVariable("EVTARA_TEST_PARENT", Path.GetDirectoryName(folder));
@@ -27,6 +28,7 @@ namespace EVTARAFIT.Tests.Logging
                 Format = format,
                 Encoding = Encoding.UTF8,
                 Layout = new PatternLayout("%level %logger %message%newline"),
+                LockingModel = lockingModel,
             };
             appender.ActivateOptions();
             return appender;
@@ -75,6 +77,29 @@ namespace EVTARAFIT.Tests.Logging
         }
 
         [Fact]
+        public void RollingFileAppender_BinaryFormatsWithMinimalLock_ReleaseFileAfterHeaderAndEachEvent()
+        {
+            foreach (StreamFormat format in new[] { StreamFormat.Binary, StreamFormat.FITBinary })
+            {
+                string folder = LogTestUtil.NewTempFolder();
+                string path = Path.Combine(folder, "app.log");
+                EVTARARollingFileAppender appender = NewAppender(folder, format, new log4net.Appender.FileAppender.MinimalLock());
+                // Another writer may open the file between the header and each event.
+                File.Open(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite).Dispose();
+                ILog log = LogTestUtil.NewLogger("Minimal." + format, appender);
+                log.Info("first");
+                File.Open(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite).Dispose();
+                log.Info("second");
+                log.Logger.Repository.Shutdown();
+
+                IList<LoggingEvent> events;
+                Assert.True(EVTARARollingFileAppender.OpenLogFile(path, out events), format.ToString());
+                Assert.Equal(new[] { "first", "second" }, events.Select(e => e.RenderedMessage));
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void RollingFileAppender_SaveLogFileThenOpenLogFile_RoundTripsEventsAndMetadata()
         {
             string folder = LogTestUtil.NewTempFolder();
@@ -97,6 +122,64 @@ namespace EVTARAFIT.Tests.Logging
             Assert.Equal("OTDR-1", metadata["Device"]);
             Assert.Equal("Bitwise Complement", metadata["BinaryFormat"]);
             Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void RollingFileAppender_OpenLogFile_GzipHeaderReadToTheEnd_UnexpectedTypeNotRead()
+        {
+            string folder = LogTestUtil.NewTempFolder();
+            string path = Path.Combine(folder, "gzip.log");
+            BinaryFormatter formatter = new BinaryFormatter();
+            using (FileStream file = File.Create(path))
+            {
+                formatter.Serialize(file, new Dictionary<string, object> { { "Version", new Version("1.0") }, { "Compression", "GZip" } });
+                using (GZipStream gzip = new GZipStream(file, CompressionMode.Compress))
+                {
+                    foreach (string message in new[] { "one", "two", "three" })
+                    {
+                        LoggingEvent e = new LoggingEvent(typeof(RollingFileAppenderTests), null, "Gzip", Level.Info, message, null);
+                        e.Fix = FixFlags.All;
+                        formatter.Serialize(gzip, e);
+                    }
+                }
+            }
+            IList<LoggingEvent> events;
+            IDictionary<string, object> metadata;
+            Assert.True(EVTARARollingFileAppender.OpenLogFile(path, out events, out metadata));
+            Assert.Equal(new[] { "one", "two", "three" }, events.Select(e => e.RenderedMessage));
+            Assert.Equal("GZip", metadata["Compression"]);
+
+            // A header holding a type that log files don't hold is not read.
+            using (FileStream file = File.Create(path))
+            {
+                formatter.Serialize(file, new Dictionary<string, object> { { "Version", new System.Collections.ArrayList() } });
+            }
+            Assert.False(EVTARARollingFileAppender.OpenLogFile(path, out events, out metadata));
+            Assert.Null(metadata);
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void RollingFileAppender_SerializeToString_FixFlagsWithoutLocationOrProperties()
+        {
+            string folder = LogTestUtil.NewTempFolder();
+            EVTARARollingFileAppender appender = NewAppender(folder, StreamFormat.PlainText);
+            appender.FixFlagsString = "Message";
+            appender.ActivateOptions();
+            try
+            {
+                string[] fields = EVTARARollingFileAppender.SerializeToString(
+                    new LoggingEvent(typeof(RollingFileAppenderTests), null, "Text", Level.Warn, "hello", null)).Split('\uECEC');
+                Assert.Equal(new[] { "", "", "" }, fields.Skip(4).Take(3));
+                Assert.Equal(new[] { "Text", "hello" }, fields.Skip(8).Take(2));
+            }
+            finally
+            {
+                appender.FixFlagsString = "Message|ThreadName|LocationInfo|Exception|Properties";
+                appender.ActivateOptions();
+                appender.Close();
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
