@@ -107,47 +107,56 @@ namespace EVTARA.FIT.Devices
             _scanning = true;
             _inRangePollTimer.Stop();
 
-            // Remove disconnected streams.
-            foreach (var stream in Items.Values.ToList())
+            try
             {
-                // Refresh is called first because Connected is a cached value; without it a
-                // dropped link would still read as connected.
-                stream.DeviceInfo.Refresh();
-
-                if (!stream.DeviceInfo.Connected)
+                // Remove disconnected streams. The copy is taken under the lock, as Items requires.
+                List<BluetoothStream> streams;
+                lock (_collectionsLock)
                 {
-                    Logger.Debug("BluetoothStream not connected anymore.");
-                    _threadProcQueue.Enqueue(new DiscoveryItem(stream.DeviceInfo, false));
+                    streams = Items.Values.ToList();
                 }
-            }
-
-            // Add connected streams.
-            using (var bClient = new BluetoothClient())
-            {
-                // This asks for remembered and authenticated devices from the local cache, not
-                // unknown ones. Up to 255 results are returned.
-                foreach (var device in bClient.DiscoverDevices(255, true, true, false, false))
+                foreach (var stream in streams)
                 {
-                    if (IsMatch(device))
+                    // Refresh is called first because Connected is a cached value; without it a
+                    // dropped link would still read as connected.
+                    stream.DeviceInfo.Refresh();
+
+                    if (!stream.DeviceInfo.Connected)
                     {
-                        // _pendingConnections stops one device being queued on every tick while
-                        // its connect is still waiting. An entry is cleared only after a
-                        // successful connect, so a device that fails to connect is not queued by
-                        // the poll again.
-                        if (!device.Connected && !_pendingConnections.Contains(device) && IsInRange(device))
+                        Logger.Debug("BluetoothStream not connected anymore.");
+                        _threadProcQueue.Enqueue(new DiscoveryItem(stream.DeviceInfo, false));
+                    }
+                }
+
+                // Add connected streams.
+                using (var bClient = new BluetoothClient())
+                {
+                    // This asks for remembered and authenticated devices from the local cache, not
+                    // unknown ones. Up to 255 results are returned.
+                    foreach (var device in bClient.DiscoverDevices(255, true, true, false, false))
+                    {
+                        if (IsMatch(device))
                         {
-                            Logger.Debug("Queueing added device {0}", device.DeviceAddress);
-                            _pendingConnections.Add(device);
-                            _threadProcQueue.Enqueue(new DiscoveryItem(device, true));
+                            // _pendingConnections stops one device being queued on every tick while
+                            // its connect is still waiting. An entry is cleared only after a
+                            // successful connect, so a device that fails to connect is not queued by
+                            // the poll again.
+                            if (!device.Connected && !_pendingConnections.Contains(device) && IsInRange(device))
+                            {
+                                Logger.Debug("Queueing added device {0}", device.DeviceAddress);
+                                _pendingConnections.Add(device);
+                                _threadProcQueue.Enqueue(new DiscoveryItem(device, true));
+                            }
                         }
                     }
                 }
             }
-
-            // If a discovery call throws, these lines don't run, _scanning stays true and the
-            // timer stays stopped, so polling stops for good.
-            _scanning = false;
-            _inRangePollTimer.Start();
+            finally
+            {
+                // Runs even when a discovery call throws, so polling goes on.
+                _scanning = false;
+                _inRangePollTimer.Start();
+            }
         }
 
         /// <summary>
@@ -170,9 +179,9 @@ namespace EVTARA.FIT.Devices
         }
 
         /// <summary>
-        /// Runs on the queue thread under _collectionsLock. Duplicate arrivals for a known address
-        /// and removals for an unknown address are ignored, so queuing the same item twice does no
-        /// harm.
+        /// Runs on the queue thread under _collectionsLock. An arrival for a known address connects
+        /// nothing and reports success, and a removal for an unknown address is ignored, so queuing
+        /// the same item twice does no harm.
         /// </summary>
         private void ThreadProcRoutine(DiscoveryItem item)
         {
@@ -190,43 +199,58 @@ namespace EVTARA.FIT.Devices
                         // finishes.
                         _connecting = true;
 
-                        var btStream = NewBluetoothStream(deviceInfo);
-                        btStream.Connect();
-
-                        // Every path must Set ConnectWaitHandle, or PairAndConnect blocks for its
-                        // whole timeout.
-                        if (!btStream.IsConnected)
+                        try
                         {
-                            btStream.Dispose();
-                            Logger.Warn("Failed to connect BT stream " + address);
-                            item.Successful = false;
-                            if (item.ConnectWaitHandle != null)
+                            var btStream = NewBluetoothStream(deviceInfo);
+                            btStream.Connect();
+
+                            // Every path must Set ConnectWaitHandle, or PairAndConnect blocks for its
+                            // whole timeout.
+                            if (!btStream.IsConnected)
                             {
-                                item.ConnectWaitHandle.Set();
+                                btStream.Dispose();
+                                Logger.Warn("Failed to connect BT stream " + address);
+                                item.Successful = false;
+                                if (item.ConnectWaitHandle != null)
+                                {
+                                    item.ConnectWaitHandle.Set();
+                                }
+                            }
+                            else
+                            {
+                                _pendingConnections.Remove(deviceInfo);
+                                // The handler is attached only after a successful connect, so its
+                                // removal is queued only for streams that are in Items.
+                                btStream.Disposed += btStream_Disposed;
+
+                                Logger.Debug("Successfully connected BT stream " + address);
+
+                                Logger.Trace("Adding BT stream {0}...", address);
+                                this.AddItem(btStream);
+                                Logger.Trace("Added BT stream " + address);
+
+                                item.Successful = true;
+                                if (item.ConnectWaitHandle != null)
+                                {
+                                    item.ConnectWaitHandle.Set();
+                                }
                             }
                         }
-                        else
+                        finally
                         {
-                            _pendingConnections.Remove(deviceInfo);
-                            // The handler is attached only after a successful connect, so its
-                            // removal is queued only for streams that are in Items.
-                            btStream.Disposed += btStream_Disposed;
-
-                            Logger.Debug("Successfully connected BT stream " + address);
-
-                            Logger.Trace("Adding BT stream {0}...", address);
-                            this.AddItem(btStream);
-                            Logger.Trace("Added BT stream " + address);
-
-                            item.Successful = true;
-                            if (item.ConnectWaitHandle != null)
-                            {
-                                item.ConnectWaitHandle.Set();
-                            }
+                            // Cleared even when a connect call throws, or the poll would skip
+                            // every tick.
+                            _connecting = false;
                         }
-
-                        _connecting = false;
                         return;
+                    }
+
+                    // The address already has a stream, for example from an arrival the poll
+                    // queued earlier, so a waiting PairAndConnect is told it is connected.
+                    item.Successful = true;
+                    if (item.ConnectWaitHandle != null)
+                    {
+                        item.ConnectWaitHandle.Set();
                     }
                 }
                 else // Removal.

@@ -289,7 +289,8 @@ namespace EVTARA.FIT.Devices
 		/// <summary>
 		/// The old stream may already be broken, so errors while closing and disposing it are
 		/// ignored. Both queues are rebound before the new stream opens. Sends during the swap see
-		/// _isReconnecting and return false. Reconnected is raised outside the lock.
+		/// _isReconnecting and return false. If Open throws, the exception reaches the caller and a
+		/// later Connect can open the new stream. Reconnected is raised outside the lock.
 		/// </summary>
 		public void Reconnect(IDeviceIOStream ioStream)
 		{
@@ -316,9 +317,14 @@ namespace EVTARA.FIT.Devices
 				_outMsgQueue.Reconnect(_ioStream);
 				_inputThreadFunnel.Reconnect(_ioStream);
 
-				_ioStream.Open();
-
-				_isReconnecting = false;
+				try
+				{
+					_ioStream.Open();
+				}
+				finally
+				{
+					_isReconnecting = false;
+				}
 			}
 
 			OnReconnected(disconnectedStream, _ioStream);

@@ -84,9 +84,11 @@ namespace EVTARA.FIT.Devices
 
             lock (_syncLock)
             {
-                _inputs.Add(name);
-
-                OnInputAdded(name);
+                // A name already an input is subscribed already.
+                if (_inputs.Add(name))
+                {
+                    OnInputAdded(name);
+                }
             }
         }
 

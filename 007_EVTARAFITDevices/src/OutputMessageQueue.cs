@@ -16,6 +16,7 @@ namespace EVTARA.FIT.Devices
 		protected IOutputStreamAdapter _outAdapter;
 		protected ThreadProcQueue< DeviceMessage > _queue;
 		protected readonly object _lock;
+		protected int _syncWaitTimeOut = 5000;
 
 		#region Events
 
@@ -63,6 +64,22 @@ namespace EVTARA.FIT.Devices
 
 		public event EventHandler SyncWaitTimedOut;
 
+		/// <summary>
+		/// How long, in milliseconds, the worker waits for a message's WaitHandle before it raises
+		/// SyncWaitTimedOut and goes on with the queue.
+		/// </summary>
+		public int SyncWaitTimeOut
+		{
+			get
+			{
+				return _syncWaitTimeOut;
+			}
+			set
+			{
+				_syncWaitTimeOut = value;
+			}
+		}
+
 		#endregion
 
 		/// <summary>
@@ -89,10 +106,9 @@ namespace EVTARA.FIT.Devices
 			// to a device and expect synchronous behavior get it automatically.
 			if ( msg.WaitHandle != null )
 			{
-				// WaitOne with no timeout only returns once signalled, so this branch cannot be
-				// reached as written. SyncWaitTimedOut would also need a subscriber to have any
-				// effect.
-				if ( !msg.WaitHandle.WaitOne() )
+				// A handle not signalled within SyncWaitTimeOut raises SyncWaitTimedOut, and the
+				// queue goes on.
+				if ( !msg.WaitHandle.WaitOne( _syncWaitTimeOut ) )
 				{
 					if ( SyncWaitTimedOut != null )
 					{

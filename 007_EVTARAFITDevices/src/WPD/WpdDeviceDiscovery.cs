@@ -31,6 +31,7 @@ namespace EVTARA.FIT.Devices.WPD
         private Timer _pollTimer;
         private Form _backgroundForm;
         private object _lock;
+        private ManualResetEvent _pumpStarted = new ManualResetEvent( false );
         /// <summary>
         /// The last known set of device IDs. Each poll is compared with it to find which devices
         /// were added and which were removed.
@@ -53,6 +54,10 @@ namespace EVTARA.FIT.Devices.WPD
             var pumpThread = new Thread( winFormsThread );
             pumpThread.SetApartmentState( ApartmentState.STA );
             pumpThread.Start();
+
+            // Items may be requested, or Dispose called, as soon as this returns, so the form, its
+            // handle and the context must exist by then.
+            _pumpStarted.WaitOne();
         }
 
         /// <summary>
@@ -79,6 +84,11 @@ namespace EVTARA.FIT.Devices.WPD
             _pollTimer.Tick += pollTimer_Tick;
             _pollTimer.Start();
 
+            // The handle is created here, on this thread, so InvokeRequired is right for callers
+            // on other threads before the loop has shown the form.
+            var handle = _backgroundForm.Handle;
+            _pumpStarted.Set();
+
             Application.Run( _appContext );
         }
 
@@ -92,8 +102,8 @@ namespace EVTARA.FIT.Devices.WPD
         private string[] GetConnectedDevices()
         {
             // Every WPD manager call is moved onto the form's thread, so the COM manager is only
-            // ever used from that STA thread. InvokeRequired needs the form's handle to exist;
-            // before that it may return false.
+            // ever used from that STA thread. The constructor waits until the form's handle
+            // exists, which InvokeRequired needs.
             if ( _backgroundForm.InvokeRequired )
             {
                 return (string[])_backgroundForm.Invoke( (Func< string[] >)GetConnectedDevices );
@@ -123,18 +133,19 @@ namespace EVTARA.FIT.Devices.WPD
         }
 
         /// <summary>
-        /// The flag drops overlapping calls, but it is checked before the lock. Both the timer and
-        /// PreviewGetAvailableItems can call this.
+        /// Overlapping calls are dropped, not made to wait: both the timer and
+        /// PreviewGetAvailableItems can call this, and the call in progress may be invoking onto
+        /// the other caller's thread. The flag drops a nested call on the thread that holds the lock.
         /// </summary>
         private void Reenumerate()
         {
            // Don't reenumerate more than once at a time.
-            if ( _reenumerating )
+            if ( _reenumerating || !Monitor.TryEnter( _lock ) )
             {
                 return;
             }
 
-            lock ( _lock )
+            try
             {
                 _needsInitialEnumeration = false;
             _reenumerating = true;
@@ -160,7 +171,12 @@ namespace EVTARA.FIT.Devices.WPD
                 );
             }
 
-            _reenumerating = false;
+            }
+            finally
+            {
+                // Cleared even when a device manager call throws, or every later poll would return.
+                _reenumerating = false;
+                Monitor.Exit( _lock );
             }
         }
 
@@ -204,8 +220,8 @@ namespace EVTARA.FIT.Devices.WPD
         #region IDisposable Members
 
         /// <summary>
-        /// Stops the pump thread, which also stops polling. If the thread has not yet created the
-        /// context, nothing is stopped.
+        /// Stops the pump thread, which also stops polling. The constructor has waited for the
+        /// thread to create the context.
         /// </summary>
         public void Dispose()
         {

@@ -55,7 +55,9 @@ namespace EVTARA.FIT.Devices.WPD
 					// free the previous thisObject
 					thisObject = null;
 
-					// Fetches one ID at a time. numFetchedIds of 0 marks the end.
+					// Fetches one ID at a time. numFetchedIds of 0 marks the end; it is cleared first so
+					// that a Next that throws ends the loop too.
+					numFetchedIds = 0;
 					objectIds.Next( 1, out objectId, ref numFetchedIds );
 
 					if ( numFetchedIds > 0 )
@@ -77,7 +79,7 @@ namespace EVTARA.FIT.Devices.WPD
 					yield return thisObject;
 				}
 
-				// If Next throws, numFetchedIds keeps its previous value, so the loop keeps going.
+				// If only WrapObject throws, numFetchedIds is still 1, so the loop goes on to the next ID.
 				if(numFetchedIds == 0)
 					break;
 			}

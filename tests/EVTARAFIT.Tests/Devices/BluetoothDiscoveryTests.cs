@@ -87,5 +87,45 @@ namespace EVTARAFIT.Tests.Devices
                 File.Delete(file);
             }
         }
+
+        /// <summary>
+        /// A poll whose discovery call throws (a device list the radio can't read) keeps polling; an arrival
+        /// the poll queued for an address still tells a PairAndConnect queued behind it that it is connected.
+        /// </summary>
+        [Fact]
+        public void BluetoothDiscovery_PollAfterThrowingTick_AndPairAndConnectBehindPollArrival_Connect()
+        {
+            const int cod = 0x3E0108;
+            var peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            string file = Path.Combine(Path.GetTempPath(), "btd-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "unreadable\n");
+            Environment.SetEnvironmentVariable(Setting, file);
+            try
+            {
+                var disco = new BluetoothDiscovery(new[] { cod });
+                // The queue is paused so that PairAndConnect's arrival waits behind the one the poll queues.
+                object queue = typeof(BluetoothDiscovery).GetField("_threadProcQueue",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(disco);
+                Func<int> count = () => (int)queue.GetType().GetProperty("Count").GetValue(queue);
+                System.Threading.Thread.Sleep(2500);
+                queue.GetType().GetMethod("Pause").Invoke(queue, null);
+                File.WriteAllText(file, "00AA11BB22F1,Meter," + cod + "," + ((IPEndPoint)peer.LocalEndpoint).Port + ",paired");
+                Assert.True(Poll.Until(() => count() == 1));
+
+                var pair = System.Threading.Tasks.Task.Run(() => disco.PairAndConnect(disco.GetAllPairedDevices().Single()));
+                Assert.True(Poll.Until(() => count() == 2));
+                queue.GetType().GetMethod("Resume").Invoke(queue, null);
+                Assert.True(pair.Wait(10000));
+                Assert.True(pair.Result);
+                disco.GetAvailableItems().Single().Dispose();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(Setting, null);
+                peer.Stop();
+                File.Delete(file);
+            }
+        }
     }
 }

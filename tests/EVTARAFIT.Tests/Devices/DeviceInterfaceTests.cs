@@ -221,5 +221,83 @@ namespace EVTARAFIT.Tests.Devices
 
             Assert.Equal(EVTARA.FIT.DotNetCommons.Threading.PauseableThreadState.Terminated, worker.State);
         }
+
+        [Fact]
+        public void DeviceInterface_ReconnectToDeviceNotYetAvailable_SendsAfterConnect()
+        {
+            var loop = new StreamLoopback<byte[]>();
+            var di = new DefaultDeviceInterface(new MessageStreamAdapter(loop.Left), new InputAdapter(), new OutputAdapter(), new TextConverter());
+            var device = new EVTARA.FIT.Communication.Streams.StreamController<byte[]>();
+            bool available = false;
+            var sent = new BlockingCollection<byte[]>();
+            device.OpenCalled += (s, e) => { if (!available) { throw new System.IO.IOException("not yet available"); } };
+            device.MessageSent += (s, bytes) => sent.Add(bytes);
+            try
+            {
+                Assert.Throws<System.IO.IOException>(() => di.Reconnect(new MessageStreamAdapter(device)));
+                available = true;
+                di.Connect();
+                Assert.True(di.SendInterfaceMessage(new InterfaceMessage("Level")));
+                byte[] bytes;
+                Assert.True(sent.TryTake(out bytes, 5000));
+                Assert.Equal("Level", Encoding.ASCII.GetString(bytes));
+            }
+            finally
+            {
+                di.Dispose();
+            }
+        }
+
+        [Fact]
+        public void OutputMessageQueue_UnansweredSyncMessage_TimesOutAndSendsTheNext()
+        {
+            var loop = new StreamLoopback<byte[]>();
+            var sent = new BlockingCollection<string>();
+            loop.Right.MessageReceived += (s, bytes) => sent.Add(Encoding.ASCII.GetString(bytes));
+            var queue = new OutputMessageQueue(new MessageStreamAdapter(loop.Left));
+            int timedOut = 0;
+            queue.SyncWaitTimedOut += (s, e) => timedOut++;
+            queue.SyncWaitTimeOut = 200;
+            try
+            {
+                var unanswered = new DeviceMessage("a", Encoding.ASCII.GetBytes("A"));
+                unanswered.WaitHandle = new System.Threading.ManualResetEvent(false);
+                queue.SendDeviceMessage(unanswered);
+                queue.SendDeviceMessage(new DeviceMessage("b", Encoding.ASCII.GetBytes("B")));
+                string text;
+                Assert.True(sent.TryTake(out text, 5000));
+                Assert.True(sent.TryTake(out text, 5000));
+                Assert.Equal("B", text);
+                Assert.Equal(1, timedOut);
+            }
+            finally
+            {
+                queue.Dispose();
+            }
+        }
+
+        private class Router : DeviceIOStreamRouter
+        {
+            public Router(string name, IDeviceIOStream stream)
+            {
+                AddStream(name, stream);
+            }
+        }
+
+        [Fact]
+        public void DeviceIOStreamRouter_InputAddedTwice_RaisesEachReadOnce_RemovedOnce_RaisesNone()
+        {
+            var loop = new StreamLoopback<byte[]>();
+            var router = new Router("a", new MessageStreamAdapter(loop.Left));
+            int reads = 0;
+            router.DataRead += (s, e) => reads++;
+            router.AddInput("a");
+            router.AddInput("a");
+            loop.Right.Send(new byte[] { 1 });
+            Assert.Equal(1, reads);
+            router.RemoveInput("a");
+            loop.Right.Send(new byte[] { 2 });
+            Assert.Equal(1, reads);
+        }
     }
 }
