@@ -363,7 +363,9 @@ namespace EVTARA.FIT.Devices
         {
             if (SpecificEqualityComparer.Instance.Equals(_messageType, msg.MessageType))
             {
-                // Marks the value initialized before the base class stores the data.
+                // Stores the data before marking the value initialized, so Value never reads the
+                // previous one.
+                _returnedValue = msg.Data;
                 ValueInitialized = true;
             }
         }
