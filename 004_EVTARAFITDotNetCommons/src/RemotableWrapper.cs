@@ -21,7 +21,8 @@ namespace EVTARA.FIT.DotNetCommons
         /// <summary>
         /// A caching mechanism to allow subsequent access
         /// of a wrapping a nested object property to return the
-        /// same wrapper (by target hashcode).
+        /// same wrapper (by target hashcode, for that same target object;
+        /// another object with the same hashcode replaces the entry).
         /// </summary>
         private Dictionary<int, RemotableWrapper> _cache =
             new Dictionary<int, RemotableWrapper>();
@@ -45,13 +46,13 @@ namespace EVTARA.FIT.DotNetCommons
             RemotableWrapper wrapper = null;
             if (target != null)
             {
-                if (_cache.TryGetValue(target.GetHashCode(), out wrapper))
+                if (_cache.TryGetValue(target.GetHashCode(), out wrapper) && wrapper.GetTarget() == target)
                 {
                     return wrapper;
                 }
                 //else create a wrapper
                 wrapper = new RemotableWrapper(target);
-                _cache.Add(target.GetHashCode(), wrapper);  //cached
+                _cache[target.GetHashCode()] = wrapper;  //cached
             }
             return wrapper;
         }

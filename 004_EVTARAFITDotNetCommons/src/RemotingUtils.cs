@@ -31,10 +31,11 @@ namespace EVTARA.FIT.DotNetCommons
                 Hashtable propertyBag = new Hashtable();
                 propertyBag["port"] = port;
                 propertyBag["rejectRemoteRequests"] = true;
-                propertyBag["typeFilterLevel"] = TypeFilterLevel.Full;
+                propertyBag["typeFilterLevel"] = TypeFilterLevel.Low;
 
+                // Low: calls carry values; objects passed by reference, delegates and sponsors are refused
                 BinaryServerFormatterSinkProvider serverSinkProvider = new BinaryServerFormatterSinkProvider();
-                serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Full;
+                serverSinkProvider.TypeFilterLevel = TypeFilterLevel.Low;
 
                 IChannel channel = new TcpServerChannel(propertyBag, serverSinkProvider);
                 // secured wherever the channel supports it; Mono's tcp channels are not securable

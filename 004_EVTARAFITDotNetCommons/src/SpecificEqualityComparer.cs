@@ -43,6 +43,14 @@ namespace EVTARA.FIT.DotNetCommons
             return isNumType;
         }
 
+        /// <summary>
+        /// A number as a double; a char, which Convert.ToDouble refuses, gives its code.
+        /// </summary>
+        private static double ToDouble(object number)
+        {
+            return number is char ? (char)number : Convert.ToDouble(number);
+        }
+
         public bool Equals(object x, object y)
         {
             if (x == null && y == null)
@@ -59,7 +67,7 @@ namespace EVTARA.FIT.DotNetCommons
             }
             if (IsNumberType(x.GetType()) && IsNumberType(y.GetType()))
             {
-                return Convert.ToDouble(x) == Convert.ToDouble(y);
+                return ToDouble(x) == ToDouble(y);
             }
             if (x is bool && y is bool)
             {
@@ -76,6 +84,11 @@ namespace EVTARA.FIT.DotNetCommons
         {
             if (obj != null)
             {
+                // Numbers that Equals finds equal, such as 1 and 1.0, hash alike.
+                if (IsNumberType(obj.GetType()))
+                {
+                    return ToDouble(obj).GetHashCode();
+                }
                 return obj.GetHashCode();
             }
             //else

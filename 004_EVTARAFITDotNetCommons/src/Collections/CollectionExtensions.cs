@@ -238,8 +238,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
 
         /// <summary>
         /// Makes collection hold the same values as target, compared as sets because Except removes
-        /// duplicates. Reordering needs an IList and a target without duplicates or nulls, because
-        /// GetIndexMap builds a Dictionary.
+        /// duplicates; every copy of a value target lacks is removed. Reordering needs an IList and a
+        /// target without duplicates or nulls, because GetIndexMap builds a Dictionary.
         /// </summary>
         public static void TransformCollection<T>(this ICollection<T> collection
             , IEnumerable<T> target, bool ensureOrder, T avoidRemoveItem)
@@ -249,7 +249,7 @@ namespace EVTARA.FIT.DotNetCommons.Collections
             foreach (var item in insertTarget)
                 collection.Add(item);
             foreach (var item in removeTarget)
-                collection.Remove(item);
+                while (collection.Remove(item)) { }
             if (ensureOrder && collection is IList<T>)
             {
                 IList<T> list = collection as IList<T>;

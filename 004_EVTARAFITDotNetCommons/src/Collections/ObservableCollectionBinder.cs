@@ -73,8 +73,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                 if (_source != null)
                 {
                     _source.CollectionChanged -= new NotifyCollectionChangedEventHandler(source_CollectionChanged);
-                    _target.Clear();
                 }
+                _target.Clear();
 
                 _source = source;
 
@@ -172,7 +172,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         /// </summary>
         void target_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (_collectionChanging)
+            // With no source there is nothing to mirror into; setting a source replaces the target.
+            if (_collectionChanging || _source == null)
                 return;
 
             _collectionChanging = true;
@@ -201,7 +202,7 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                             {
                                 V item = (V)tmp;
 
-                                _source.RemoveAt(srcIndex++);
+                                _source.RemoveAt(srcIndex);
                             }
                         }
 

@@ -5,7 +5,9 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Windows.Forms;
@@ -15,7 +17,8 @@ namespace InterProcCom
   public class ComNode : IDisposable
   {
     public static readonly Guid ComNodeGuid = new Guid("BEF97902-3EA6-4339-84C8-B8CB9199500A");
-    private static readonly int IPC_MESSAGE = "IPC_MESSAGE".GetHashCode();
+    //// Registered like IPC_PING, so every process in the session gets the same value.
+    private static readonly int IPC_MESSAGE = (int)Win32.RegisterWindowMessage("IPC_MESSAGE");
     private NativeWindowImpl m_nativeWindow = null;
     private uint IPC_PING = (uint)Win32.RegisterWindowMessage("IPC_PING");
     public event Action<object> MessageReceived;
@@ -172,7 +175,27 @@ namespace InterProcCom
     {
       MemoryStream ms = new MemoryStream(bytes);
       BinaryFormatter bf = new BinaryFormatter();
+      bf.Binder = new ComNodeBinder();
       return bf.Deserialize(ms);
+    }
+
+    /// <summary>
+    /// Reads back only what ComNodes send: a Datagram, a ComNodeInfo and the types of their members. User data is
+    /// text (SingletonAppHelper's requests), which the formatter reads without binding a type; any other type throws.
+    /// </summary>
+    private class ComNodeBinder : SerializationBinder
+    {
+      private static readonly Type[] s_types = { typeof(Datagram), typeof(ComNodeInfo), typeof(MessageType), typeof(IntPtr) };
+
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+        foreach (Type type in s_types)
+        {
+          if (type.FullName == typeName && type.Assembly.GetName().Name == new AssemblyName(assemblyName).Name)
+            return type;
+        }
+        throw new SerializationException("Unexpected type in a ComNode message: " + typeName);
+      }
     }
     private static bool SendData(IntPtr receiver, byte[] data, int timeOutMS)
     {

@@ -170,6 +170,10 @@ namespace EVTARA.FIT.DotNetCommons.Native
             // Turns off the Vista-style dialog so the classic dialog, whose window messages and
             // child control IDs this class hooks, is shown instead.
             _dialog.AutoUpgradeEnabled = false;
+            // Each showing is a new native dialog: it is enlarged and its children looked up afresh.
+            _dialogShown = false;
+            _sizeAdjusted = false;
+            _fileNameCmbBxHandle = IntPtr.Zero;
             // The grabber must exist before ShowDialog blocks, because the dialog handle is only
             // reported when its hidden form loses activation to the dialog.
             ModalDialogHandleGrabber grabber = new ModalDialogHandleGrabber();
@@ -283,11 +287,11 @@ namespace EVTARA.FIT.DotNetCommons.Native
                     if (wp.flags > 0 && (wp.flags & (uint)WINDOWPOSFLAGS.NOSIZE) != (uint)WINDOWPOSFLAGS.NOSIZE)
                     {
                         User32.GetClientRect(_nativeWindow.Handle, out clientRect);
-                        // Only the first size change is enlarged by this control's height, so the
-                        // dialog grows just once rather than on every resize.
+                        // Only the first size change of each showing is enlarged by this control's
+                        // height, so the dialog grows just once rather than on every resize.
                         if (!_sizeAdjusted)
                         {
-                            // This code executes only the first time we are called.
+                            // This code executes only the first time we are called for this showing.
                             _sizeAdjusted = true;
                             wp.cy += this.Height;
                             // Writes the changed structure back into the message, so the system

@@ -114,22 +114,26 @@ namespace EVTARA.FIT.DotNetCommons.Threading
         // The scan removes entries whose queue has been collected. It stops at the first match, so
         // dead entries after it are left for a later call.
         ThreadProcQueue queue = null;
-        // validate weak references, removing those without valid references
-        for(int i = 0; i < _instances.Count; i++)
+        // Queues register and look up from any thread, so the list is locked.
+        lock (_instances)
         {
-            ThreadProcQueue instance = _instances[i].Target as ThreadProcQueue;
-            if (instance == null)
+            // validate weak references, removing those without valid references
+            for(int i = 0; i < _instances.Count; i++)
             {
-                // the weak reference instance is no longer valid, so remove it from our local list
-                _instances.RemoveAt(i);
-                // Step back so the element that shifted into slot i is not skipped.
-                i--;
-                continue;
-            }
-            if(instance._thread == thread)
-            {
-                queue = instance;
-                break;
+                ThreadProcQueue instance = _instances[i].Target as ThreadProcQueue;
+                if (instance == null)
+                {
+                    // the weak reference instance is no longer valid, so remove it from our local list
+                    _instances.RemoveAt(i);
+                    // Step back so the element that shifted into slot i is not skipped.
+                    i--;
+                    continue;
+                }
+                if(instance._thread == thread)
+                {
+                    queue = instance;
+                    break;
+                }
             }
         }
         return queue;
@@ -244,8 +248,7 @@ namespace EVTARA.FIT.DotNetCommons.Threading
             this._willRunOnCurrentThread = willRunOnCurrentThread;
             // The static counter numbers queues for default thread names; for example, the third
             // queue created gets "TPQ 2".
-            this._instanceNumber = _NextInstanceNumber;
-            _NextInstanceNumber++;
+            this._instanceNumber = Interlocked.Increment(ref _NextInstanceNumber) - 1;
             if (this._willRunOnCurrentThread)
             {
                 // FromThread and IsCurrentThread match the constructing thread, not whichever
@@ -274,7 +277,10 @@ namespace EVTARA.FIT.DotNetCommons.Threading
             this._doTerminate = false;
             this._terminated = false;
             // Registered weakly, so FromThread can find the queue without keeping it alive.
-            _instances.Add(new WeakReference(this));
+            lock (_instances)
+            {
+                _instances.Add(new WeakReference(this));
+            }
         }
 
         public void Enqueue(T item)
@@ -697,6 +703,18 @@ namespace EVTARA.FIT.DotNetCommons.Threading
                     if (!args.Handled)
                     {
                         throw;
+                    }
+                    // A handled failure moves on to the next item; in function mode the failed
+                    // item is still at the head.
+                    if (_procRoutine == null)
+                    {
+                        lock (_queueLock)
+                        {
+                            if (this._queue.Count > 0)
+                            {
+                                this._queue.Dequeue();
+                            }
+                        }
                     }
                 }
             }

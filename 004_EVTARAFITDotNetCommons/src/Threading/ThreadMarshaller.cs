@@ -296,7 +296,7 @@ namespace EVTARA.FIT.DotNetCommons.Threading
       if (ex != null && !throwAsync)
         throw new ThreadException(ex);
 
-      return result;
+      return result && ex == null;
     }
 
     private static void RethrowException(Exception e)

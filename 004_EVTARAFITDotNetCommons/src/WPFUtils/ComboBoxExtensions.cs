@@ -41,7 +41,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
 
         /// <summary>
         /// Handlers are added only on a null to non-null change and removed only on non-null to
-        /// null, so swapping one command for another keeps exactly one subscription.
+        /// null, so swapping one command for another keeps exactly one subscription. They are shared
+        /// with the preview helper, so while a helper is attached they are left as they are.
         /// </summary>
         static void OnSelectionChangeCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -58,12 +59,12 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
                 BindingOperations.ClearBinding(comboBox, ComboBox.IsEnabledProperty);
             }
 
-            if (e.NewValue != null && e.OldValue == null)
+            if (e.NewValue != null && e.OldValue == null && GetPreviewSelectionChangedHelper(comboBox) == null)
             {
                 comboBox.PreviewMouseLeftButtonUp += comboBox_PreviewMouseLeftButtonUp;
                 comboBox.PreviewKeyDown += comboBox_PreviewKeyDown;
             }
-            else if (e.NewValue == null && e.OldValue != null)
+            else if (e.NewValue == null && e.OldValue != null && GetPreviewSelectionChangedHelper(comboBox) == null)
             {
                 comboBox.PreviewMouseLeftButtonUp -= comboBox_PreviewMouseLeftButtonUp;
                 comboBox.PreviewKeyDown -= comboBox_PreviewKeyDown;
@@ -219,20 +220,20 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
 
 
         /// <summary>
-        /// Unlike the command property, this subscribes on every non-null value, so replacing one
-        /// helper with another, or also setting a command, adds the handlers again and the preview
-        /// runs more than once per pick.
+        /// Like the command property, this subscribes on a null to non-null change and unsubscribes
+        /// on non-null to null, and leaves the shared handlers as they are while a command is
+        /// attached, so each pick runs the preview and the command once.
         /// </summary>
         static void OnPreviewSelectionChangedHelperChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ComboBox comboBox = d as ComboBox;
 
-            if (e.NewValue != null)
+            if (e.NewValue != null && e.OldValue == null && GetSelectionChangeCommand(comboBox) == null)
             {
                 comboBox.PreviewMouseLeftButtonUp += comboBox_PreviewMouseLeftButtonUp;
                 comboBox.PreviewKeyDown += comboBox_PreviewKeyDown;
             }
-            else
+            else if (e.NewValue == null && e.OldValue != null && GetSelectionChangeCommand(comboBox) == null)
             {
                 comboBox.PreviewMouseLeftButtonUp -= comboBox_PreviewMouseLeftButtonUp;
                 comboBox.PreviewKeyDown -= comboBox_PreviewKeyDown;

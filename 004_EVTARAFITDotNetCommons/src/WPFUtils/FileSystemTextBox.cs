@@ -52,9 +52,10 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
 				return;
 			}
 
+			// GetText gives an empty string, never null, when the clipboard holds no text.
 			string txt = Clipboard.GetText();
 		    // Paste replaces the whole text rather than inserting at the caret.
-		    if(txt != null) ((TextBox)sender).Text = txt;
+		    if(!string.IsNullOrEmpty(txt)) ((TextBox)sender).Text = txt;
 		}
 
 		protected override void OnDrop(DragEventArgs e)

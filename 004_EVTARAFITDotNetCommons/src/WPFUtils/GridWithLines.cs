@@ -181,13 +181,15 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             // Later DPI changes are not picked up.
             if (dpiFactor == 0d)
             {
-                // Uses the application's first window rather than the window hosting this grid.
-                Window window = Application.Current.Windows.OfType<Window>().FirstOrDefault();
-                if (window != null)
+                // Uses the application's first window rather than the window hosting this grid. A
+                // window not yet shown, or already closed, has no presentation source yet.
+                Window window = Application.Current == null ? null : Application.Current.Windows.OfType<Window>().FirstOrDefault();
+                PresentationSource source = window == null ? null : PresentationSource.FromVisual(window);
+                if (source != null)
                 {
                     // TransformToDevice.M11 is the device-pixels-per-unit scale. At 144 DPI it is
                     // 1.5, giving dpiFactor 1/1.5 ≈ 0.667.
-                    Matrix m = PresentationSource.FromVisual(window).CompositionTarget.TransformToDevice;
+                    Matrix m = source.CompositionTarget.TransformToDevice;
                     dpiFactor = 1/ m.M11;
                 }
             }
@@ -198,8 +200,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
                 // line from scratch.
                 using (DrawingContext drawingContext = myRenderer.RenderOpen())
                 {
-                    // Only grid lines are drawn here. RenderCellFills exists but is not called
-                    // from this path.
+                    // Cell fills first, so the grid lines are drawn over them.
+                    RenderCellFills(drawingContext);
                     RenderGridLines(drawingContext);
                 }
             }

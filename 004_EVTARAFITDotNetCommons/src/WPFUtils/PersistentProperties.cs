@@ -70,6 +70,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
       using (var file = System.IO.File.OpenRead(fileName))
       {
         var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+        formatter.Binder = new DataBinder();
         serializedData = formatter.Deserialize(file) as Dictionary<string, Dictionary<DependencyPropertyInfo, object>>;
       }
 
@@ -89,6 +90,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
     public static void LoadFromStream(System.IO.Stream stream)
     {
       var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+      formatter.Binder = new DataBinder();
 
       Load(formatter.Deserialize(stream) as Dictionary<string, Dictionary<DependencyPropertyInfo, object>>);
 
@@ -115,7 +117,10 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
           var unserializedProperties = new Dictionary<DependencyProperty, object>();
           foreach (var key2 in properties.Keys)
           {
-            unserializedProperties.Add(key2.ToDP(), UnwrapFromDeserialization(properties[key2]));
+            // a property no longer found on its owner type is dropped
+            var dp = key2.ToDP();
+            if (dp != null)
+            { unserializedProperties.Add(dp, UnwrapFromDeserialization(properties[key2])); }
           }
           _Data.Add(key, unserializedProperties);
         }
@@ -177,7 +182,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
     {
       Dictionary<string, Dictionary<DependencyPropertyInfo, object>> serializedData = new Dictionary<string, Dictionary<DependencyPropertyInfo, object>>();
 
-      if (Save(serializedData))
+      // data loaded from a file or stream alone never created the storage, and isn't written to it
+      if (_Storage != null && Save(serializedData))
       {
         _Storage["Data"] = serializedData;
         _Storage.Save();
@@ -187,7 +193,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
 
     private static bool Save(Dictionary<string, Dictionary<DependencyPropertyInfo, object>> serializedData)
     {
-      if (_Data != null && _Storage != null && !SimulateClearedData)
+      if (_Data != null && !SimulateClearedData)
       {
         foreach (var key in _Data.Keys)
         {
@@ -678,6 +684,35 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         { hash ^= Name.GetHashCode(); }
 
         return hash;
+      }
+    }
+
+
+    // Reads back only what SaveToFile and SaveToStream write: the two dictionaries with their entries
+    // and comparers, DependencyPropertyInfo with its Type, GridLengthInfo and enum values; strings and
+    // other primitive values are read without binding a type. Any other type throws.
+    private class DataBinder : System.Runtime.Serialization.SerializationBinder
+    {
+      private static readonly Type[] _Types =
+      {
+        typeof(Dictionary<string, Dictionary<DependencyPropertyInfo, object>>),
+        typeof(Dictionary<DependencyPropertyInfo, object>),
+        typeof(KeyValuePair<string, Dictionary<DependencyPropertyInfo, object>>),
+        typeof(KeyValuePair<DependencyPropertyInfo, object>),
+        EqualityComparer<string>.Default.GetType(),
+        EqualityComparer<DependencyPropertyInfo>.Default.GetType(),
+        typeof(DependencyPropertyInfo),
+        typeof(GridLengthInfo),
+        Type.GetType("System.UnitySerializationHolder")
+      };
+
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+        var type = Type.GetType(typeName + ", " + assemblyName, false);
+        if (type == null || !(type.IsEnum || _Types.Contains(type)))
+        { throw new System.Runtime.Serialization.SerializationException("Unexpected type in persistent properties data: " + typeName); }
+
+        return type;
       }
     }
 

@@ -89,9 +89,10 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         int dotPos = Path.IndexOf('.');
         if (dotPos < 0)
         {
-          // With no dot the whole text is the element name, and bindingPath keeps its earlier
-          // value, which is null on the first call.
+          // With no dot the whole text is the element name, and the binding yields the element
+          // itself.
           elementName = Path;
+          bindingPath = ".";
         }
         else
         {

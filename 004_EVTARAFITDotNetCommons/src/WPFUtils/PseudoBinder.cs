@@ -18,7 +18,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
 
 
     public static readonly DependencyProperty BoundValueProperty =
-      DependencyProperty.RegisterAttached("BoundValue", typeof(object), typeof(PseudoBinder), new FrameworkPropertyMetadata(false, new PropertyChangedCallback(OnBoundValueChanged)));
+      DependencyProperty.RegisterAttached("BoundValue", typeof(object), typeof(PseudoBinder), new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnBoundValueChanged)));
 
     public static object GetBoundValue(DependencyObject d)
     {

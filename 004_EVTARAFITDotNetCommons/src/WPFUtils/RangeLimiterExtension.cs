@@ -31,11 +31,13 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
 		}
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
 			// When Range is set, it overwrites Min and Max on every call. It is written as
-			// "min-max", such as "0-100", and needs two parts after splitting on '-'.
+			// "min-max", such as "0-100" or "-5-5": the separator is the first '-' after the
+			// first character, so a negative Min keeps its sign.
 			if (Range!=null) {
-				var minmax = Range.Split(new [] {'-'}, System.StringSplitOptions.RemoveEmptyEntries);
-				Min = double.Parse(minmax[0].Trim());
-				Max = double.Parse(minmax[1].Trim());
+				var range = Range.Trim();
+				int separator = range.IndexOf('-', 1);
+				Min = double.Parse(range.Substring(0, separator).Trim());
+				Max = double.Parse(range.Substring(separator + 1).Trim());
 			}
 			// value must be a boxed double. Example: 150 with Range "0-100" becomes 100, and -4
 			// becomes 0.

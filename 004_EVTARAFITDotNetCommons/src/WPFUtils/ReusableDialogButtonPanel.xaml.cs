@@ -186,11 +186,13 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             RoutedEventArgs previewEventArgs = RaisePreviewOkayClickEvent();
             if (!DisableDialogMode && rootWindow != null && !previewEventArgs.Handled)
             {
-                // DialogResult may only be set on a window shown with ShowDialog; the thread-modal
-                // check avoids setting it on a modeless window, which would throw.
+                // DialogResult may only be set on a window shown with ShowDialog. The thread-modal
+                // check is also true for a modeless window opened while another window's dialog
+                // runs; there setting it throws, and Close alone is used.
                 if (ComponentDispatcher.IsThreadModal)
                 {
-                    rootWindow.DialogResult = true;
+                    try { rootWindow.DialogResult = true; }
+                    catch (InvalidOperationException) { }
                 }
                 // Close is still called after setting DialogResult, so the order does not matter
                 // for modal windows and a modeless window still closes.
@@ -206,7 +208,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
                 if (ComponentDispatcher.IsThreadModal)
                 {
                     // False marks a cancelled dialog for the caller of ShowDialog.
-                    rootWindow.DialogResult = false;
+                    try { rootWindow.DialogResult = false; }
+                    catch (InvalidOperationException) { }
                 }
                 rootWindow.Close();
             }

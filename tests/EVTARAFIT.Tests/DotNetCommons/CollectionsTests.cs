@@ -152,6 +152,10 @@ namespace EVTARAFIT.Tests.DotNetCommons
             coll = new List<string> { "a", "b", "a" };
             Assert.True(System.Threading.Tasks.Task.Run(() => coll.TransformCollection(new[] { "a", "b" }, true)).Wait(5000));
             Assert.True(coll.SetEquals(new[] { "a", "b" }));
+            // every copy of a value target lacks is removed
+            coll = new List<string> { "x", "a", "x" };
+            coll.TransformCollection(new[] { "a" }, true);
+            Assert.Equal(new[] { "a" }, coll);
 
             var ints = new List<int> { 1, 2, 1, 3 };
             ints.ClearExcept(1);
@@ -182,6 +186,10 @@ namespace EVTARAFIT.Tests.DotNetCommons
             Assert.False(SpecificEqualityComparer.Instance.Equals("1", 1));
             Assert.False(SpecificEqualityComparer.Instance.Equals(null, 0));
             Assert.True(SpecificEqualityComparer.Instance.Equals(new DateTime(2026, 12, 13), new DateTime(2026, 12, 13)));
+            // numbers it finds equal hash alike; chars compare by their code
+            Assert.Single(new HashSet<object>(SpecificEqualityComparer.Instance) { 1, 1.0, 1L });
+            Assert.True(SpecificEqualityComparer.Instance.Equals('a', 'a'));
+            Assert.True(SpecificEqualityComparer.Instance.Equals('a', 97));
         }
 
         private class Wrapper : IWrapper<string>
@@ -241,6 +249,11 @@ namespace EVTARAFIT.Tests.DotNetCommons
             binder.Source = new ObservableCollection<int> { 42 };
             source.Add(99);
             Assert.Equal(new[] { "42" }, binder.Target);
+            // with no source yet, target edits are kept until a source replaces them
+            var loose = new ObservableCollectionBinder<string, string>(s => s.ToUpper(), s => s.ToLower());
+            loose.Target.Add("Q");
+            loose.Source = new ObservableCollection<string> { "a" };
+            Assert.Equal(new[] { "A" }, loose.Target);
 
             // ReadOnlyObservableCollectionBinder follows the source one way
             var inner = new ObservableCollectionEx<int> { 1 };

@@ -45,6 +45,7 @@ namespace EVTARAFIT.Tests.DotNetCommons
         private int _count;
         public int Increment() { return ++_count; }
         public string DomainName { get { return AppDomain.CurrentDomain.FriendlyName; } }
+        public bool Take(object value) { return value != null; }
     }
 
     public class ReflectionRemotingTests
@@ -98,6 +99,12 @@ namespace EVTARAFIT.Tests.DotNetCommons
             Assert.Equal("ab", result);
             Assert.False(wrapper.Invoke("Nope"));
 
+            // RemotableWrapper: equal values held by different objects each get their own wrapper
+            var pair = Tuple.Create(new string('a', 2), new string('a', 2));
+            var remotable = new RemotableWrapper(pair);
+            Assert.Same(pair.Item1, remotable.GetPropertyAndWrap("Item1").GetTarget());
+            Assert.Same(pair.Item2, remotable.GetPropertyAndWrap("Item2").GetTarget());
+
             // RemotingUtils: server in another AppDomain, client proxy here
             int port = FreePort();
             var domain = AppDomain.CreateDomain("RemotingServer", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
@@ -109,6 +116,9 @@ namespace EVTARAFIT.Tests.DotNetCommons
                 Assert.Equal(1, proxy.Increment());
                 Assert.Equal(2, RemotingUtils.GetRemoteInstance<RemoteCounter>(port).Increment());
                 Assert.Equal("RemotingServer", proxy.DomainName);
+                // the server takes values, not references to objects living in the caller
+                Assert.True(proxy.Take("text"));
+                Assert.ThrowsAny<Exception>(() => proxy.Take(new RemoteCounter()));
                 domain.DoCallBack(StopServerInDomain);
             }
             finally

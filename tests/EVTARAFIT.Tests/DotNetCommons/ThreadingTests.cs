@@ -76,6 +76,22 @@ namespace EVTARAFIT.Tests.DotNetCommons
             Assert.True(fq.WaitForQueueEmpty(5000));
             Assert.True(fq.Terminate(5000));
 
+            // function form: a handled exception moves on to the next item
+            var tried = new List<int>();
+            var tq = new ThreadProcQueue<int>(i =>
+            {
+                lock (tried) tried.Add(i);
+                if (i == 1) throw new InvalidOperationException();
+                return true;
+            });
+            tq.ExceptionThrown += (s, e) => e.Handled = true;
+            tq.Enqueue(1);
+            tq.Enqueue(2);
+            tq.Start();
+            Assert.True(tq.WaitForQueueEmpty(5000));
+            Assert.Equal(new[] { 1, 2 }, Snapshot(tried));
+            Assert.True(tq.Terminate(5000));
+
             // ThreadPoolQueue: one task at a time, in order; exceptions go to the event
             var pool = new ThreadPoolQueue();
             var order = new List<int>();
@@ -120,6 +136,36 @@ namespace EVTARAFIT.Tests.DotNetCommons
             local.RunOnCurrentThread();
             Assert.Equal(new[] { "x@here", "stop@here" }, seen);
             Assert.True(local.Terminated);
+        }
+
+        [Fact]
+        public void ThreadProcQueue_QueuesMadeOnManyThreadsAtOnce_EachFoundFromItsThread()
+        {
+            int missed = 0;
+            var workers = Enumerable.Range(0, 4).Select(_ => new Thread(() =>
+            {
+                for (int n = 0; n < 1000; n++)
+                {
+                    var t = new Thread(() =>
+                    {
+                        try
+                        {
+                            var q = new ThreadProcQueue<int>(i => { }, null, true);
+                            if (ThreadProcQueue.FromThread(Thread.CurrentThread) != q)
+                                Interlocked.Increment(ref missed);
+                        }
+                        catch (Exception)
+                        {
+                            Interlocked.Increment(ref missed);
+                        }
+                    });
+                    t.Start();
+                    t.Join();
+                }
+            })).ToList();
+            workers.ForEach(w => w.Start());
+            workers.ForEach(w => w.Join());
+            Assert.Equal(0, missed);
         }
     }
 }
