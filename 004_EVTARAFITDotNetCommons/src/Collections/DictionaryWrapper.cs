@@ -63,15 +63,14 @@ namespace EVTARA.FIT.DotNetCommons.Collections
             : this()
         {
             // Serialization stores a concrete Dictionary, so a wrapper built over any other
-            // IDictionary fails the cast in GetObjectData.
+            // IDictionary comes back over a Dictionary holding the same entries.
             m_dict = (Dictionary<K, V>)info.GetValue("dictionary", typeof(Dictionary<K, V>));
         }
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            // The cast throws InvalidCastException when the wrapped dictionary is not exactly a
-            // Dictionary<K, V>.
-            info.AddValue("dictionary", (Dictionary<K, V>)m_dict);
+            // Any other IDictionary is copied into a Dictionary<K, V>.
+            info.AddValue("dictionary", m_dict as Dictionary<K, V> ?? new Dictionary<K, V>(m_dict));
         }
 
         #endregion
