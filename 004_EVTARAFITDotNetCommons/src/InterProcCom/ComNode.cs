@@ -181,7 +181,8 @@ namespace InterProcCom
 
     /// <summary>
     /// Reads back only what ComNodes send: a Datagram, a ComNodeInfo and the types of their members. User data is
-    /// text (SingletonAppHelper's requests), which the formatter reads without binding a type; any other type throws.
+    /// text (SingletonAppHelper's requests), which the formatter reads without binding a type, or a log4net
+    /// LoggingEvent (IPCAppender's), made of log4net's types; any other type throws.
     /// </summary>
     private class ComNodeBinder : SerializationBinder
     {
@@ -194,6 +195,8 @@ namespace InterProcCom
           if (type.FullName == typeName && type.Assembly.GetName().Name == new AssemblyName(assemblyName).Name)
             return type;
         }
+        if (new AssemblyName(assemblyName).Name == "log4net")
+          return Type.GetType(typeName + ", " + assemblyName, true);
         throw new SerializationException("Unexpected type in a ComNode message: " + typeName);
       }
     }
