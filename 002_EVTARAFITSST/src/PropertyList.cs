@@ -140,23 +140,8 @@ namespace EVTARA.FIT.SST
 
 				foreach (var item in ((PropertyList)other)._list)
 				{
-					var value = item;
-					if (value is IDictionary<string, object>)
-					{
-						// Nested collections are copied at every depth, so no container stays
-						// shared with the source.
-						PropertyMap mapCopy = new PropertyMap();
-						mapCopy.CopyFrom(new PropertyMap((IDictionary<string, object>)value));
-						value = mapCopy.InternalMap;
-					}
-					else if (value is IList<object>)
-					{
-						PropertyList listCopy = new PropertyList();
-						listCopy.CopyFrom(new PropertyList((IList<object>)value));
-						value = listCopy._list;
-					}
-
-					_list.Add(value);
+					// Nested collections are copied at every depth, as PropertyMap.CopyFrom does.
+					_list.Add(PropertyMap.CopyValue(item));
 				}
 				return;
 			}

@@ -201,20 +201,7 @@ namespace EVTARA.FIT.SST
                 _map.Clear();
                 foreach (KeyValuePair<string, object> entry in otherPM._map)
                 {
-                    object val = entry.Value;
-                    if (val is IDictionary<string, object>)
-                    {
-                        PropertyMap mapCopy = new PropertyMap();
-                        mapCopy.CopyFrom(new PropertyMap((IDictionary<string, object>)val));
-                        val = mapCopy._map;
-                    }
-                    else if (val is IList<object>) 
-                    {
-                        PropertyList listCopy = new PropertyList();
-                        listCopy.CopyFrom(new PropertyList((IList<object>)val));
-                        val = listCopy.InternalList;
-                    }
-                    _map.Add(entry.Key, val);
+                    _map.Add(entry.Key, CopyValue(entry.Value));
                 }
             }
             else
@@ -222,6 +209,27 @@ namespace EVTARA.FIT.SST
                 // Any other IPropertyMap implementation goes through the generic copy helper.
                 SSTUtils.Copy(other, this);
             }
+        }
+
+        /// <summary>
+        /// A stored value as CopyFrom copies it: nested maps and lists are copied at every depth,
+        /// so no container stays shared with the source; any other value is returned as it is.
+        /// </summary>
+        internal static object CopyValue(object val)
+        {
+            if (val is IDictionary<string, object>)
+            {
+                PropertyMap mapCopy = new PropertyMap();
+                mapCopy.CopyFrom(new PropertyMap((IDictionary<string, object>)val));
+                return mapCopy._map;
+            }
+            if (val is IList<object>)
+            {
+                PropertyList listCopy = new PropertyList();
+                listCopy.CopyFrom(new PropertyList((IList<object>)val));
+                return listCopy.InternalList;
+            }
+            return val;
         }
 
         internal IDictionary<String, Object> InternalMap
