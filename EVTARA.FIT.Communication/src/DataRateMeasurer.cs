@@ -122,17 +122,17 @@ namespace EVTARA.FIT.Communication
 
         private void samplingTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            int t, c;
+            int elapsedTime, byteCount;
             lock (_lock)
             {
                 // A tick that runs after StopSampling adds nothing, so SaveData can write the list.
                 if (!_isSampling) { return; }
                 // The count is read and reset under the same lock so bytes that arrive in between
                 // are neither lost nor counted twice.
-                t = Environment.TickCount - _samplingStartTime;
-                c = _curByteCount;
+                elapsedTime = Environment.TickCount - _samplingStartTime;
+                byteCount = _curByteCount;
                 _curByteCount = 0;
-                _sampleData.Add(new [] { t, c });
+                _sampleData.Add(new [] { elapsedTime, byteCount });
             }
         }
         #endregion

@@ -99,9 +99,9 @@ namespace EVTARA.FIT.Communication.Adapters
                 {
                     // Example: with MaxArrayLength 16, a 100-byte message is logged as its first
                     // 16 bytes; the full message is still passed on.
-                    byte[] temp = new byte[MaxArrayLength];
-                    Array.Copy(bytes, temp, MaxArrayLength);
-                    bytes = temp;
+                    byte[] truncated = new byte[MaxArrayLength];
+                    Array.Copy(bytes, truncated, MaxArrayLength);
+                    bytes = truncated;
                 }
                 else
                 {

@@ -168,10 +168,10 @@ namespace EVTARA.FIT.Communication.Adapters
             }
 
             // get inner stream object before we detach it as we need it for dispose (chances are good there's a handle we need to close)
-            IMessageStream<TInner> tempStream = _innerStream;
+            IMessageStream<TInner> innerStream = _innerStream;
             // Non-recursive here because the inner stream's own Dispose handles its chain.
             this.Detach(false);
-            if (tempStream != null) { tempStream.Dispose(); }
+            if (innerStream != null) { innerStream.Dispose(); }
             // OnDispose runs after the inner stream is disposed and detached, so overrides cannot
             // use InnerStream.
             OnDispose();

@@ -29,7 +29,7 @@ namespace EVTARA.FIT.Communication.Discovery
                 _discoveries.Add(disco);
                 // The new source's current items are raised as arrivals before subscribing, so
                 // listeners learn about items that existed before it was added.
-                foreach (var instrMgr in disco.GetAvailableItems()) { OnItemArrived(instrMgr); }
+                foreach (var item in disco.GetAvailableItems()) { OnItemArrived(item); }
                 disco.ItemArrived += innerDisco_ItemArrived;
                 disco.ItemRemoved += innerDisco_ItemRemoved;
             }
@@ -42,7 +42,7 @@ namespace EVTARA.FIT.Communication.Discovery
             {
                 // The removed source's current items are raised as removals, so listeners drop
                 // them.
-                foreach (var instrMgr in disco.GetAvailableItems()) { OnItemRemoved(instrMgr); }
+                foreach (var item in disco.GetAvailableItems()) { OnItemRemoved(item); }
                 disco.ItemArrived -= innerDisco_ItemArrived;
                 disco.ItemRemoved -= innerDisco_ItemRemoved;
             }

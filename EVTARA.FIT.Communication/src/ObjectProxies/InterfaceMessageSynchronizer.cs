@@ -6,18 +6,18 @@ namespace EVTARA.FIT.Communication.ObjectProxies
         public InterfaceMessageSynchronizer(IMessageStream<InterfaceMessage> stream) : base(stream) { }
 
         /// <summary>
-        /// Sends the header and payload, then waits for a response. On a timeout or a null payload
+        /// Sends the header and payload, then waits for a received. On a timeout or a null payload
         /// the result holds default(T). A payload that is not a T makes the cast throw.
         /// </summary>
         public IReceivedMessage<T> SendAndReceive<T>(string header, object payload, int timeout = -1)
         {
-            var m = SendAndReceive(new InterfaceMessage(header, payload), true, timeout);
+            var received = SendAndReceive(new InterfaceMessage(header, payload), true, timeout);
             T payloadValue = default(T);
-            if (m.Message != null && m.Message.Payload != null)
+            if (received.Message != null && received.Message.Payload != null)
             {
-                payloadValue = (T)m.Message.Payload;
+                payloadValue = (T)received.Message.Payload;
             }
-            return new ReceivedMessage<T>(payloadValue, m.TimedOut);
+            return new ReceivedMessage<T>(payloadValue, received.TimedOut);
         }
 
         /// <summary>
@@ -26,13 +26,13 @@ namespace EVTARA.FIT.Communication.ObjectProxies
         /// </summary>
         public IReceivedMessage<T> Receive<T>(string header, int timeout = -1)
         {
-            var m = Receive(header, true, timeout);
+            var received = Receive(header, true, timeout);
             T payloadValue = default(T);
-            if (m.Message != null && m.Message.Payload != null)
+            if (received.Message != null && received.Message.Payload != null)
             {
-                payloadValue = (T)m.Message.Payload;
+                payloadValue = (T)received.Message.Payload;
             }
-            return new ReceivedMessage<T>(payloadValue, m.TimedOut);
+            return new ReceivedMessage<T>(payloadValue, received.TimedOut);
         }
     }
 }
