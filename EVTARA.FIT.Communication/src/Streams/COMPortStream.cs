@@ -182,8 +182,8 @@ namespace EVTARA.FIT.Communication.Streams
                         _comPort.Parity = Parity.None;
                         _comPort.ReadBufferSize = 16 * 1024;
                         _comPort.Encoding = System.Text.Encoding.UTF8;
-                        // -1 is SerialPort.InfiniteTimeout, so reads wait with no time limit.
-                        _comPort.ReadTimeout = -1;
+                        // Reads wait with no time limit.
+                        _comPort.ReadTimeout = SerialPort.InfiniteTimeout;
                     }
 
                     // Exactly one delivery path is wired: the DataReceived event, or the wrapper's
