@@ -46,19 +46,19 @@ namespace EVTARA.FIT.SST
                     {
                         // The cast assumes any PropertyMap given here is a JSONPropertyMap; other
                         // implementations throw InvalidCastException.
-                        object mapType = ((JSONPropertyMap)value).JSON;
+                        object innerMap = ((JSONPropertyMap)value).JSON;
                         // if the Newtonsoft object gets GCed we don't want to free the outer wrapper,
                         // so ignore errors on the other side of the weak reference
-                        this._cachedWrappers[mapType] = value;
-                        return mapType;
+                        this._cachedWrappers[innerMap] = value;
+                        return innerMap;
                     }
                 case SSTType.PropertyList:
                     {
-                        object listType = ((JSONPropertyList)value).JSON;
+                        object innerList = ((JSONPropertyList)value).JSON;
                         // if the Newtonsoft object gets GCed we don't want to free the outer wrapper,
                         // so ignore errors on the other side of the weak reference
-                        this._cachedWrappers[listType] = value;
-                        return listType;
+                        this._cachedWrappers[innerList] = value;
+                        return innerList;
                     }
                 default:
                     // Every remaining scalar is wrapped in a new JValue, so identity of the

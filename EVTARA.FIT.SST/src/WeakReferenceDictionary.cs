@@ -274,9 +274,9 @@ namespace EVTARA.FIT.SST
         /// Holds both key and value weakly, so an entry lives only while something else keeps both
         /// objects reachable.
         /// </summary>
-        private class WeakKeyValuePair<T2, T3>
-            where T2 : class
-            where T3 : class
+        private class WeakKeyValuePair<TKey, TValue>
+            where TKey : class
+            where TValue : class
         {
             private WeakReference _keyRef;
             private WeakReference _valueRef;
@@ -286,22 +286,22 @@ namespace EVTARA.FIT.SST
             /// </summary>
             private bool _valueNull;
 
-            public WeakKeyValuePair(T2 key, T3 value)
+            public WeakKeyValuePair(TKey key, TValue value)
             {
                 this._keyRef = new WeakReference(key);
                 this.Value = value;
             }
 
-            public T2 Key
+            public TKey Key
             {
-                get { return (T2)this._keyRef.Target; }
+                get { return (TKey)this._keyRef.Target; }
             }
 
-            public T3 Value
+            public TValue Value
             {
                 get
                 {
-                    return this._valueNull ? default(T3) : (T3)this._valueRef.Target;
+                    return this._valueNull ? default(TValue) : (TValue)this._valueRef.Target;
                 }
                 set
                 {
