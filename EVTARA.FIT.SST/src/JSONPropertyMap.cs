@@ -216,8 +216,7 @@ namespace EVTARA.FIT.SST
                     val = _converter.FromUnderlyingType(value, typeof(IPropertyList));
                 }
 
-                PropertyMapEntry mapEntry = new PropertyMapEntry( entry.Key, val, SSTUtils.GetSSTType(val));
-                yield return mapEntry;
+                yield return new PropertyMapEntry( entry.Key, val, SSTUtils.GetSSTType(val));
             }
         }
 

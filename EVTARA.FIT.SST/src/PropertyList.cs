@@ -36,7 +36,6 @@ namespace EVTARA.FIT.SST
 		}
 		public override void RemoveAt(int index)
 		{
-			var value = _list[index];
 			_list.RemoveAt(index);
 		}
 		public override bool IsNull(int index)

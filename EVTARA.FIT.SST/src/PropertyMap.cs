@@ -179,8 +179,7 @@ namespace EVTARA.FIT.SST
                 {
                     val = _converter.FromUnderlyingType(val, typeof(IPropertyList));
                 }
-                PropertyMapEntry mapEntry = new PropertyMapEntry(entry.Key, val, SSTUtils.GetSSTType(val));
-                yield return mapEntry;
+                yield return new PropertyMapEntry(entry.Key, val, SSTUtils.GetSSTType(val));
             }            
         }
 
