@@ -139,7 +139,7 @@ namespace EVTARA.FIT.SST
         /// </summary>
         protected override T GetProperty<T>(string name)
         {
-            if (!((IDictionary<string, JToken>)_json).ContainsKey(name))
+            if (!_json.ContainsKey(name))
                 return default(T);
 
             object val = _json[name];
@@ -162,7 +162,7 @@ namespace EVTARA.FIT.SST
 
         protected override bool CanGetProperty<T>(string name)
         {
-            if (!((IDictionary<string, JToken>)_json).ContainsKey(name))
+            if (!_json.ContainsKey(name))
                 return false;
 
             return _converter.CanGetFromUnderlyingType(_json[name], typeof(T));
