@@ -30,13 +30,9 @@ namespace EVTARA.FIT.Devices.WPD
 			IStream wpdStream;
 			uint optimalTransferSize = 0;
 
-			var pid = new _tagpropertykey();
+			var key = Copy( WPD_RESOURCE_DEFAULT );
 
-			pid.fmtid = new Guid( 0xE81E79BE, 0x34F0, 0x41BF, 0xB5,
-				0x3F, 0xF1, 0xA0, 0x6A, 0xE8, 0x78, 0x42 );
-			pid.pid = 0;
-
-			resources.GetStream( Id, ref pid, 0, ref optimalTransferSize, out wpdStream );
+			resources.GetStream( Id, ref key, 0, ref optimalTransferSize, out wpdStream );
 
 			var sourceStream = (System.Runtime.InteropServices.ComTypes.IStream)wpdStream;
 			var buffer = new byte[1024];
@@ -84,7 +80,7 @@ namespace EVTARA.FIT.Devices.WPD
 
 			// Delete the object
 			IPortableDevicePropVariantCollection results = null;
-			content.Delete( (uint)0, objectIDs, ref results );
+			content.Delete( 0, objectIDs, ref results );
 		}
 
 		/// <summary>

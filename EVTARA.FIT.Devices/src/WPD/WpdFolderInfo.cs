@@ -171,7 +171,7 @@ namespace EVTARA.FIT.Devices.WPD
 				}
 
 				var folderName = parts[i];
-				current = current.GetChildren().OfType< WpdFolderInfo >().FirstOrDefault( f => ( f as WpdFileSystemInfo ).Name == folderName );
+				current = current.GetChildren().OfType< WpdFolderInfo >().FirstOrDefault( f => f.Name == folderName );
 			}
 
 			if ( current != null )
