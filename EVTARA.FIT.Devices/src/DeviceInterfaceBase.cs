@@ -482,7 +482,7 @@ namespace EVTARA.FIT.Devices
 
         public void Execute(T param)
         {
-            base.Execute((object)param);
+            base.Execute(param);
         }
 
         public bool IsExecuting
@@ -573,7 +573,7 @@ namespace EVTARA.FIT.Devices
 
         public void Execute(TParam param)
         {
-            base.Execute((object)param);
+            base.Execute(param);
         }
 
         public bool ExecuteAndWait(WaitTimeOut timeOut, out TReturn returnValue, TParam param)
