@@ -216,8 +216,8 @@ namespace EVTARA.FIT.Devices
                     // culture is not restored on this thread.
                     Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
 
-                    ManagementScope m = new ManagementScope(@"root\CIMV2");
-                    m.Options.EnablePrivileges = true; // not sure why this is needed to sometime, its never gives a speical exception
+                    ManagementScope scope = new ManagementScope(@"root\CIMV2");
+                    scope.Options.EnablePrivileges = true; // not sure why this is needed to sometime, its never gives a speical exception
                     
                     WqlEventQuery q;
                     q = new WqlEventQuery();
@@ -228,13 +228,13 @@ namespace EVTARA.FIT.Devices
                     // Every PnP entity is watched, not just USB ones; non-matching devices are
                     // dropped later when the DeviceID does not parse as a VID/PID.
                     q.Condition = @"TargetInstance ISA 'Win32_PnPEntity'";
-                    _DeleteWatcher = new ManagementEventWatcher(m, q);
+                    _DeleteWatcher = new ManagementEventWatcher(scope, q);
 
                     q = new WqlEventQuery();
                     q.EventClassName = "__InstanceCreationEvent";
                     q.WithinInterval = new TimeSpan(0, 0, 0, 0, 1000); // query for arrival every 1000ms
                     q.Condition = @"TargetInstance ISA 'Win32_PnPEntity'";
-                    _AddWatcher = new ManagementEventWatcher(m, q);
+                    _AddWatcher = new ManagementEventWatcher(scope, q);
 
                     _DeleteWatcher.EventArrived += new EventArrivedEventHandler(wmi_USBRemoved);
                     _AddWatcher.EventArrived += new EventArrivedEventHandler(wmi_USBInserted);
@@ -301,13 +301,13 @@ namespace EVTARA.FIT.Devices
                 if (info != null)
                 {
                     // get the old HardwareDiscoveryInfo from the cache
-                    HardwareDiscoveryInfo param = GetHardwareDiscoveryInfo(info);
-                    if (param != null)
+                    HardwareDiscoveryInfo removedInfo = GetHardwareDiscoveryInfo(info);
+                    if (removedInfo != null)
                     {
                         HardwareDiscoveryInfo hardwareIDInfo = null;                        
                         // Removals for devices never cached (arrived before the initial query
                         // while unwatched, or filtered out) are ignored silently.
-                        if (Items.TryGetValue(param.UniqueID, out hardwareIDInfo))
+                        if (Items.TryGetValue(removedInfo.UniqueID, out hardwareIDInfo))
                         {
                             RemoveItem(hardwareIDInfo);
                         }
