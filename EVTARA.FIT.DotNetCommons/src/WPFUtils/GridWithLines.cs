@@ -365,7 +365,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty StrokeThicknessProperty =
             DependencyProperty.Register("StrokeThickness", typeof(double), typeof(GridLine),
-                new FrameworkPropertyMetadata((double)1.0, new PropertyChangedCallback(OnStrokeThicknessChanged)));
+                new FrameworkPropertyMetadata(1.0, new PropertyChangedCallback(OnStrokeThicknessChanged)));
 
         private static void OnStrokeThicknessChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -442,7 +442,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty LengthExtension1Property =
             DependencyProperty.Register("LengthExtension1", typeof(double), typeof(GridLine),
-                new FrameworkPropertyMetadata((double)0.0, new PropertyChangedCallback(OnLengthExtension1Changed)));
+                new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnLengthExtension1Changed)));
 
         private static void OnLengthExtension1Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -475,7 +475,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty LengthExtension2Property =
             DependencyProperty.Register("LengthExtension2", typeof(double), typeof(GridLine),
-                new FrameworkPropertyMetadata((double)0.0, new PropertyChangedCallback(OnLengthExtension2Changed)));
+                new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnLengthExtension2Changed)));
 
         private static void OnLengthExtension2Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -518,7 +518,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty ColumnEdgeProperty =
             DependencyProperty.Register("ColumnEdge", typeof(int), typeof(VerticalGridLine),
-                new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnColumnEdgeChanged)));
+                new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnColumnEdgeChanged)));
 
         private static void OnColumnEdgeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -552,7 +552,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty StartRowEdgeProperty =
             DependencyProperty.Register("StartRowEdge", typeof(int), typeof(VerticalGridLine),
-                new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnStartRowEdgeChanged)));
+                new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnStartRowEdgeChanged)));
 
         private static void OnStartRowEdgeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -586,7 +586,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty EndRowEdgeProperty =
             DependencyProperty.Register("EndRowEdge", typeof(int), typeof(VerticalGridLine),
-                new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnEndRowEdgeChanged)));
+                new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnEndRowEdgeChanged)));
 
         private static void OnEndRowEdgeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -632,7 +632,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty RowEdgeProperty =
             DependencyProperty.Register("RowEdge", typeof(int), typeof(HorizontalGridLine),
-                new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnRowEdgeChanged)));
+                new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnRowEdgeChanged)));
 
         private static void OnRowEdgeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -666,7 +666,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty StartColumnEdgeProperty =
             DependencyProperty.Register("StartColumnEdge", typeof(int), typeof(HorizontalGridLine),
-                new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnStartColumnEdgeChanged)));
+                new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnStartColumnEdgeChanged)));
 
         private static void OnStartColumnEdgeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -700,7 +700,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty EndColumnEdgeProperty =
             DependencyProperty.Register("EndColumnEdge", typeof(int), typeof(HorizontalGridLine),
-                new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnEndColumnEdgeChanged)));
+                new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnEndColumnEdgeChanged)));
 
         private static void OnEndColumnEdgeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -772,7 +772,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty ColumnProperty =
             DependencyProperty.Register("Column", typeof(int), typeof(GridCellFill),
-                new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnColumnChanged)));
+                new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnColumnChanged)));
 
         private static void OnColumnChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -801,7 +801,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// </summary>
         public static readonly DependencyProperty RowProperty =
             DependencyProperty.Register("Row", typeof(int), typeof(GridCellFill),
-                new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnRowChanged)));
+                new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnRowChanged)));
 
         private static void OnRowChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

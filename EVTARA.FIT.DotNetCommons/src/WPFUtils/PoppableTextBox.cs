@@ -287,7 +287,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         /// The default of double.MaxValue means no height cap, and then the vertical scroll bar
         /// only appears when the popup would overflow the screen.
         /// </summary>
-        public static readonly DependencyProperty MaxDropDownHeightProperty = DependencyProperty.Register("MaxDropDownHeight", typeof(double), typeof(PoppableTextBox), new FrameworkPropertyMetadata((double)double.MaxValue));
+        public static readonly DependencyProperty MaxDropDownHeightProperty = DependencyProperty.Register("MaxDropDownHeight", typeof(double), typeof(PoppableTextBox), new FrameworkPropertyMetadata(double.MaxValue));
 
         public double MaxDropDownHeight
         {
