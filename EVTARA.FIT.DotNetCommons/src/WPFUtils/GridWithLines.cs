@@ -251,77 +251,77 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         protected virtual void RenderGridLines(DrawingContext dc)
         {
             // Items that are neither vertical nor horizontal lines are ignored.
-            foreach (var root in gridLines)
+            foreach (var line in gridLines)
             {
-                VerticalGridLine vGrid = root as VerticalGridLine;
-                HorizontalGridLine hGrid = root as HorizontalGridLine;
-                if (vGrid != null)
+                VerticalGridLine vLine = line as VerticalGridLine;
+                HorizontalGridLine hLine = line as HorizontalGridLine;
+                if (vLine != null)
                 {
                     // ColumnEdge may equal the column count; that edge is the right border at
                     // ActualWidth.
-                    if (vGrid.ColumnEdge < columnEdgePositions.Count)
+                    if (vLine.ColumnEdge < columnEdgePositions.Count)
                     {
                         // Start and end row edges are clamped to the last edge, the bottom border.
                         // Example: with 3 rows, an EndRowEdge of 10 becomes 3.
-                        int element1 = Math.Min(vGrid.StartRowEdge, rowEdgePositions.Count - 1);
-                        int element2 = Math.Min(vGrid.EndRowEdge, rowEdgePositions.Count - 1);
+                        int startEdge = Math.Min(vLine.StartRowEdge, rowEdgePositions.Count - 1);
+                        int endEdge = Math.Min(vLine.EndRowEdge, rowEdgePositions.Count - 1);
                         // A line of zero span in the edge index is skipped. With the defaults of 0
                         // and 0, nothing is drawn.
-                        if (element1 != element2)
+                        if (startEdge != endEdge)
                         {
-                            Point start = new Point(columnEdgePositions[vGrid.ColumnEdge], rowEdgePositions[element1]);
-                            Point end = new Point(columnEdgePositions[vGrid.ColumnEdge], rowEdgePositions[element2]);
+                            Point start = new Point(columnEdgePositions[vLine.ColumnEdge], rowEdgePositions[startEdge]);
+                            Point end = new Point(columnEdgePositions[vLine.ColumnEdge], rowEdgePositions[endEdge]);
                             // The extensions are in device-independent units and lengthen the line
                             // past its end edges, up and down respectively.
-                            start.Y -= vGrid.LengthExtension1;
-                            end.Y += vGrid.LengthExtension2;
-                            Pen pen2 = vGrid.pen;
+                            start.Y -= vLine.LengthExtension1;
+                            end.Y += vLine.LengthExtension2;
+                            Pen pen = vLine.pen;
                             // The thickness is scaled by 1/DPI scale so that, for example, a
                             // thickness of 1 stays one physical pixel at 150%. A new Pen is built
                             // so the shared pen stays unscaled.
                             if (dpiFactor != 1d)
                             { 
-                                pen2 = new Pen(vGrid.pen.Brush, vGrid.pen.Thickness * dpiFactor); 
+                                pen = new Pen(vLine.pen.Brush, vLine.pen.Thickness * dpiFactor); 
                             }
                             // Guidelines offset by half the pen width snap the line onto the pixel
                             // grid, which avoids blurred anti-aliased strokes.
                             var guideline = new GuidelineSet();
-                            guideline.GuidelinesX.Add(start.X + pen2.Thickness / 2d);
-                            guideline.GuidelinesY.Add(start.Y - pen2.Thickness / 2d);
-                            guideline.GuidelinesY.Add(end.Y + pen2.Thickness / 2d);
+                            guideline.GuidelinesX.Add(start.X + pen.Thickness / 2d);
+                            guideline.GuidelinesY.Add(start.Y - pen.Thickness / 2d);
+                            guideline.GuidelinesY.Add(end.Y + pen.Thickness / 2d);
                             dc.PushGuidelineSet(guideline);
-                            dc.DrawLine(pen2, start, end);
+                            dc.DrawLine(pen, start, end);
                             dc.Pop();
                         }
                     }
                 }
-                else if (hGrid != null)
+                else if (hLine != null)
                 {
                     // Mirror of the vertical case. RowEdge may equal the row count, which is the
                     // bottom border at ActualHeight.
-                    if (hGrid.RowEdge < rowEdgePositions.Count)
+                    if (hLine.RowEdge < rowEdgePositions.Count)
                     {
                         // Column edges are clamped to the right border index, as in the vertical
                         // case.
-                        int element1 = Math.Min(hGrid.StartColumnEdge, columnEdgePositions.Count - 1);
-                        int element2 = Math.Min(hGrid.EndColumnEdge, columnEdgePositions.Count - 1);
-                        if (element1 != element2)
+                        int startEdge = Math.Min(hLine.StartColumnEdge, columnEdgePositions.Count - 1);
+                        int endEdge = Math.Min(hLine.EndColumnEdge, columnEdgePositions.Count - 1);
+                        if (startEdge != endEdge)
                         {
-                            Point start = new Point(columnEdgePositions[element1], rowEdgePositions[hGrid.RowEdge]);
-                            Point end = new Point(columnEdgePositions[element2], rowEdgePositions[hGrid.RowEdge]);
-                            start.X -= hGrid.LengthExtension1;
-                            end.X += hGrid.LengthExtension2;
-                            Pen pen2 = hGrid.pen;
+                            Point start = new Point(columnEdgePositions[startEdge], rowEdgePositions[hLine.RowEdge]);
+                            Point end = new Point(columnEdgePositions[endEdge], rowEdgePositions[hLine.RowEdge]);
+                            start.X -= hLine.LengthExtension1;
+                            end.X += hLine.LengthExtension2;
+                            Pen pen = hLine.pen;
                             if (dpiFactor != 1d)
                             {
-                                pen2 = new Pen(hGrid.pen.Brush, hGrid.pen.Thickness * dpiFactor);
+                                pen = new Pen(hLine.pen.Brush, hLine.pen.Thickness * dpiFactor);
                             }
                             var guideline = new GuidelineSet();
-                            guideline.GuidelinesY.Add(start.Y + pen2.Thickness / 2d);
-                            guideline.GuidelinesX.Add(start.X - pen2.Thickness / 2d);
-                            guideline.GuidelinesX.Add(end.X + pen2.Thickness / 2d);
+                            guideline.GuidelinesY.Add(start.Y + pen.Thickness / 2d);
+                            guideline.GuidelinesX.Add(start.X - pen.Thickness / 2d);
+                            guideline.GuidelinesX.Add(end.X + pen.Thickness / 2d);
                             dc.PushGuidelineSet(guideline);
-                            dc.DrawLine(pen2, start, end);
+                            dc.DrawLine(pen, start, end);
                             dc.Pop();
                         }
                     }
