@@ -115,12 +115,12 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         {
           var properties = serializedData[key];
           var unserializedProperties = new Dictionary<DependencyProperty, object>();
-          foreach (var key2 in properties.Keys)
+          foreach (var info in properties.Keys)
           {
             // a property no longer found on its owner type is dropped
-            var dp = key2.ToDP();
+            var dp = info.ToDP();
             if (dp != null)
-            { unserializedProperties.Add(dp, UnwrapFromDeserialization(properties[key2])); }
+            { unserializedProperties.Add(dp, UnwrapFromDeserialization(properties[info])); }
           }
           _Data.Add(key, unserializedProperties);
         }
@@ -141,8 +141,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
       Dictionary<string, Dictionary<DependencyPropertyInfo, object>> data;
 
       // force set-up of all element data (for VIG)
-      foreach (var i in _LoadedElements)
-      { RetrieveDataFromElement(i); }
+      foreach (var element in _LoadedElements)
+      { RetrieveDataFromElement(element); }
 
       data = new Dictionary<string, Dictionary<DependencyPropertyInfo, object>>();
       if (Save(data))
@@ -164,8 +164,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
       Dictionary<string, Dictionary<DependencyPropertyInfo, object>> data;
 
       // force set-up of all element data (for VIG)
-      foreach (var i in _LoadedElements)
-      { RetrieveDataFromElement(i); }
+      foreach (var element in _LoadedElements)
+      { RetrieveDataFromElement(element); }
 
       data = new Dictionary<string, Dictionary<DependencyPropertyInfo, object>>();
       if (Save(data))
@@ -199,9 +199,9 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         {
           var properties = _Data[key];
           var serializedProperties = new Dictionary<DependencyPropertyInfo, object>();
-          foreach (var key2 in properties.Keys)
+          foreach (var property in properties.Keys)
           {
-            serializedProperties.Add(new DependencyPropertyInfo(key2), WrapForSerialization(properties[key2]));
+            serializedProperties.Add(new DependencyPropertyInfo(property), WrapForSerialization(properties[property]));
           }
           serializedData.Add(key, serializedProperties);
         }
@@ -261,8 +261,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         else
         {
           // force set-up of all element data (for VIG)
-          foreach (var i in _LoadedElements)
-          { RetrieveDataFromElement(i); }
+          foreach (var element in _LoadedElements)
+          { RetrieveDataFromElement(element); }
         }
 
         _LoadedElements.Clear();
@@ -446,17 +446,17 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
 
     private static Dictionary<DependencyProperty, object> GetOrCreatePropertyMap(string id)
     {
-      Dictionary<DependencyProperty, object> property = null;
+      Dictionary<DependencyProperty, object> propertyMap = null;
 
       if (Data.ContainsKey(id))
-      { property = Data[id]; }
+      { propertyMap = Data[id]; }
       else
       {
-        property = new Dictionary<DependencyProperty, object>();
-        Data[id] = property;
+        propertyMap = new Dictionary<DependencyProperty, object>();
+        Data[id] = propertyMap;
       }
 
-      return property;
+      return propertyMap;
     }
 
 
