@@ -39,10 +39,10 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
 
 		private static void OnSourceUriChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var i = d as ImageButton;
-			if (i != null)
+			var button = d as ImageButton;
+			if (button != null)
 			{
-				i.ImageUri = (Uri) e.NewValue;
+				button.ImageUri = (Uri) e.NewValue;
 			}
 		}
 

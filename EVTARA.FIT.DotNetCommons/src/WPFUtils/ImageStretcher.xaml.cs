@@ -131,22 +131,22 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
 		/// </summary>
 		private static void OnParamsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var isc1 = d as ImageStretcher;
+			var stretcher = d as ImageStretcher;
 			var isp = e.NewValue as ImageStretcherParams;
-			if (isc1 != null && isp != null)
+			if (stretcher != null && isp != null)
 			{
-				isc1.NonStretchMargin = isp.NonStretchMargin;
-				isc1.SourcePixelSize = isp.SourcePixelSize;
-				isc1.SourceDPI = isp.SourceDPI;
+				stretcher.NonStretchMargin = isp.NonStretchMargin;
+				stretcher.SourcePixelSize = isp.SourcePixelSize;
+				stretcher.SourceDPI = isp.SourceDPI;
 				return;
 			}
-			var isch = d as ImageStretcherHorz;
-			if (isch != null && isp != null)
+			var horzStretcher = d as ImageStretcherHorz;
+			if (horzStretcher != null && isp != null)
 			{
-				isch.SourcePixelSize = isp.SourcePixelSize;
-				isch.SourceDPI = isp.SourceDPI;
-				isch.Left = (int) isp.NonStretchMargin.Left;
-				isch.Right = (int) isp.NonStretchMargin.Right;
+				horzStretcher.SourcePixelSize = isp.SourcePixelSize;
+				horzStretcher.SourceDPI = isp.SourceDPI;
+				horzStretcher.Left = (int) isp.NonStretchMargin.Left;
+				horzStretcher.Right = (int) isp.NonStretchMargin.Right;
 			}
 		}
 

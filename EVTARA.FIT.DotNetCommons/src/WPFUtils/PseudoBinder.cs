@@ -185,12 +185,12 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
       if (target == null)
       { return; }
 
-      var inheritance = target.GetType().GetMethod("AddLogicalChild", BindingFlags.NonPublic | BindingFlags.Instance);
-      if (inheritance != null)
+      var method = target.GetType().GetMethod("AddLogicalChild", BindingFlags.NonPublic | BindingFlags.Instance);
+      if (method != null)
       {
         try
         {
-          inheritance.Invoke(target, new object[] { child });
+          method.Invoke(target, new object[] { child });
         }
         catch { }
       }
@@ -201,12 +201,12 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
       if (target == null)
       { return; }
 
-      var inheritance = target.GetType().GetMethod("RemoveLogicalChild", BindingFlags.NonPublic | BindingFlags.Instance);
-      if (inheritance != null)
+      var method = target.GetType().GetMethod("RemoveLogicalChild", BindingFlags.NonPublic | BindingFlags.Instance);
+      if (method != null)
       {
         try
         {
-          inheritance.Invoke(target, new object[] { child });
+          method.Invoke(target, new object[] { child });
         }
         catch { }
       }

@@ -43,11 +43,11 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             {
                 // Only FrameworkContentElements, such as row and column definitions, trigger a
                 // re-measure of their parent here.
-                DependencyObject obj = ((FrameworkContentElement)sender).Parent;
+                DependencyObject parent = ((FrameworkContentElement)sender).Parent;
                 // be careful if column and grid are in sync; can set column and not measure parent
-                if (obj is UIElement)
+                if (parent is UIElement)
                 {
-                    ((UIElement)obj).InvalidateMeasure();
+                    ((UIElement)parent).InvalidateMeasure();
                 }
             }
         }
