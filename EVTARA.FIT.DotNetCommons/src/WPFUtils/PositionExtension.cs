@@ -195,7 +195,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         result = double.Parse(Value, System.Globalization.CultureInfo.InvariantCulture);
       }
       catch
-      { // Perphaps the value contains stringactly two signle double values separated with a "/" char.
+      { // Perhaps the value contains exactly two single double values separated with a "/" char.
         // The fallback only handles exactly one slash: "3/4" gives 3 / 4 = 0.75.
         string[] values = Value.Split('/');
         // Any other unparsable text leaves the result at 0 with no exception.

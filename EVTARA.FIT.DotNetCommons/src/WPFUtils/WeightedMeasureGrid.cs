@@ -53,20 +53,20 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         }
 
         /// <summary>
-        /// Gets the user specified column DataGrid for the row or column.
+        /// Gets the user specified GridLength for the row or column.
         /// </summary>
         /// <param name="d">Element with the dependency property.</param>
-        /// <returns>DataGrid for a row or column.</returns>
+        /// <returns>GridLength for a row or column.</returns>
         private static GridLength GetUserGridLength(DependencyObject d)
         {
             return (GridLength)d.GetValue(UserGridLengthProperty);
         }
 
         /// <summary>
-        /// Sets the user specifeid column DataGrid for the row or column.
+        /// Sets the user specified GridLength for the row or column.
         /// </summary>
         /// <param name="d">Element with the dependency property.</param>
-        /// <param name="value">DataGrid value to set the property to.</param>
+        /// <param name="value">GridLength value to set the property to.</param>
         private static void SetUserGridLength(DependencyObject d, GridLength value)
         {
             d.SetValue(UserGridLengthProperty, value);
