@@ -43,30 +43,30 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             {
                 // Only FrameworkContentElements, such as row and column definitions, trigger a
                 // re-measure of their parent here.
-                DependencyObject obj = ((FrameworkContentElement)sender).Parent;
+                DependencyObject parent = ((FrameworkContentElement)sender).Parent;
                 // be careful if column and grid are in sync; can set column and not measure parent
-                if (obj is UIElement)
+                if (parent is UIElement)
                 {
-                    ((UIElement)obj).InvalidateMeasure();
+                    ((UIElement)parent).InvalidateMeasure();
                 }
             }
         }
 
         /// <summary>
-        /// Gets the user specified column DataGrid for the row or column.
+        /// Gets the user specified GridLength for the row or column.
         /// </summary>
         /// <param name="d">Element with the dependency property.</param>
-        /// <returns>DataGrid for a row or column.</returns>
+        /// <returns>GridLength for a row or column.</returns>
         private static GridLength GetUserGridLength(DependencyObject d)
         {
             return (GridLength)d.GetValue(UserGridLengthProperty);
         }
 
         /// <summary>
-        /// Sets the user specifeid column DataGrid for the row or column.
+        /// Sets the user specified GridLength for the row or column.
         /// </summary>
         /// <param name="d">Element with the dependency property.</param>
-        /// <param name="value">DataGrid value to set the property to.</param>
+        /// <param name="value">GridLength value to set the property to.</param>
         private static void SetUserGridLength(DependencyObject d, GridLength value)
         {
             d.SetValue(UserGridLengthProperty, value);
