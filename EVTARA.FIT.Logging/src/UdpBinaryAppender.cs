@@ -81,9 +81,9 @@ namespace EVTARA.FIT.Logging
                     // SendBufferSize.
                     int size = Math.Min(fullPacket.Length - i, SendBufferSize);
 
-                    byte[] snippit = new byte[size];
-                    Array.Copy(fullPacket, i, snippit, 0, size);
-                    Client.Send(snippit, snippit.Length, RemoteEndPoint);
+                    byte[] chunk = new byte[size];
+                    Array.Copy(fullPacket, i, chunk, 0, size);
+                    Client.Send(chunk, chunk.Length, RemoteEndPoint);
                 }
             }
         }
@@ -112,23 +112,23 @@ namespace EVTARA.FIT.Logging
             // again but never checked again, so it can still be larger than the limit.
             if (MaxPayloadSize > 0 && data.Length > MaxPayloadSize)
             {
-                LoggingEventData data2 = e.GetLoggingEventData();
+                LoggingEventData eventData = e.GetLoggingEventData();
 
-                var data3 = new LoggingEventData() {
-                    Domain = data2.Domain, 
-                    ExceptionString = data2.ExceptionString,
-                    Identity = data2.Identity, 
-                    Level = data2.Level,  LocationInfo = data2.LocationInfo,
-                    LoggerName = data2.LoggerName, Message = data2.Message,
-                    Properties = data2.Properties,
-                    ThreadName = data2.ThreadName, TimeStamp = data2.TimeStamp,
-                    UserName = data2.UserName };
+                var trimmedData = new LoggingEventData() {
+                    Domain = eventData.Domain, 
+                    ExceptionString = eventData.ExceptionString,
+                    Identity = eventData.Identity, 
+                    Level = eventData.Level,  LocationInfo = eventData.LocationInfo,
+                    LoggerName = eventData.LoggerName, Message = eventData.Message,
+                    Properties = eventData.Properties,
+                    ThreadName = eventData.ThreadName, TimeStamp = eventData.TimeStamp,
+                    UserName = eventData.UserName };
 
                 // Only the message and exception text are dropped. Properties and location info
                 // are kept, and these alone can still make the record large.
-                data3.Message = "<<TOO LONG FOR UDP>>";
-                data3.ExceptionString = "";
-                return Serialize(new LoggingEvent(data3));
+                trimmedData.Message = "<<TOO LONG FOR UDP>>";
+                trimmedData.ExceptionString = "";
+                return Serialize(new LoggingEvent(trimmedData));
             }
             return data;
         }
