@@ -679,7 +679,6 @@ namespace EVTARA.FIT.Logging
                         logEvent.Fix = _effectiveFix;
                         serializer.Serialize(bitComplStream, logEvent);
                     }
-                    return;
                 }
             }
         }
