@@ -95,23 +95,23 @@ namespace EVTARA.FIT.FiberChek.Graphix
             version = data.GetObject<Version>("Version");
             if (version > CurVersion)
                 throw new IncompatibleFormatVersionException(typeof(CircleOverlay), CurVersion, version);
-            XCenter = ((IPropertyMap)data).GetDouble("XCenter");
-            YCenter = ((IPropertyMap)data).GetDouble("YCenter");
-            Radius = ((IPropertyMap)data).GetDouble("Radius");
-            PenWidthPx = ((IPropertyMap)data).GetInt("PenWidthPx");
+            XCenter = data.GetDouble("XCenter");
+            YCenter = data.GetDouble("YCenter");
+            Radius = data.GetDouble("Radius");
+            PenWidthPx = data.GetInt("PenWidthPx");
             PenColor = data.GetObject<Color>("PenColor");
-            Description = ((IPropertyMap)data).GetString("Description");
+            Description = data.GetString("Description");
             version = CurVersion;
         }
         public void MapTo(IObjectMap data)
         {
             data.SetObject("Version", version);
-            ((IPropertyMap)data).SetDouble("XCenter", XCenter);
-            ((IPropertyMap)data).SetDouble("YCenter", YCenter);
-            ((IPropertyMap)data).SetDouble("Radius", Radius);
-            ((IPropertyMap)data).SetInt("PenWidthPx", PenWidthPx);
+            data.SetDouble("XCenter", XCenter);
+            data.SetDouble("YCenter", YCenter);
+            data.SetDouble("Radius", Radius);
+            data.SetInt("PenWidthPx", PenWidthPx);
             data.SetObject("PenColor", PenColor);
-            ((IPropertyMap)data).SetString("Description", Description);
+            data.SetString("Description", Description);
         }
 
         /// <summary>
