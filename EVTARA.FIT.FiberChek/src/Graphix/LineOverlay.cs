@@ -273,9 +273,9 @@ namespace EVTARA.FIT.FiberChek.Graphix
                 // Tags read from a loaded file take precedence over tags set in memory for the
                 // same key. Several values for one key are joined with CRLF, e.g. "a" and "b"
                 // become "a\r\nb".
-                var c = _metadata.GetTxtsForKey(key);
-                if (c.Count > 0)
-                    return string.Join("\r\n", c.Select(c1 => c1.GetVal()));
+                var texts = _metadata.GetTxtsForKey(key);
+                if (texts.Count > 0)
+                    return string.Join("\r\n", texts.Select(text => text.GetVal()));
             }
             string value;
             // TryGetValue leaves value null when the key is absent.
@@ -313,11 +313,11 @@ namespace EVTARA.FIT.FiberChek.Graphix
                 // write changes to text tags from original
                 if (_textTags != null)
                 {
-                    foreach (var c in _textTags)
+                    foreach (var tag in _textTags)
                     {
                         // SetText replaces any existing text for the same key, so each key is
                         // written once.
-                        metadata.SetText(c.Key, c.Value, false, false);
+                        metadata.SetText(tag.Key, tag.Value, false, false);
                     }
                 }
                 // Rows must be written in order from 0 to Rows - 1, because the writer streams
