@@ -21,7 +21,7 @@ namespace EVTARA.FIT.DotNetCommons
 			}
 		}
 
-		public void RemoveAdd()
+		public void RemoveAll()
 		{
 			_invocationList.Clear();
 		}
