@@ -129,10 +129,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                         if (e.OldItems != null)
                         {
                             int tgtIndex = e.OldStartingIndex;
-                            foreach (object tmp in e.OldItems)
+                            foreach (T item in e.OldItems)
                             {
-                                T  item = (T)tmp;
-
                                 _target.RemoveAt(tgtIndex);
                             }
                         }
@@ -198,10 +196,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                         if (e.OldItems != null)
                         {
                             int srcIndex = e.OldStartingIndex;
-                            foreach (object tmp in e.OldItems)
+                            foreach (V item in e.OldItems)
                             {
-                                V item = (V)tmp;
-
                                 _source.RemoveAt(srcIndex);
                             }
                         }

@@ -168,10 +168,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                         if (e.OldItems != null)
                         {
                             int tgtIndex = e.OldStartingIndex;
-                            foreach (object tmp in e.OldItems)
+                            foreach (T item in e.OldItems)
                             {
-                                T item = (T)tmp;
-
                                 // detach the wrapper first
                                 Detatch(_target[tgtIndex]);
                                 // Every old item is removed at the same starting index, because
