@@ -97,10 +97,10 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         {
             Func<T, T, bool> comparisonFunc = (t1, t2) => EqualityComparer<K>.Default.Equals(keySelector(t1), keySelector(t2));
             Func<T, int> hashCodeFunc = (t) => EqualityComparer<K>.Default.GetHashCode(keySelector(t));
-            EqualityComparerByFunc<T> c = new EqualityComparerByFunc<T>(comparisonFunc, hashCodeFunc);
+            EqualityComparerByFunc<T> comparer = new EqualityComparerByFunc<T>(comparisonFunc, hashCodeFunc);
             // Keeps the first item for each key. The key selector runs on both items at every
             // comparison.
-            return source.Distinct(c);
+            return source.Distinct(comparer);
         }
 
         public static int BinarySearch<T>(IList<T> list, T item)
@@ -184,11 +184,11 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         {
             // The loop has an empty body and the pair check happens in the iterator. Empty and
             // single-element lists count as sorted, and equal neighbours are allowed.
-            bool expectedTrue = true;
+            bool sorted = true;
             for (int i = 0;
-                 expectedTrue && (i < list.Count - 1);
-                 expectedTrue = (comparer.Compare(list[i], list[i + 1]) <= 0), i++) ;
-            return expectedTrue;
+                 sorted && (i < list.Count - 1);
+                 sorted = (comparer.Compare(list[i], list[i + 1]) <= 0), i++) ;
+            return sorted;
         }
 
         public static void BubbleSort<T>(this IList<T> list)
@@ -202,15 +202,15 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         /// </summary>
         public static void BubbleSort<T>(this IList<T> list, IComparer<T> comparer)
         {
-            T f = default(T);
+            T larger = default(T);
             for (int n = list.Count - 1; n >= 0; n--)
                 for (int i = 1; i <= n; ++i)
                 {
                     if (comparer.Compare(list[i - 1], list[i]) > 0)
                     {
-                        f = list[i - 1];
+                        larger = list[i - 1];
                         list.RemoveAt(i - 1);
-                        list.Insert(i, f);
+                        list.Insert(i, larger);
                     }
                 }
         }
@@ -258,21 +258,21 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                 // it, so that element itself is never removed from the list.
                 if (avoidRemoveItem != null && map.ContainsKey(avoidRemoveItem))
                 {
-                    IList<T> _target;
+                    IList<T> targetList;
                     if (target is IList<T>)
-                        _target = (IList<T>)target;
+                        targetList = (IList<T>)target;
                     else
-                        _target = target.ToList();
+                        targetList = target.ToList();
                     list.ClearExcept(avoidRemoveItem);
                     int index = map[avoidRemoveItem];
                     // Items before its index are inserted ahead of it and the rest appended.
                     // Example: target [a,b,X,c] inserts a at 0 and b at 1, then appends c.
-                    for (int i = 0; i < _target.Count; i++)
+                    for (int i = 0; i < targetList.Count; i++)
                     {
                         if (i < index)
-                            list.Insert(i, _target[i]);
+                            list.Insert(i, targetList[i]);
                         else if (i != index)
-                            list.Add(_target[i]);
+                            list.Add(targetList[i]);
                     }
                 }
                 else
@@ -323,13 +323,13 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         /// </summary>
         public static IDictionary<T, int> GetIndexMap<T>(this IEnumerable<T> collection)
         {
-            Dictionary<T, int> fs = new Dictionary<T, int>();
+            Dictionary<T, int> map = new Dictionary<T, int>();
             int index = 0;
             foreach (var item in collection)
             {
-                fs.Add(item, index++);
+                map.Add(item, index++);
             }
-            return fs;
+            return map;
         }
 
         /// <summary>
