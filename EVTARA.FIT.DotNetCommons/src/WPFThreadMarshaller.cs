@@ -32,8 +32,7 @@ namespace EVTARA.FIT.DotNetCommons
 
 		public bool IsInvokeRequired()
 		{
-			var invIsRequired = !_dispatcher.CheckAccess();
-			return invIsRequired;
+			return !_dispatcher.CheckAccess();
 		}
 
 		public object Invoke(Delegate del, TimeSpan timeOut, params object[] args)
@@ -289,9 +288,7 @@ namespace EVTARA.FIT.DotNetCommons
 		{
 			var typeStr = del.Method.DeclaringType.Name;
 			// Delegates declared in CommandDispatcher are logged only as "[command]".
-			var ret = (typeStr == "CommandDispatcher") ? "[command]" : typeStr + " | " + del.Method.ToString();
-
-			return ret;
+			return (typeStr == "CommandDispatcher") ? "[command]" : typeStr + " | " + del.Method.ToString();
 		}
 
 		public event Action Idle;

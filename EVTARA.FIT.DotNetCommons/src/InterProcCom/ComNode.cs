@@ -20,7 +20,7 @@ namespace InterProcCom
     //// Registered like IPC_PING, so every process in the session gets the same value.
     private static readonly int IPC_MESSAGE = (int)Win32.RegisterWindowMessage("IPC_MESSAGE");
     private NativeWindowImpl m_nativeWindow = null;
-    private uint IPC_PING = (uint)Win32.RegisterWindowMessage("IPC_PING");
+    private uint IPC_PING = Win32.RegisterWindowMessage("IPC_PING");
     public event Action<object> MessageReceived;
 
     #region Private data members
