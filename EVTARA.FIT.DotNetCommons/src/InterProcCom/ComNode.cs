@@ -128,12 +128,12 @@ namespace InterProcCom
         {
           byte[] buffer = new byte[copyData.cbData];
           Marshal.Copy(copyData.lpData, buffer, 0, copyData.cbData);
-          Datagram unpack = (Datagram)FromBytes(buffer);
-          switch (unpack.MessageType)
+          Datagram datagram = (Datagram)FromBytes(buffer);
+          switch (datagram.MessageType)
           {
             case MessageType.ComNodeInfo:
               {
-                ComNodeInfo comNodeInfo = (ComNodeInfo)FromBytes(unpack.Data);
+                ComNodeInfo comNodeInfo = (ComNodeInfo)FromBytes(datagram.Data);
                 AddConnection(comNodeInfo);
                 break;
               }
@@ -141,7 +141,7 @@ namespace InterProcCom
               {
                 Action<object> msgReceived = MessageReceived;
                 if (msgReceived != null)
-                  msgReceived(FromBytes(unpack.Data));
+                  msgReceived(FromBytes(datagram.Data));
                 break;
               }
           }
@@ -151,14 +151,14 @@ namespace InterProcCom
 
     private void SendMyInfo(IntPtr receiver)
     {
-      Datagram unpack = new Datagram();
-      unpack.MessageType = MessageType.ComNodeInfo;
-      unpack.Sender = Hwnd;
-      unpack.Receiver = receiver;
+      Datagram datagram = new Datagram();
+      datagram.MessageType = MessageType.ComNodeInfo;
+      datagram.Sender = Hwnd;
+      datagram.Receiver = receiver;
       ComNodeInfo comNodeInfo = new ComNodeInfo(Hwnd, NetworkName, OwnerProcID, OwnerProcName);
-      unpack.Data = GetBytes(comNodeInfo);
-      //// Technically this entire process could be shortened to 1 call GetBytes(Datagram unpack), but for the purposes of limiting size of each message, the data and the Datagram struct are being sent seperately.
-      SendData(receiver, GetBytes(unpack), 1000);
+      datagram.Data = GetBytes(comNodeInfo);
+      //// Technically this entire process could be shortened to 1 call GetBytes(Datagram datagram), but for the purposes of limiting size of each message, the data and the Datagram struct are being sent seperately.
+      SendData(receiver, GetBytes(datagram), 1000);
     }
     #endregion
 
@@ -223,13 +223,13 @@ namespace InterProcCom
     {
       if (receiver != null)
       {
-        Datagram unpack = new Datagram();
-        unpack.Sender = Hwnd;
-        unpack.Receiver = receiver.Hwnd;
-        unpack.MessageType = MessageType.UserData;
-        unpack.Data = GetBytes(message);
+        Datagram datagram = new Datagram();
+        datagram.Sender = Hwnd;
+        datagram.Receiver = receiver.Hwnd;
+        datagram.MessageType = MessageType.UserData;
+        datagram.Data = GetBytes(message);
 
-        bool result = SendData(receiver.Hwnd, GetBytes(unpack), timeOutMS); //// No need to return whether process timed out
+        bool result = SendData(receiver.Hwnd, GetBytes(datagram), timeOutMS); //// No need to return whether process timed out
 
         if (!result)
         {
