@@ -70,11 +70,11 @@ namespace EVTARA.FIT.DotNetCommons
 				return null;
 
 			var pInfo = target.GetType().GetProperty(propertyName);
-			object obj = (pInfo != null) ? pInfo.GetValue(target, null) : null;
+			object value = (pInfo != null) ? pInfo.GetValue(target, null) : null;
 
 			// A value of another type makes this cast throw InvalidCastException rather than
 			// return null.
-			return (T)obj;
+			return (T)value;
 		}
 
 		public static bool SetProperty<T>(object target, string propertyName, T value)

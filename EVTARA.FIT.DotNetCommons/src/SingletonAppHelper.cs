@@ -60,9 +60,9 @@ namespace EVTARA.FIT.DotNetCommons
 			GetOtherAppVersion();
 		}
 
-		private static void comNode_MessageReceived(object obj)
+		private static void comNode_MessageReceived(object message)
 		{
-			string str = obj as string;
+			string str = message as string;
 			if(str != null)
 			{
 				//Activate message

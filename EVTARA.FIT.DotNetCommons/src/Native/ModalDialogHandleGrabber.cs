@@ -59,13 +59,13 @@ namespace EVTARA.FIT.DotNetCommons.Native
                 {
                     // The low word of WParam is the activation state; zero means the form is being
                     // deactivated.
-                    int WA_ACTIVE = (m.WParam.ToInt32()) & 0xFFFF;
+                    int activationState = (m.WParam.ToInt32()) & 0xFFFF;
                     // Ignores messages where the other window is this form itself.
                     if (m.LParam != this.Handle)
                     {
                         // When this form is deactivated, m.LParam is the handle of the
                         // window being activated, which is the modal dialog.
-                        if (WA_ACTIVE == 0 && HandleGrabbed != null)
+                        if (activationState == 0 && HandleGrabbed != null)
                         {
                             HandleGrabbed(m.LParam);
                         }
