@@ -103,7 +103,7 @@ namespace EVTARA.FIT.DotNetCommons.Collections
                 if (!_dictionary.ContainsKey(key))
                 {
                     // Create a new default instance. Since the dictionary does not know
-                    // much about & , this is as good as we can get when it comes 
+                    // much about V, this is as good as we can get when it comes 
                     // to instantiating a default instance.
                     if (_ctrInfo != null)
                         _dictionary[key] = (V)_ctrInfo.Invoke(_ctrArgs);
