@@ -27,7 +27,7 @@ namespace EVTARA.FIT.Communication
                 throw new ArgumentNullException("byteStream");
 
             _byteStream = byteStream;
-            _byteStream.MessageReceived += new EventHandler45<byte[]>(byteStream_MessageReceived);
+            _byteStream.MessageReceived += new EventHandler<byte[]>(byteStream_MessageReceived);
 
             _samplingTimer = new System.Timers.Timer(100);
             _samplingTimer.Elapsed += new ElapsedEventHandler(samplingTimer_Elapsed);
@@ -102,7 +102,7 @@ namespace EVTARA.FIT.Communication
         {
             if (_byteStream != null)
             {
-                _byteStream.MessageReceived -= new EventHandler45<byte[]>(byteStream_MessageReceived);
+                _byteStream.MessageReceived -= new EventHandler<byte[]>(byteStream_MessageReceived);
                 _byteStream = null;
             }
         }

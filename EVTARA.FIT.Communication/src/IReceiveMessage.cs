@@ -8,6 +8,6 @@ namespace EVTARA.FIT.Communication
   public interface IReceiveMessage<T>
   {
     /// <summary>Raised for each message received.</summary>
-    event EventHandler45<T> MessageReceived;
+    event EventHandler<T> MessageReceived;
   }
 }

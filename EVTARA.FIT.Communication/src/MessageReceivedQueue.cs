@@ -22,7 +22,7 @@ namespace EVTARA.FIT.Communication
       _waitHandle = new ManualResetEvent(false);
 
       _receiver = receiver;
-      _receiver.MessageReceived += new EventHandler45<TMessage>(receiver_MessageReceived);
+      _receiver.MessageReceived += new EventHandler<TMessage>(receiver_MessageReceived);
     }
 
     public void Detach(bool recursive = true)

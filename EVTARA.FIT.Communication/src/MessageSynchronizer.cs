@@ -52,7 +52,7 @@ namespace EVTARA.FIT.Communication
       _queue = new LinkedList<WaitEntry>();
       _sender = sender;
       _receiver = receiver;
-      _receiver.MessageReceived += new EventHandler45<TMessage>(stream_MessageReceived);
+      _receiver.MessageReceived += new EventHandler<TMessage>(stream_MessageReceived);
     }
 
     public MessageSynchronizer(IMessageStream<TMessage> stream)

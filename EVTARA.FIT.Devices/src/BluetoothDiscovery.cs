@@ -41,8 +41,8 @@ namespace EVTARA.FIT.Devices
         private Func<BluetoothDeviceInfo, BluetoothStream> _streamFactoryFunc;
 
         // Define the event handlers.
-        private EventHandler45<IMessageStream<byte[]>> _itemArrived;
-        private EventHandler45<IMessageStream<byte[]>> _itemRemoved;
+        private EventHandler<IMessageStream<byte[]>> _itemArrived;
+        private EventHandler<IMessageStream<byte[]>> _itemRemoved;
         
         public BluetoothDiscovery(IEnumerable<int> classOfDeviceFilter = null, Func<BluetoothDeviceInfo, BluetoothStream> streamFactory = null)
             : base(d => d.DeviceInfo.DeviceAddress)
@@ -528,13 +528,13 @@ namespace EVTARA.FIT.Devices
             return base.GetAvailableItems();
         }
 
-        event EventHandler45<IMessageStream<byte[]>> IDiscovery<IMessageStream<byte[]>>.ItemArrived
+        event EventHandler<IMessageStream<byte[]>> IDiscovery<IMessageStream<byte[]>>.ItemArrived
         {
             add { _itemArrived += value; }
             remove { _itemArrived -= value; }
         }
 
-        event EventHandler45<IMessageStream<byte[]>> IDiscovery<IMessageStream<byte[]>>.ItemRemoved
+        event EventHandler<IMessageStream<byte[]>> IDiscovery<IMessageStream<byte[]>>.ItemRemoved
         {
             add { _itemRemoved += value; }
             remove { _itemRemoved -= value; }

@@ -47,8 +47,8 @@ namespace EVTARA.FIT.Devices
             }
 
             // register on the discovery impl
-            _DiscoveryImpl.ItemArrived += new EventHandler45<HardwareDiscoveryInfo>(discoveryImpl_ItemArrived);
-            _DiscoveryImpl.ItemRemoved += new EventHandler45<HardwareDiscoveryInfo>(discoveryImpl_ItemRemoved);
+            _DiscoveryImpl.ItemArrived += new EventHandler<HardwareDiscoveryInfo>(discoveryImpl_ItemArrived);
+            _DiscoveryImpl.ItemRemoved += new EventHandler<HardwareDiscoveryInfo>(discoveryImpl_ItemRemoved);
 
             // Handlers are attached before the count goes up, so by the time the watchers start
             // this instance is already subscribed and misses no event raised by them.
@@ -58,11 +58,11 @@ namespace EVTARA.FIT.Devices
         /// <summary>
         /// Occurs when an item matching a requested hardware ID is plugged in.
         /// </summary>
-        public event EventHandler45<HardwareDiscoveryInfo> ItemArrived;
+        public event EventHandler<HardwareDiscoveryInfo> ItemArrived;
         /// <summary>
         /// Occurs when an item matching a requested hardware ID is unplugged.
         /// </summary>
-        public event EventHandler45<HardwareDiscoveryInfo> ItemRemoved;
+        public event EventHandler<HardwareDiscoveryInfo> ItemRemoved;
 
         /// <summary>
         /// Returns a list of HardwareDiscoveryEvents that are currently plugged in.
@@ -125,8 +125,8 @@ namespace EVTARA.FIT.Devices
         {
             // Removing a freshly created delegate works because delegate equality compares target
             // and method, not instance.
-            _DiscoveryImpl.ItemArrived -= new EventHandler45<HardwareDiscoveryInfo>(discoveryImpl_ItemArrived);
-            _DiscoveryImpl.ItemRemoved -= new EventHandler45<HardwareDiscoveryInfo>(discoveryImpl_ItemRemoved);
+            _DiscoveryImpl.ItemArrived -= new EventHandler<HardwareDiscoveryInfo>(discoveryImpl_ItemArrived);
+            _DiscoveryImpl.ItemRemoved -= new EventHandler<HardwareDiscoveryInfo>(discoveryImpl_ItemRemoved);
 
 
             // Each instance must be disposed exactly once: a second call drops the shared count

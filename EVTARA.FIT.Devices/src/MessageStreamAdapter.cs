@@ -35,7 +35,7 @@ namespace EVTARA.FIT.Devices
             // The adapter subscribes to the inner stream for its whole lifetime; both handlers are
             // removed only when the inner stream reports Disposed.
             _innerStream.Disposed += new EventHandler(innerStream_Disposed);
-            _innerStream.MessageReceived += new EventHandler45<byte[]>(innerStream_MessageReceived);
+            _innerStream.MessageReceived += new EventHandler<byte[]>(innerStream_MessageReceived);
         }
 
         private void innerStream_MessageReceived(object sender, byte[] e)
@@ -50,7 +50,7 @@ namespace EVTARA.FIT.Devices
         {
             // Unsubscribing here means an inner stream disposed by anyone, not just Close, ends
             // event delivery and raises Closed once.
-            _innerStream.MessageReceived -= new EventHandler45<byte[]>(innerStream_MessageReceived);
+            _innerStream.MessageReceived -= new EventHandler<byte[]>(innerStream_MessageReceived);
             _innerStream.Disposed -= new EventHandler(innerStream_Disposed);
             if(Closed != null)
             { Closed(this, EventArgs.Empty); }

@@ -63,8 +63,8 @@ namespace EVTARA.FIT.Devices
             // Creating this starts or shares the WMI watchers, so Dispose must be called to
             // release the listener count.
             _hardwareDisco = new HardwareDiscovery2(hardwareIDs);
-            _hardwareDisco.ItemArrived += new EventHandler45<HardwareDiscoveryInfo>(hardwareDisco_ItemArrived);
-            _hardwareDisco.ItemRemoved += new EventHandler45<HardwareDiscoveryInfo>(hardwareDisco_ItemRemoved);
+            _hardwareDisco.ItemArrived += new EventHandler<HardwareDiscoveryInfo>(hardwareDisco_ItemArrived);
+            _hardwareDisco.ItemRemoved += new EventHandler<HardwareDiscoveryInfo>(hardwareDisco_ItemRemoved);
         }
 
         

@@ -26,6 +26,6 @@ namespace EVTARA.FIT.Logging
 		/// Handlers get the live LoggingEvent, so changes they make can be seen by appenders that
 		/// run after this one.
 		/// </summary>
-		public event EventHandler45<LoggingEvent> LoggingEventLogged;
+		public event EventHandler<LoggingEvent> LoggingEventLogged;
 	}
 }

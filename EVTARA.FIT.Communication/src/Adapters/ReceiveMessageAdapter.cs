@@ -49,7 +49,7 @@ namespace EVTARA.FIT.Communication.Adapters
                 // running.
                 foreach (var handler in MessageReceived.GetInvocationList())
                 {
-                    ((EventHandler45<TOuter>)handler).Invoke(this, msg);
+                    ((EventHandler<TOuter>)handler).Invoke(this, msg);
                 }
             }
         }
@@ -107,7 +107,7 @@ namespace EVTARA.FIT.Communication.Adapters
             get { return _innerStream; }
         }
 
-        public event EventHandler45<TOuter> MessageReceived;
+        public event EventHandler<TOuter> MessageReceived;
 
         #endregion
 

@@ -60,7 +60,7 @@ namespace EVTARA.FIT.Communication.Adapters
                 // Handlers run synchronously on the caller's thread, in subscription order.
                 foreach (var handler in MessageReceived.GetInvocationList())
                 {
-                    ((EventHandler45<TOuter>)handler).Invoke(this, msg);
+                    ((EventHandler<TOuter>)handler).Invoke(this, msg);
                 }
             }
         }
@@ -150,7 +150,7 @@ namespace EVTARA.FIT.Communication.Adapters
 
         #region IReceiveMessage<TOuter> Members
 
-        public event EventHandler45<TOuter> MessageReceived;
+        public event EventHandler<TOuter> MessageReceived;
 
         #endregion
 

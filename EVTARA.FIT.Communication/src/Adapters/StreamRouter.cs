@@ -245,7 +245,7 @@ namespace EVTARA.FIT.Communication.Adapters
                 // message came from.
                 foreach (var handler in MessageReceived.GetInvocationList())
                 {
-                    ((EventHandler45<TMessage>)handler).Invoke(this, msg);
+                    ((EventHandler<TMessage>)handler).Invoke(this, msg);
                 }
             }
         }
@@ -361,7 +361,7 @@ namespace EVTARA.FIT.Communication.Adapters
 
         #region IReceiveMessage<TMessage> Members
 
-        public event EventHandler45<TMessage> MessageReceived;
+        public event EventHandler<TMessage> MessageReceived;
 
         #endregion
 

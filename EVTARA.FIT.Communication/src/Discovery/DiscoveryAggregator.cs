@@ -75,7 +75,7 @@ namespace EVTARA.FIT.Communication.Discovery
             return _discoveries.SelectMany(d => d.GetAvailableItems());
         }
 
-        public event System.EventHandler45<T> ItemArrived;
-        public event System.EventHandler45<T> ItemRemoved;
+        public event System.EventHandler<T> ItemArrived;
+        public event System.EventHandler<T> ItemRemoved;
     }
 }

@@ -127,7 +127,7 @@ namespace EVTARA.FIT.Communication.Discovery
             return ioNodes;
         }
 
-        public event System.EventHandler45<T> ItemArrived;
-        public event System.EventHandler45<T> ItemRemoved;
+        public event System.EventHandler<T> ItemArrived;
+        public event System.EventHandler<T> ItemRemoved;
     }
 }

@@ -106,9 +106,9 @@ namespace EVTARA.FIT.Communication.Discovery
 
         #region IDiscovery<T> Events
 
-        public event EventHandler45<T> ItemArrived;
+        public event EventHandler<T> ItemArrived;
 
-        public event EventHandler45<T> ItemRemoved;
+        public event EventHandler<T> ItemRemoved;
 
         #endregion
 

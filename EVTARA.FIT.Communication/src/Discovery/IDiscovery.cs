@@ -12,9 +12,9 @@ namespace EVTARA.FIT.Communication.Discovery
         IEnumerable<T> GetAvailableItems();
 
         /// <summary>Raised when an item becomes available.</summary>
-        event EventHandler45<T> ItemArrived;
+        event EventHandler<T> ItemArrived;
 
         /// <summary>Raised when an item is no longer available.</summary>
-        event EventHandler45<T> ItemRemoved;
+        event EventHandler<T> ItemRemoved;
     }
 }

@@ -65,7 +65,7 @@ namespace EVTARA.FIT.Communication.Streams
         /// <summary>
         /// Occurs when a message is received from the stream.
         /// </summary>
-        public event EventHandler45<byte[]> MessageReceived;
+        public event EventHandler<byte[]> MessageReceived;
 
         /// <summary>
         /// Sends a message to the stream.
@@ -375,7 +375,7 @@ namespace EVTARA.FIT.Communication.Streams
                                 // Handlers are called one at a time, so a throwing handler stops
                                 // those after it. The exception is logged and the read loop goes
                                 // on.
-                                foreach (EventHandler45<byte[]> handler in MessageReceived.GetInvocationList())
+                                foreach (EventHandler<byte[]> handler in MessageReceived.GetInvocationList())
                                 {
                                     handler.Invoke(this, preprocessedBuffer);
                                 }

@@ -73,7 +73,7 @@ namespace EVTARA.FIT.Communication.Streams
               return _properties;
             }
         }
-        public event EventHandler45<byte[]> MessageReceived;
+        public event EventHandler<byte[]> MessageReceived;
 
 
         public void Send(byte[] bytes)
@@ -276,7 +276,7 @@ namespace EVTARA.FIT.Communication.Streams
                     if (read < count) { Array.Resize(ref buffer, read); }
                     if (MessageReceived != null)
                     {
-                        foreach (EventHandler45<byte[]> handler in MessageReceived.GetInvocationList())
+                        foreach (EventHandler<byte[]> handler in MessageReceived.GetInvocationList())
                         {
                             handler.Invoke(this, buffer);
                         }

@@ -168,7 +168,7 @@ namespace EVTARA.FIT.Communication.Streams
 
 		#region IMessageReceiver<T> Members
 
-		public event EventHandler45<T> MessageReceived;
+		public event EventHandler<T> MessageReceived;
 		#endregion
 	}
 }

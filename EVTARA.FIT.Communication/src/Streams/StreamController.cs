@@ -163,12 +163,12 @@ namespace EVTARA.FIT.Communication.Streams
         /// <summary>
         /// Receives messages from the local stream.
         /// </summary>
-        public event EventHandler45<TMessage> MessageReceived;
+        public event EventHandler<TMessage> MessageReceived;
 
         /// <summary>
         /// Occurs when a message is sent from the local stream.
         /// </summary>
-        public event EventHandler45<TMessage> MessageSent;
+        public event EventHandler<TMessage> MessageSent;
 
         /// <summary>
         /// Sends a message to the local <see cref="MessageReceived"/> event handler(s).

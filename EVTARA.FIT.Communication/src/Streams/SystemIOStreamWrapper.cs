@@ -262,7 +262,7 @@ namespace EVTARA.FIT.Communication.Streams
 
         }
 
-        public event System.EventHandler45<byte[]> MessageReceived;
+        public event System.EventHandler<byte[]> MessageReceived;
         protected void RaiseMessageReceived(byte[] msg)
         {
             if (MessageReceived != null) { MessageReceived(this, msg); }

@@ -40,7 +40,7 @@ namespace EVTARA.FIT.Communication.Streams
 
         public IPEndPoint ListeningEndpoint { get { return _listeningEndpoint; } }
 
-        public event System.EventHandler45<IUDPMessage> MessageReceived;
+        public event System.EventHandler<IUDPMessage> MessageReceived;
 
 
         private void ListenLoop()

@@ -113,8 +113,8 @@ namespace EVTARA.FIT.Communication.Wifi
       return items;
     }
 
-    public event EventHandler45<WifiAccessPoint> ItemArrived;
-    public event EventHandler45<WifiAccessPoint> ItemRemoved;
+    public event EventHandler<WifiAccessPoint> ItemArrived;
+    public event EventHandler<WifiAccessPoint> ItemRemoved;
 
     public void Dispose()
     {
