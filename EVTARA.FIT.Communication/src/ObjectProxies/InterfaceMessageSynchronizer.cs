@@ -6,7 +6,7 @@ namespace EVTARA.FIT.Communication.ObjectProxies
         public InterfaceMessageSynchronizer(IMessageStream<InterfaceMessage> stream) : base(stream) { }
 
         /// <summary>
-        /// Sends the header and payload, then waits for a received. On a timeout or a null payload
+        /// Sends the header and payload, then waits for a response. On a timeout or a null payload
         /// the result holds default(T). A payload that is not a T makes the cast throw.
         /// </summary>
         public IReceivedMessage<T> SendAndReceive<T>(string header, object payload, int timeout = -1)
